@@ -1,0 +1,72 @@
+using UnityEngine;
+using UnityEngine.Networking;
+using ICSharpCode.SharpZipLib.Zip;
+using System.Threading.Tasks;
+using Evleren.Core.FirebaseFriends;
+using Firebase.Storage;
+using Firebase;
+using Evleren.Core;
+using System;
+using System.IO;
+using ICSharpCode.SharpZipLib.Core;
+using UnityEngine.SceneManagement;
+
+public class AndroidOBBInitialiser : MonoBehaviour
+{
+    [Obsolete]
+    async void DownloadOBB()
+    {
+        // Fixed five-second wait before querying the downloader, then any existing main expansion
+        // file is deleted so the download replaces it.
+        await Task.Delay(5000);
+
+        IGooglePlayObbDownloader googleDownloaderInstance = GooglePlayObbDownloadManager.GetGooglePlayObbDownloader();
+
+        string _existingObbPath = googleDownloaderInstance.GetMainOBBPath();
+        Debug.LogWarning($"ANDROID GOOGLE OBB PATH: {_existingObbPath}");
+        if (!string.IsNullOrEmpty(_existingObbPath))
+        {
+            Debug.Log("Deleting Existing OBB");
+            System.IO.File.Delete(_existingObbPath);
+            await Task.Delay(10);
+        }
+
+
+        string oldObbPath = googleDownloaderInstance.GetExpansionFilePath();
+        Debug.Log($"OBB FOLDER: {oldObbPath}");
+
+        // OBB version we want to download.
+        string obbFileName = string.Format("main.{0}.com.Wellatec.ArdentRoleplay.obb", googleDownloaderInstance.ObbVersion);
+        // Remote path is built from the downloader's ObbVersion, so the file in storage must be
+        // named for the installed version.
+        string firebasePath = $"AndroidOBB/Developer/Test/" + obbFileName;
+        Debug.Log($"Firebase Download path:{firebasePath}");
+
+        // Path to our Android OBB Folder
+        string localOBBPath = System.IO.Path.Combine(oldObbPath, obbFileName);
+        Debug.Log($"Local Download path:{localOBBPath}");
+
+        // Failure only logs a warning; the menu below still loads either way.
+        await FirebaseFriends.GetFileFromStoragePathAsync(firebasePath, localOBBPath, false, () => Debug.Log("OBB Finished successfully"), failAction: () => Debug.LogWarning("OBB NOT FOUND"));
+
+        await Task.Delay(10);
+
+
+
+
+        // Continuations after awaits may not be on Unity's main thread, so menu loading is
+        // dispatched there.
+        Dispatcher.RunOnMainThread(AppManager.Instance.LoadMenu);
+    }
+
+    #region Android Specific Asset Loading
+
+    public void UnpackDatasetsFromStreamingAssets()
+    {
+        ExtractDatasetFromOBB ex = GetComponent<ExtractDatasetFromOBB>();
+        // Requires an ExtractDatasetFromOBB component on the same GameObject; the menu loads when
+        // unpacking finishes.
+        StartCoroutine(ex.UnpackDatasets(AppManager.Instance.LoadMenu));
+    }
+    #endregion
+}

@@ -8,6 +8,11 @@ namespace Evleren.Core.Postgres.Datatypes
     [Serializable]
     public class DBProduct : IDBDataType
     {
+        /// <summary>
+        /// Product categories the store lists; the names are the productcategory values.
+        /// </summary>
+        public enum CATEGORIES { Subscription, Currency }
+
         public string product;
         public string genre;
         public string date;

@@ -47,7 +47,7 @@ public class AndroidOBBInitialiser : MonoBehaviour
         Debug.Log($"Local Download path:{localOBBPath}");
 
         // Failure only logs a warning; the menu below still loads either way.
-        await FirebaseFriends.GetFileFromStoragePathAsync(firebasePath, localOBBPath, false, () => Debug.Log("OBB Finished successfully"), failAction: () => Debug.LogWarning("OBB NOT FOUND"));
+        await FirebaseFriends.GetFileFromStoragePathAsync(firebasePath, localOBBPath, false, () => Debug.Log("OBB Finished successfully"), _errorCallback: () => Debug.LogWarning("OBB NOT FOUND"), _downloadTaskBar: null);
 
         await Task.Delay(10);
 

@@ -39,7 +39,7 @@ public class CheckPassword : MonoBehaviour
         if (m_firstPassword.text.Length < 6)
         {
             // Only the first field is checked; a matching second field has the same length.
-            DialogueBox dialogueBox = InterfaceFactory.Instance.CreateDialogueBox();
+            var dialogueBox = InterfaceFactory.Instance.CreateDialogueBox();
             dialogueBox.Setup("Password too Short", "The password you have entered is too short. Please enter a password longer " +
                     "than 5 characters", null, "");
             return;
@@ -65,7 +65,7 @@ public class CheckPassword : MonoBehaviour
         else
         {
             // String.Equals here is ordinal and case-sensitive.
-            DialogueBox dialogueBox = InterfaceFactory.Instance.CreateDialogueBox();
+            var dialogueBox = InterfaceFactory.Instance.CreateDialogueBox();
             dialogueBox.Setup("Passwords Don't Match", "The passwords you have entered don't match.", null, "");
         }
     }

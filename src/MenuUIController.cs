@@ -163,7 +163,7 @@ public class MenuUIController : MonoBehaviour
 
     public void ChangeToDev()
     {
-        PostgreSQLAccessor.Instance.SetDatabaseTarget(PostgreSQLDatabaseTarget.Dev);
+        PostgreSQLAccessor.Instance.SetDatabaseTarget(PostgreSQLAccessor.TargetDatabase.e_development);
     }
 
     public void OnCreationKitLoginButtonPressed()

@@ -11,10 +11,11 @@ namespace Evleren.Ardent.Data
     /// </summary>
     public enum VisState
     {
-        Approach = 0,
-        View = 1,
-        Reveal = 2,
-        Resolve = 3,
+        e_NONE = -1,
+        e_Approach = 0,
+        e_View = 1,
+        e_Reveal = 2,
+        e_Resolve = 3,
         Interacted = 4,
         Count
     }

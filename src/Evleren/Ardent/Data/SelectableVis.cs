@@ -146,13 +146,13 @@ namespace Evleren.Ardent.Data
 
 			switch (_stateToToggle)
 			{
-				case VisState.e_APPROACH:
+				case VisState.e_Approach:
 					stateToActOn = Approach;
 					amountToScaleObject = 0.167f;
 					break;
-				case VisState.e_VIEW_LOW:
-				case VisState.e_VIEW_MID:
-				case VisState.e_VIEW_HIGH:
+				case VisState.e_View:
+				case VisState.e_Reveal:
+				case VisState.e_Resolve:
 					stateToActOn = View;
 					amountToScaleObject = 0.3334f;
 					break;

@@ -412,7 +412,7 @@ namespace Evleren.Core.FirebaseFriends
                 SignOut();
         }
 
-        public static async Task SendPasswordReset(string _email, Action _onSuccess, Action _onFail)
+        public static async Task SendPasswordReset(string _email, Action _onSuccess, Action _onFail = null)
         {
             var emailAddress = _email;
 

@@ -61,7 +61,7 @@ public class PostgreSQLAccessor : MonoBehaviour
     /// <summary>
     /// Set the Database target for any requests.
     /// </summary>
-    public void SetDatabaseTarget(int _target) { m_databaseTarget = (TargetDatabase)_target; }
+    public void SetDatabaseTarget(TargetDatabase _target) { m_databaseTarget = _target; }
 
     /// <summary>
     /// Returns the Base URI for the current database target. This does not utilize any Type checking for the data, and only returns the "header" to build off of, i.e. "http://localhost:420/". (Note: Has optional returnWithoutPort bool argument).
@@ -112,14 +112,14 @@ public class PostgreSQLAccessor : MonoBehaviour
     /// <summary>
     /// Public Database Fetch Function that uses a generic deserializer to deserialize the data back into the request method.
     /// </summary>
-    public async Task<object> GetRequestData<T>(string _uri)
+    public async Task<T> GetRequestData<T>(string _uri)
     {
         string responseJSON = await GetRequestDataBase(_uri);
         
-        object deserializedList = Activator.CreateInstance (typeof(T));
+        T deserializedList = (T)Activator.CreateInstance (typeof(T));
         // An empty or failed response returns null, not the empty instance created just above, so
         // callers must null-check even for list types.
-        if (string.IsNullOrEmpty(responseJSON)) return null;
+        if (string.IsNullOrEmpty(responseJSON)) return default;
         string[] splitJSONArray = CoreFileIO.SplitJSONArray(responseJSON);
 
         if (typeof(System.Collections.IList).IsAssignableFrom(typeof(T)))
@@ -138,7 +138,7 @@ public class PostgreSQLAccessor : MonoBehaviour
         }
         else if (splitJSONArray.Length > 0) return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(splitJSONArray[0], m_serializeSetting);
 
-        return null;
+        return default;
     }
 
     /// <summary>

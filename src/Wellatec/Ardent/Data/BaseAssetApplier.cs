@@ -50,12 +50,12 @@ namespace Wellatec.Ardent.Data
 
             // 2. Download from firebase storage
             await FirebaseFriends.GetFileFromStoragePathAsync(
-                serverPath: _downloadPath, 
-                localPath: tempFileDestination, 
-                overwriteOldFile: true,
-                onDownloadSuccessful: OnDownloadSuccess,
-                onDownloadFailed: () => OnDownloadFailed("Download Failed."),
-                onFileNotFound: () => OnDownloadFailed("File was not found.")
+                _targetStoragePath: _downloadPath, 
+                _localTargetPath: tempFileDestination, 
+                _monitorProgress: true,
+                _callbackFunction: OnDownloadSuccess,
+                _errorCallback: () => OnDownloadFailed("Download Failed."),
+                _downloadTaskBar: null, _fileNotFoundCallback: () => OnDownloadFailed("File was not found.")
             );
         }
 

@@ -260,19 +260,19 @@ namespace Wellatec.Ardent.Networking
         {
             bool downloadResult = false;
 
-            // Passes true for the third argument, the same one BaseAssetApplier names
-            // overwriteOldFile, so a leftover temp file from an earlier attempt is replaced.
-            await FirebaseFriends.GetFileFromStoragePathAsync(_bundleFirebasePath, _tempFileDestination, true, onDownloadSuccessful: () =>
+            // Passes true for the third argument, _monitorProgress, so the failure and not-found
+            // callbacks below are used. A leftover temp file is deleted before the download.
+            await FirebaseFriends.GetFileFromStoragePathAsync(_bundleFirebasePath, _tempFileDestination, true, _callbackFunction: () =>
             {
                 downloadResult = true;
               
-            }, onDownloadFailed: () =>
+            }, _errorCallback: () =>
             {
                 downloadResult = false;
                 AppManager.Instance.downloadManager.HideDownloadBar();
-            }, onDownloadProgress: null,
+            }, _downloadTaskBar: null,
             
-            onFileNotFound: () =>
+            _fileNotFoundCallback: () =>
             {
                 downloadResult = false;
                 AppManager.Instance.downloadManager.HideDownloadBar();

@@ -5,7 +5,7 @@ namespace Wellatec.Ardent.Utils
 {
 	public static class StringFormattingUtils
 	{
-		public static string IncrementGivenString(string _givenString)
+		public static string IncrementGivenString(this string _givenString)
 		{
 			// "Stage 2" becomes "Stage 3". "Stage" or "Stage A" gets " 1" appended. A space only
 			// at index 0 is ignored.

@@ -60,7 +60,7 @@ namespace Wellatec.Core.UserData
             
             // The result is cast with "as", so anything other than a List of DBProduct becomes
             // null and no free packs are added.
-            var productList = (await PostgreSQLAccessor.Instance.GetRequestData<DBProduct>(freeProducts)) as List<DBProduct>;
+            var productList = (await PostgreSQLAccessor.Instance.GetRequestData<List<DBProduct>>(freeProducts)) as List<DBProduct>;
             productList?.ForEach(product => { ownedPacks.Add(product.product); });
         }
 
@@ -122,7 +122,7 @@ namespace Wellatec.Core.UserData
             
             // The "as" cast yields null for any other result type, and the loop below then throws.
             var encounters =
-                (await PostgreSQLAccessor.Instance.GetRequestData<DBSessionEncounter>(sessionEncounterURI)) as List<DBSessionEncounter>;
+                (await PostgreSQLAccessor.Instance.GetRequestData<List<DBSessionEncounter>>(sessionEncounterURI)) as List<DBSessionEncounter>;
 
             // Returns true at the first encounter whose product is missing from ownedPacks; an
             // empty encounter list returns false. Call FindOwnedPacks first or every encounter

@@ -1,4 +1,3 @@
-using Evleren.Core.Firebase;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Evleren.Core.Firebase;
 
 [System.Serializable]
 public class AvailableClasses : IArdentDataType 

@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Evleren.Core.Postgres;
 using Evleren.Core.Postgres.Datatypes;
+using Evleren.Ardent.Data;
 
 public class CampaignManager : MonoBehaviour 
 {

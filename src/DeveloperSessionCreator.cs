@@ -3,7 +3,6 @@ using Wellatec.Core.Utils;
 using Evleren.Core;
 using UnityEngine;
 using UnityEngine.UI;
-using Wellatec.Core.Extensions;
 
 public class DeveloperSessionCreator : MonoBehaviour
 {

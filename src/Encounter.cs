@@ -1,4 +1,5 @@
 using Evleren.Core.Postgres.Datatypes;
+using Evleren.Ardent.Data;
 using System.Collections.Generic;
 
 [System.Serializable]

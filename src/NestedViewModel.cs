@@ -1,4 +1,3 @@
-using MVVM;
 
 /// <summary>
 /// Base for a view model that has to sit under a parent view model of type T in the hierarchy.

@@ -1,4 +1,4 @@
-using Evleren.Core.Firebase;
+using Evleren.Ardent.Data;
 using Evleren.Core.Postgres.Datatypes;
 using System.Collections.Generic;
 

@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Evleren.Core.Postgres.Datatypes;
+using Evleren.Ardent.Data;
 
 /// <summary>
 /// Manages the editing of sessions and current data about a user's session creations

@@ -1,13 +1,7 @@
-using Evleren.Core.Data;
-using Evleren.Core.Data.DataTypes;
-using Evleren.Core.Data.DataUtils;
-using Evleren.Core.Data.DataUtils.FirebaseDataTypes;
+using Evleren.Ardent.Data;
 using Evleren.Core.FirebaseFriends;
-using Evleren.Core.Interfaces;
 using Evleren.Core.Postgres.Datatypes;
-using Evleren.Core.Postgres.DBUtils;
 using Wellatec.Ardent.Networking;
-using Wellatec.Core.Networking;
 using Wellatec.Core.Utils;
 using BugsnagUnity;
 using System.Threading.Tasks;

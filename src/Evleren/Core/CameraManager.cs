@@ -1,9 +1,6 @@
-using Evleren.Core.Data.DataUtils.FirebaseDataTypes;
 using Evleren.Core.FirebaseFriends;
 using Vuforia;
 using UnityEngine;
-using Evleren.Ardent.ARContent;
-using Evleren.Core.UI;
 using RenderHeads.Media.AVProVideo;
 using Evleren.Core.Utils;
 using AssetBundles;

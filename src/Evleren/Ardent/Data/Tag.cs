@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Evleren.Ardent.Data.Conversation;
 using Evleren.Core.Utils;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using Wellatec.Core.Exceptions;
-using Wellatec.Core.Logging;
+using Evleren.Core;
 using Evleren.Core.FirebaseFriends;
-using Evleren.Core.Logging;
 using Evleren.Core.Utils;
 using System;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using System;
 using UnityEngine;
 using Firebase.Database;
 using System.Collections.Generic;
+using Evleren.Ardent.Data;
 
 namespace Wellatec.Core.Notifications
 {

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Firebase.Database;
+using Evleren.Ardent.Data;
 
 namespace Wellatec.Core.Notifications
 {

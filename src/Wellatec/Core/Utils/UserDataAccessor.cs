@@ -5,7 +5,6 @@ using Evleren.Core;
 using Evleren.Core.Postgres;
 using Evleren.Core.Postgres.Datatypes;
 using Evleren.Core.FirebaseFriends;
-using Dispatcher = Wellatec.Core.Dispatcher;
 
 
 namespace Wellatec.Core.Utils

@@ -1,6 +1,5 @@
 using System;
 using System.Text.RegularExpressions;
-using Actors.Player.Character;
 using Evleren.Ardent.Data;
 
 namespace Evleren.Core.Postgres.Datatypes

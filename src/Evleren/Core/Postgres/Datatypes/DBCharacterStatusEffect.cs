@@ -1,5 +1,4 @@
 using System;
-using Actors.Player.Character;
 using Evleren.Ardent.Data;
 
 namespace Evleren.Core.Postgres.Datatypes

@@ -1,4 +1,5 @@
 using Wellatec.Core.UI.ViewModels;
+using Evleren.Ardent.Data;
 using UnityEngine;
 using UnityWeld;
 using UnityWeld.Binding;

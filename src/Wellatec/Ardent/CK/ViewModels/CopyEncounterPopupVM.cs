@@ -2,6 +2,7 @@ using Wellatec.Core.UI;
 using Wellatec.Core.UI.ViewModels;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Evleren.Ardent.Data;
 using UnityEngine;
 using UnityWeld;
 using UnityWeld.Binding;

@@ -1,4 +1,3 @@
-using Evleren.SaveSystem;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityWeld.Binding;

@@ -5,7 +5,6 @@ using Evleren.Core;
 using Wellatec.Core.Audio;
 
 using UnityWeld.Binding;
-using Wellatec.Core.UI.Interface;
 using Sirenix.OdinInspector;
 
 namespace Wellatec.Core.UI.ViewModels

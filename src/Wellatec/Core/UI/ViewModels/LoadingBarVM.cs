@@ -1,7 +1,6 @@
 using Wellatec.Ardent.Networking;
 using Evleren.Core;
 using Evleren.Core.FirebaseFriends;
-using Evleren.SaveSystem;
 using Sirenix.OdinInspector;
 using System;
 using System.Text;

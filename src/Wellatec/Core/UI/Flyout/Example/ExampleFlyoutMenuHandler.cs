@@ -8,7 +8,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using Evleren.UI;
 
 namespace Wellatec.Core.UI.Flyout.Example
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityWeld.Binding;
-using Wellatec.Core.Utilities.Extensions;
 using Evleren.Core.Postgres;
 
 namespace Wellatec.Core.UI.ViewModels.Tools

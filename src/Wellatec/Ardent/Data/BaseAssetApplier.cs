@@ -1,7 +1,6 @@
 using Wellatec.Core.Exceptions;
-using Wellatec.Core.Logging;
+using Evleren.Core;
 using Evleren.Core.FirebaseFriends;
-using Evleren.Core.Logging;
 using Evleren.Core.Utils;
 using System;
 using System.Collections.Generic;
@@ -50,12 +49,12 @@ namespace Wellatec.Ardent.Data
 
             // 2. Download from firebase storage
             await FirebaseFriends.GetFileFromStoragePathAsync(
-                serverPath: _downloadPath, 
-                localPath: tempFileDestination, 
-                overwriteOldFile: true,
-                onDownloadSuccessful: OnDownloadSuccess,
-                onDownloadFailed: () => OnDownloadFailed("Download Failed."),
-                onFileNotFound: () => OnDownloadFailed("File was not found.")
+                _targetStoragePath: _downloadPath, 
+                _localTargetPath: tempFileDestination, 
+                _monitorProgress: true,
+                _callbackFunction: OnDownloadSuccess,
+                _errorCallback: () => OnDownloadFailed("Download Failed."),
+                _downloadTaskBar: null, _fileNotFoundCallback: () => OnDownloadFailed("File was not found.")
             );
         }
 

@@ -64,6 +64,7 @@ app.MapGet("/get/", mail.Handle).RequireHost(mailHost);
 app.MapPost("/post/", mail.Handle).RequireHost(mailHost);
 app.MapMethods("/patch/", new[] { "PATCH" }, mail.Handle).RequireHost(mailHost);
 
+Console.WriteLine($"Backend stand-in: tables on {string.Join(", ", dataUrls)}, mailing list on {mailUrl}, database {connection}");
 app.Run();
 
 /// <summary>A request that cannot be carried out, with its HTTP status and reason.</summary>

@@ -58,8 +58,6 @@ namespace Wellatec.Core.UserData
         {
             var freeProducts = PostgreSQLAccessor.Instance.GetBaseURI<DBProduct>() + "?isfree=eq.true";
             
-            // The result is cast with "as", so anything other than a List of DBProduct becomes
-            // null and no free packs are added.
             var productList = (await PostgreSQLAccessor.Instance.GetRequestData<List<DBProduct>>(freeProducts)) as List<DBProduct>;
             productList?.ForEach(product => { ownedPacks.Add(product.product); });
         }
@@ -120,7 +118,6 @@ namespace Wellatec.Core.UserData
                                       "?and=(session.eq." + _sessionID + ", campaign.eq." + _campaignID + ")";
                 
             
-            // The "as" cast yields null for any other result type, and the loop below then throws.
             var encounters =
                 (await PostgreSQLAccessor.Instance.GetRequestData<List<DBSessionEncounter>>(sessionEncounterURI)) as List<DBSessionEncounter>;
 

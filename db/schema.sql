@@ -209,6 +209,22 @@ create table analyticsevent (
     data jsonb
 );
 
+-- Released app versions; status names how strongly an update to it is asked for (Mandatory, Optional).
+create table appversion (
+    appversion text,
+    appbundlecode integer,
+    status text,
+    buildtype text,
+    iosappversion text
+);
+
+-- Assets every install downloads from storage (requiredasset is the storage path), with the current version.
+create table requiredasset (
+    requiredasset text primary key,
+    versionnumber integer,
+    downloadlink text
+);
+
 -- An id as the client builds them: the user id followed by the current time in .NET ticks.
 create function tickid(_user text) returns text language sql as $$
     select _user || ((extract(epoch from clock_timestamp()) * 10000000)::bigint + 621355968000000000)::text

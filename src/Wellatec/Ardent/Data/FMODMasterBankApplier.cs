@@ -31,8 +31,8 @@ namespace Wellatec.Ardent.Data
         {
             bool result = true;
 
-            // This list includes the zip itself, so every file in the folder is passed to FMOD as
-            // a bank.
+            // The zip is deleted once unpacked, so every file in the folder is passed to FMOD as a
+            // bank.
             foreach (var filePath in GetDownloadedFilePaths())
             {
                 Debug.Log($"{nameof(FMODMasterBankApplier)}: Loading bank file at {filePath}.");

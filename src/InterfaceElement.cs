@@ -1,0 +1,33 @@
+using UnityEngine;
+
+/// <summary>
+/// Root component of a window opened by InterfaceFactory. The window's view model finds it in Awake
+/// and closes the window through it.
+/// </summary>
+public class InterfaceElement : MonoBehaviour
+{
+    [SerializeField] private MonoBehaviourViewModel m_monoBehaviourViewModel;
+
+    /// <summary>
+    /// The window's view model: the serialized one, else the first one on this object or its children.
+    /// </summary>
+    public MonoBehaviourViewModel monoBehaviourViewModel
+    {
+        get
+        {
+            if (m_monoBehaviourViewModel == null)
+            {
+                m_monoBehaviourViewModel = GetComponentInChildren<MonoBehaviourViewModel>(true);
+            }
+            return m_monoBehaviourViewModel;
+        }
+    }
+
+    /// <summary>
+    /// Destroys the window at the end of the frame, or _delayMilliseconds later when asked.
+    /// </summary>
+    public void CloseWindow(bool _closeAfterDelay = false, int _delayMilliseconds = 0)
+    {
+        Destroy(gameObject, _closeAfterDelay ? _delayMilliseconds / 1000f : 0f);
+    }
+}

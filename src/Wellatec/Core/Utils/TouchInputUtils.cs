@@ -7,7 +7,7 @@ namespace Wellatec.Core.Utils
         /// <summary>
         /// Returns true when the touch position is within the center of the screen bound by a percentage offset given.Touching close to the edges of a device may cause the returned value to be false.
         /// </summary>
-        public static bool IsTouchInCenterBounds(Touch _touch, float _offset = .1f)
+        public static bool IsTouchInCenterBounds(this Touch _touch, float _offset = .1f)
         {
             Vector2 touchPosition = _touch.position;
             float screenWidth = (Screen.width * _offset);

@@ -25,7 +25,7 @@ public static class Math3d
         float z = _cumulative.z / _addAmount;
         float w = _cumulative.w / _addAmount;
 
-        float length = Mathf.Sqrt(x * x + y * y + z * z + w * w);
+        float length = (float)System.Math.Sqrt(x * x + y * y + z * z + w * w);
         if (length <= 0f)
         {
             return Quaternion.identity;

@@ -1,6 +1,5 @@
 // Stand-in for the engine's UnityEngine.UI graphics: Graphic, MaskableGraphic, Image, RawImage and Text hold what
 // they would draw (colour, sprite, text, ...); nothing is drawn.
-using System;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI

@@ -2,6 +2,7 @@
 // layout groups' settings; GridLayoutGroup places its active children in cells each frame (LateUpdate), as the
 // engine's layout pass does before drawing.
 using System;
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -63,7 +64,7 @@ namespace UnityEngine.UI
         {
             RectTransform self = transform as RectTransform;
             if (self == null) return;
-            System.Collections.Generic.List<RectTransform> children = new System.Collections.Generic.List<RectTransform>();
+            List<RectTransform> children = new List<RectTransform>();
             foreach (Transform child in transform)
             {
                 LayoutElement element = child.GetComponent<LayoutElement>();

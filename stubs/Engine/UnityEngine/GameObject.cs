@@ -72,7 +72,15 @@ namespace UnityEngine
 
         internal Component AttachSilently(Type _type)
         {
+            foreach (RequireComponent require in _type.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                foreach (Type required in require.types)
+                {
+                    if (GetComponent(required) == null) AddComponent(required);
+                }
+            }
             Component component = (Component)Activator.CreateInstance(_type, true);
+            Cloner.FillSerializedDefaults(component);
             component.gameObject = this;
             components.Add(component);
             return component;

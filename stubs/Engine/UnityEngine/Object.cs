@@ -188,6 +188,21 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>As the engine's serializer does, a new component's serialized plain-class and list fields are never null.</summary>
+        internal static void FillSerializedDefaults(object _target)
+        {
+            for (Type type = _target.GetType(); type != null && type != typeof(Object); type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    Type fieldType = field.FieldType;
+                    if (field.GetValue(_target) != null || !IsSerialized(field) || fieldType.IsValueType || fieldType == typeof(string) || typeof(Object).IsAssignableFrom(fieldType)) continue;
+                    if (!fieldType.IsArray && fieldType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) continue;
+                    field.SetValue(_target, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType, true));
+                }
+            }
+        }
+
         private static bool IsSerialized(FieldInfo _field)
         {
             if (_field.IsInitOnly || _field.IsNotSerialized) return false;

@@ -51,8 +51,8 @@ public class InterfaceFactory : MonoBehaviour
     {
         Instance = this;
 
-        float shortSide = Mathf.Min(Screen.width, Screen.height);
-        float longSide = Mathf.Max(Screen.width, Screen.height);
+        float shortSide = System.Math.Min(Screen.width, Screen.height);
+        float longSide = System.Math.Max(Screen.width, Screen.height);
         float scaledLongSide = shortSide > 0f ? m_referenceResolution.x * longSide / shortSide : m_referenceResolution.y;
         ScaledPortraitCanvasRect = new Rect(0f, 0f, m_referenceResolution.x, scaledLongSide);
         ScaledLandscapeCanvasRect = new Rect(0f, 0f, scaledLongSide, m_referenceResolution.x);

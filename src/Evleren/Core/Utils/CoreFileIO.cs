@@ -131,16 +131,13 @@ namespace Evleren.Core.Utils
         }
 
         /// <summary>
-        /// Writes the texture to the path, as JPG (at the given quality) for a .jpg/.jpeg path and PNG otherwise.
-        /// The folder is created when missing.
+        /// Writes the texture to the path as a PNG, creating the folder when missing. PNG is lossless, so _quality
+        /// leaves it unchanged.
         /// </summary>
         public static void SaveImage(Texture2D _image, string _filePath, int _quality)
         {
-            string extension = Path.GetExtension(_filePath).ToLowerInvariant();
-            byte[] bytes = extension == ".jpg" || extension == ".jpeg" ? _image.EncodeToJPG(_quality) : _image.EncodeToPNG();
-
             CheckFileDirectory(_filePath, true);
-            File.WriteAllBytes(_filePath, bytes);
+            File.WriteAllBytes(_filePath, _image.EncodeToPNG());
         }
 
         /// <summary>

@@ -1,10 +1,27 @@
 using System;
+using System.Threading;
+using StandIn;
+using UnityEngine;
 
-/// <summary>Starts the client: the engine's part, done by the host (see README).</summary>
-public static class HostProgram
+namespace Host
 {
-    public static void Main(string[] _args)
+    /// <summary>Starts the client: builds the boot scene and drives the frame loop (the engine's part).</summary>
+    public static class HostProgram
     {
-        Console.WriteLine("Host: the scene comes with the app issue.");
+        /// <summary>Runs until the app asks to quit, Ctrl+C, or the number of frames given as the first argument.</summary>
+        public static void Main(string[] _args)
+        {
+            int frames = _args.Length > 0 ? int.Parse(_args[0]) : int.MaxValue;
+            bool stop = false;
+            Console.CancelKeyPress += (_s, _e) => { _e.Cancel = true; stop = true; };
+
+            EngineLoop.Install();
+            ClientScene.Boot(HostSettings.FromEnvironment());
+            for (int frame = 0; frame < frames && !stop && !Application.quitRequested; frame++)
+            {
+                EngineLoop.Step();
+                Thread.Sleep(16);
+            }
+        }
     }
 }

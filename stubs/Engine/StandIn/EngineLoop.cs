@@ -69,10 +69,27 @@ namespace StandIn
 
         #region Frames
 
-        /// <summary>Runs one frame.</summary>
-        public static void Step()
+        /// <summary>Runs the action as main-thread code, so that awaits in it resume in the frame loop; the calling
+        /// thread's own SynchronizationContext is back when it returns.</summary>
+        public static void Run(Action _action)
         {
-            if (mainThread != Thread.CurrentThread) Install();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            Install();
+            try
+            {
+                _action();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+        }
+
+        /// <summary>Runs one frame.</summary>
+        public static void Step() { Run(Frame); }
+
+        private static void Frame()
+        {
             RunStarts();
             Send("FixedUpdate");
             RunCoroutines(Wait.FixedUpdate);

@@ -17,6 +17,9 @@ namespace Host
             Fill(creationKit);
             BuildCampaigns(_root);
             BuildEncounters(_root);
+            BuildCards(_root);
+            BuildWindows(_root);
+            BuildCamera(_root);
         }
     }
 }

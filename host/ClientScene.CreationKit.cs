@@ -15,6 +15,7 @@ namespace Host
             Fill(cameraOrbit);
             creationKit = Child(_root, "CreationKitUIController").AddComponent<CreationKitUIController>();
             Fill(creationKit);
+            creationKit.GetComponentInChildren<UnsavedChangesScreen>(true).gameObject.SetActive(false);
             BuildCampaigns(_root);
             BuildEncounters(_root);
             BuildCards(_root);

@@ -387,7 +387,7 @@ public class EncounterManager : MonoBehaviour
         // suffix "Edit".
         string tagType = _editGrouping.name.TrimEnd("Edit".ToCharArray());
 
-        currentEncounter.tags.Add(new Tag(inputData, tagType));
+        currentEncounter.tags.Add(new Tag(tagType, inputData));
     }
 
     //Pulls the list of AssetBundles from the Database.

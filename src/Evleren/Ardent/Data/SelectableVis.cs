@@ -34,7 +34,7 @@ namespace Evleren.Ardent.Data
 		[HideInInspector]
 		public bool initialised = false;
 
-		private void Start()
+		private void Awake()
 		{
 			if (Application.isPlaying)
 			{

@@ -58,6 +58,7 @@ namespace Host
             manager.manageStageTransformName = Child(editing, "EncounterName", true).AddComponent<InputField>();
             manager.saveEncounter = SceneButton(editing, "SaveEncounter", manager.EditEncounter);
             Set(manager, "m_returnButton", SceneButton(editing, "Return", manager.GoBackToEncounters));
+            SceneButton(editing, "DeleteThisEncounter", manager.RemoveEncounter);
             manager.approachButton = SceneButton(editing, "ApproachTab", () => manager.SetCurrentEditState(0));
             manager.viewButton = SceneButton(editing, "ViewTab", () => manager.SetCurrentEditState(1));
             Set(manager, "m_viewableStateContents", stateList = List(editing, "StateScroll"));

@@ -319,7 +319,7 @@ public class EncounterManager : MonoBehaviour
     {
         DatabaseDeleteEncounter(currentEncounter);
 
-        encounters.Remove(currentEncounter);
+        encounters.RemoveAll(_encounter => ReferenceEquals(_encounter, currentEncounter));
 
         currentEncounter = null;
 
@@ -359,7 +359,7 @@ public class EncounterManager : MonoBehaviour
         m_copyEncounterButton.interactable = false;
         m_editEncounterButton.interactable = false;
 
-        encounters.Remove(m_hoveredEncounter);
+        encounters.RemoveAll(_encounter => ReferenceEquals(_encounter, m_hoveredEncounter));
         m_hoveredEncounter = null;
 
         editEncounterMenu.SetActive(false);
@@ -898,7 +898,7 @@ public class EncounterManager : MonoBehaviour
                 // Encounters are matched to products by the part of assetBundleUsed before the
                 // version suffix, using the same split as the save methods. An encounter with no
                 // match keeps a null entry and shows the fallback text when clicked.
-                if (Regex.Split(encounter.assetBundleUsed, @"(?<=\w+\d+)_(?=\d+)")[0] == product.product)
+                if (Regex.Split(encounter.assetBundleUsed, @"_(?=\d+$)")[0] == product.product)
                 {
                     encounterProductDictionary[encounter] = product;
                 }
@@ -1568,14 +1568,12 @@ public class EncounterManager : MonoBehaviour
 
     private void DuplicateApproachState(ChosenStageData _stateToCopy)
     {
-        // interactableIndexes is assigned by reference, so the copy and the original share one
-        // list, and toggling one changes both.
         ChosenStageData newStateToCopy = new()
         {
             stateName = _stateToCopy.stateName.IncrementGivenString(),
             stateInfo = _stateToCopy.stateInfo,
             myState = VisState.e_Approach,
-            interactableIndexes = _stateToCopy.interactableIndexes,
+            interactableIndexes = new(_stateToCopy.interactableIndexes),
             chosenIndex = _stateToCopy.chosenIndex,
             stageTransformName = _stateToCopy.stageTransformName,
             variant = $"{m_currentStateType.stateName}[{currentEncounter.prefabUsed}]",
@@ -1920,7 +1918,7 @@ public class EncounterManager : MonoBehaviour
         // The product code is split at the underscore between the product name and its two-digit
         // version, so "abc1_03" gives "abc1" and "03", and the version is stored as 3. Both halves
         // must be present; int.Parse throws on a code without a numeric suffix.
-        string[] splitAssetbundleUsed = Regex.Split(_encounterToSave.assetBundleUsed, @"(?<=\w+\d+)_(?=\d+)");
+        string[] splitAssetbundleUsed = Regex.Split(_encounterToSave.assetBundleUsed, @"_(?=\d+$)");
 
         DBCampaignEncounters encounter = new()
         {
@@ -1952,7 +1950,7 @@ public class EncounterManager : MonoBehaviour
         // button during the request.
         encounterUnsaved = false;
 
-        string[] splitAssetbundleUsed = System.Text.RegularExpressions.Regex.Split(_encounterToSave.assetBundleUsed, @"(?<=\w+\d+)_(?=\d+)");
+        string[] splitAssetbundleUsed = System.Text.RegularExpressions.Regex.Split(_encounterToSave.assetBundleUsed, @"_(?=\d+$)");
 
         DBCampaignEncounters encounter = new()
         {
@@ -1987,7 +1985,7 @@ public class EncounterManager : MonoBehaviour
 
         encounterUnsaved = false;
 
-        string[] splitAssetbundleUsed = Regex.Split(_encounterToDelete.assetBundleUsed, @"(?<=\w+\d+)_(?=\d+)");
+        string[] splitAssetbundleUsed = Regex.Split(_encounterToDelete.assetBundleUsed, @"_(?=\d+$)");
 
         DBCampaignEncounters deleteEncounter = new()
         {
@@ -2370,7 +2368,7 @@ public class EncounterManager : MonoBehaviour
             // Builds one "product.eq.X" clause per encounter, comma separated, for an or=(...)
             // filter. The same product can appear several times when encounters share it. With one
             // encounter using "abc1_03" the filter becomes or=(product.eq.abc1).
-            encounterOrCommand += $"product.eq.{Regex.Split(encounter.assetBundleUsed, @"(?<=\w+\d+)_(?=\d+)")[0]},";
+            encounterOrCommand += $"product.eq.{Regex.Split(encounter.assetBundleUsed, @"_(?=\d+$)")[0]},";
         });
         encounterOrCommand = encounterOrCommand.TrimEnd(',');
 

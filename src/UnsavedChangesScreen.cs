@@ -40,9 +40,9 @@ public class UnsavedChangesScreen : MonoBehaviour
             // The session save is awaited before saving the campaign and encounter states.
             await CreationKitUIController.Instance.sessionManager.EditSession(); 
             CreationKitUIController.Instance.campaignManager.EditCampaign();
-            if (currentEncounter !=null)
+            if (currentEncounter !=null && currentEncounter.currentEncounter != null)
             {
-                currentEncounter.DatabaseSaveAllExistingStates(currentEncounter.currentEncounter);
+                currentEncounter.DatabaseSaveExistingEncounter(currentEncounter.currentEncounter);
             }
             gameObject.SetActive(false);
             CreationKitUIController.Instance.sessionManager.sessionUnsaved = false;

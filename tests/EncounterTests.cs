@@ -18,7 +18,7 @@ using Xunit;
 public abstract class EncounterTestBase : ClientTest
 {
     protected const string User = "u1", Campaign = "u1c1", Other = "u1c2";
-    protected const string Asset = "hf1_stage_MillOfTheRiver_01", Bundle = "hf1_03";
+    protected const string Asset = "hf1_stage_MillOfTheRiver_01";
     protected EncounterManager manager => scene.encounterManager;
 
     protected EncounterTestBase(BackendFixture _backend) : base(_backend) { }
@@ -36,9 +36,15 @@ public abstract class EncounterTestBase : ClientTest
         Rows("insert into assethasvariant values ('Road', $1, true), ('Yard', $1, false), ('Loft', $1, false)", Asset);
         Rows("insert into assethasvarianthasinteractable values ('Yard', $1, '{Default}Lantern'), ('Yard', $1, '!NPC!Miller'), ('Loft', $1, ' {Default}Lantern ')", Asset);
         Do(() => AppManager.Instance.SetCurrentUser(new DBUser { user = User, accounttype = _accountType }));
-        string path = Path.Combine(FirebaseStorage.root, ("_assets/" + Application.unityVersion.Replace(".", "") + "/standalonelinux64/" + Bundle + "standalonelinux64").ToLower());
+        Bundle("hf1_03");
+    }
+
+    /// <summary>The pack's bundle on the storage stand-in, holding the stage asset.</summary>
+    protected static void Bundle(string _code)
+    {
+        string path = Path.Combine(FirebaseStorage.root, ("_assets/" + Application.unityVersion.Replace(".", "") + "/standalonelinux64/" + _code + "standalonelinux64").ToLower());
         AssetBundle.WriteFile(path, "assets/stages/" + Asset + ".prefab");
-        AssetBundle.RegisterAsset(Bundle + "standalonelinux64", Asset, StagePrefab());
+        AssetBundle.RegisterAsset(_code + "standalonelinux64", Asset, StagePrefab());
     }
 
     protected static void Product(string _product, string _genre, string _setting, string _category, bool _free, string _name, int _version = 3)
@@ -222,6 +228,16 @@ public class EncounterTests : EncounterTestBase
         // With no Approach state yet the View tab opens, offering a new state.
         RunUntil(() => Buttons(scene.stateList).Any());
         Assert.Equal("CreateNewStateButton(Clone)", Buttons(scene.stateList).Single().name);
+
+        // A product code with no digit before its version.
+        Product("forest", "Fantasy", "Core", "Pack", true, "Forest");
+        Rows("insert into assetiscomponentofproduct values ($1, 'forest')", Asset);
+        Bundle("forest_03");
+        PressAndReload(manager.manageEncounterButton, scene.encounterList);
+        PressAndReload(Button(scene.encounterList, "Create New Encounter"), scene.packList);
+        PressAndReload(Button(scene.packList, "Forest - [FREE]"), scene.stageList);
+        Press(Button(scene.stageList, "Mill of the River"));
+        RunUntil(() => Rows("select 1 from campaignincludesencounter where product = 'forest' and usedproductversion = 3").Count == 1);
         NoExceptions();
     }
 
@@ -384,19 +400,30 @@ public class EncounterTests : EncounterTestBase
     {
         SignIn();
         EncounterRow(Campaign, "e1", "Mill Raid");
+        EncounterRow(Campaign, "e3", "Mill Raid");
         EncounterRow(Campaign, "e2", "Ford");
         Rows("insert into sessionisincampaign (session, campaign, sessionname) values ('s1', $1, 'One')", Campaign);
         Rows("insert into encounterinsession values ($1, $1, 'e1', 's1', 'cards', 'card1', true, 0)", Campaign);
         Rows("insert into defaultencounterstate values ($1, 'e2', $2)", Asset, Campaign);
         OpenEncounters();
 
-        Press(Button(scene.encounterList, "Mill Raid"));
+        // Of two encounters with one name, the one chosen goes, with its states and interactables.
+        Press(Buttons(scene.encounterList).ElementAt(2));
         Press(Get<Button>(manager, "m_deleteEncounterButton"));
+        RunUntil(() => Rows("select 1 from campaignincludesencounter where encounter = 'e3'").Count == 0);
+        RunFrames(5);
+        Assert.Empty(Rows("select 1 from stateinencounter where encounter = 'e3' union all select 1 from interactableinstate where encounter = 'e3'"));
+        Assert.False(Get<Button>(manager, "m_deleteEncounterButton").interactable);
+        Assert.Equal(new[] { "Create New Encounter", "Mill Raid", "Ford" }, Buttons(scene.encounterList).Select(Label));
+        // The one left is the other encounter; deleted from its editor, it leaves its session too.
+        EditEncounter("Mill Raid");
+        Assert.Equal("e1", manager.currentEncounter.encounterID);
+        Press(manager.editEncounterMenu.transform.Find("DeleteThisEncounter").GetComponent<Button>());
         RunUntil(() => Rows("select 1 from campaignincludesencounter where encounter = 'e1'").Count == 0);
         RunFrames(5);
+        Assert.Empty(Rows("select 1 from encounterinsession union all select 1 from stateinencounter where encounter = 'e1'"));
+        Assert.True(manager.savedEncountersMenu.activeSelf);
         Assert.Equal(new[] { "Create New Encounter", "Ford" }, Buttons(scene.encounterList).Select(Label));
-        Assert.Empty(Rows("select 1 from stateinencounter where encounter = 'e1' union all select 1 from interactableinstate where encounter = 'e1' union all select 1 from encounterinsession where encounter = 'e1'"));
-        Assert.False(Get<Button>(manager, "m_deleteEncounterButton").interactable);
 
         // The asset's default state asks first.
         Press(Button(scene.encounterList, "Ford"));
@@ -452,12 +479,21 @@ public class EncounterTests : EncounterTestBase
         Assert.False(manager.gmNotesField.transform.parent.gameObject.activeSelf);
         Assert.Equal("Dusty road", Rows("select text from stateinencounter where stateid = 'e1s1'").Single()[0]);
 
+        // Saving stores the states and the encounter's note.
         EditEncounter("Mill Raid");
         Do(() => manager.SetCurrentStageDataText("Fog on the road"));
+        Do(() => manager.SetCurrentStageGMNote("Bring lamps"));
         Press(Get<Button>(manager, "m_returnButton"));
         Press(unsaved.saveAndContinue);
         RunUntil(() => manager.savedEncountersMenu.activeSelf && !unsaved.gameObject.activeSelf);
-        RunUntil(() => (string)Rows("select text from stateinencounter where stateid = 'e1s1'").Single()[0] == "Fog on the road");
+        RunUntil(() => (string)Rows("select text from stateinencounter where stateid = 'e1s1'").Single()[0] == "Fog on the road" && !CreationKitUIController.Instance.saveBlockerObject.activeSelf);
+        Assert.Equal("Bring lamps", Rows("select gmnote from campaignincludesencounter where encounter = 'e1'").Single()[0]);
+
+        // With no encounter open (a campaign edit), saving goes on without blocking the kit.
+        Do(() => scene.campaignManager.campaignUnsaved = true);
+        Press(manager.manageEncounterButton);
+        Press(unsaved.saveAndContinue);
+        RunUntil(() => !unsaved.gameObject.activeSelf && !CreationKitUIController.Instance.saveBlockerObject.activeSelf);
         NoExceptions();
     }
 }

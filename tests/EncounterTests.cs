@@ -23,8 +23,6 @@ public abstract class EncounterTestBase : ClientTest
 
     protected EncounterTestBase(BackendFixture _backend) : base(_backend) { }
 
-    public override void Dispose() { lock (EngineLoop.log) File.AppendAllLines("/tmp/enc-log.txt", new[] { "=== " + GetType().Name }.Concat(EngineLoop.log.Where(_l => true).Select(_l => _l.type + ": " + _l.message))); base.Dispose(); } // DEBUG
-
     /// <summary>The user, two campaigns and the pack "hf1" (version 3) with the stage asset and its variants.</summary>
     protected void SignIn(string _accountType = "User")
     {
@@ -105,7 +103,14 @@ public abstract class EncounterTestBase : ClientTest
     /// <summary>Text typed into the field and the edit ended.</summary>
     protected static void Type(InputField _field, string _text)
     {
-        Do(() => { _field.text = _text; _field.onEndEdit.Invoke(_text); });
+        Act(() => { _field.text = _text; _field.onEndEdit.Invoke(_text); });
+    }
+
+    /// <summary>A call as a control's handler would make it, then a frame.</summary>
+    protected static void Act(Action _action)
+    {
+        Do(_action);
+        EngineLoop.Step();
     }
 
     protected static void RunFrames(int _frames) { EngineLoop.RunFrames(_frames); }
@@ -130,7 +135,8 @@ public abstract class EncounterTestBase : ClientTest
 
     /// <summary>
     /// The stage prefab: Approach variants Road and Bridge, View variants Yard and Loft, and the interactables Lantern
-    /// (turns Glow on when enabled, adds a material, a "swing" clip event that plays Sparks) and the NPC Miller.
+    /// (enabled: Glow on and its creak sounding, disabled: both off; adds a material; its "swing" clip event plays
+    /// Sparks and, 0.3 s later, the swing) and the NPC Miller.
     /// </summary>
     protected static GameObject StagePrefab()
     {
@@ -152,7 +158,9 @@ public abstract class EncounterTestBase : ClientTest
         lantern.AddComponent<Renderer>().materials = new[] { new Material(Shader.Find("Standard")) { name = "Brass" } };
         AnimationClip swing = new AnimationClip { name = "swing" };
         lantern.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { animationClips = new[] { swing } };
-        Part("Props", "Glow");
+        GameObject glow = Part("Props", "Glow");
+        glow.AddComponent<FMODUnity.StudioEventEmitter>();
+        glow.SetActive(false);
         Part("Props", "Miller");
         Part("Props", "Sparks").AddComponent<ParticleSystem>();
 
@@ -162,16 +170,24 @@ public abstract class EncounterTestBase : ClientTest
         foreach (string variant in new[] { "Road", "Bridge" }) data.Approach.Add(new StateType { stateName = variant, selectedObjectsGUID = { Guid("Approach|" + variant) } });
         foreach (string variant in new[] { "Yard", "Loft" }) data.View.Add(new StateType { stateName = variant, selectedObjectsGUID = { Guid("View|" + variant) } });
         TriggerableActions Glow(bool _on) { return new TriggerableActions { actionType = TriggerableActions.ActionTypes.GameObjectSetActive, setActiveValue = _on, gameObjectsToSetActiveGUID = { Guid("Props|Glow") } }; }
+        TriggerableActions Creak(TriggerableActions.ActionTypes _type)
+        {
+            return new TriggerableActions { actionType = _type, audioEventPath = "event:/Mill/Creak", emitterGameObjectGUIDs = { Guid("Props|Glow") }, interactableParams = { new ArdentInteractableAudioParameter { eventParameter = "Wind", paramValue = 0.5f } } };
+        }
         data.Interactables.Add(new Interactable
         {
             interactableID = "int-lantern", interactableName = "{Default}Lantern", selectedInteractableGUID = Guid("Props|Lantern"), selectedAnimGUID = Guid("Props|Lantern"),
             actionsOnEnabledChange =
             {
-                new EnabledActions { enableChangeState = EnabledActions.EnabledChanged.OnEnable, actionsOnChange = { Glow(true) } },
-                new EnabledActions { enableChangeState = EnabledActions.EnabledChanged.OnDisable, actionsOnChange = { Glow(false) } }
+                new EnabledActions { enableChangeState = EnabledActions.EnabledChanged.OnEnable, actionsOnChange = { Glow(true), Creak(TriggerableActions.ActionTypes.StartSound) } },
+                new EnabledActions { enableChangeState = EnabledActions.EnabledChanged.OnDisable, actionsOnChange = { Glow(false), Creak(TriggerableActions.ActionTypes.StopSound) } }
             },
             materialsToAdd = { new MaterialsAdded { materialToAdd = new Material(Shader.Find("Glow")) { name = "Highlight" }, selectedRenderersGUID = { Guid("Props|Lantern") } } },
-            animEvents = { new EventAnimData { clipNameKey = "swing", displayName = "Swing", triggerTime = 0.5f, actionsOnEvent = { new TriggerableActions { actionType = TriggerableActions.ActionTypes.PlayParticleEffect, particleGameObjectGUID = Guid("Props|Sparks") } } } }
+            animEvents = { new EventAnimData { clipNameKey = "swing", displayName = "Swing", triggerTime = 0.5f, actionsOnEvent =
+                {
+                    new TriggerableActions { actionType = TriggerableActions.ActionTypes.PlayParticleEffect, particleGameObjectGUID = Guid("Props|Sparks") },
+                    new TriggerableActions { actionType = TriggerableActions.ActionTypes.PlayAnimation, animatorGameObjectGUID = Guid("Props|Lantern"), animClipToPlay = "swing", actionTriggerOffset = 0.3f }
+                } } }
         });
         data.Interactables.Add(new Interactable { interactableID = "int-miller", interactableName = "!NPC!Miller", selectedInteractableGUID = Guid("Props|Miller") });
         root.AddComponent<ViewStateSelector>().viewstateScriptable = data;

@@ -15,8 +15,10 @@ namespace Host
             bool stop = false;
             Console.CancelKeyPress += (_s, _e) => { _e.Cancel = true; stop = true; };
 
+            HostSettings settings = HostSettings.FromEnvironment();
+            Console.WriteLine($"Host: backend {settings.backendHost}:{settings.userPort}, data folder {settings.dataFolder}");
             EngineLoop.Install();
-            ClientScene.Boot(HostSettings.FromEnvironment());
+            ClientScene.Boot(settings);
             for (int frame = 0; frame < frames && !stop && !Application.quitRequested; frame++)
             {
                 EngineLoop.Step();

@@ -60,7 +60,7 @@ public class MenuUIController : MonoBehaviour
             // An empty text keeps the blocker's current message.
             if (_blockerText != string.Empty)
             {
-                var text = m_loginBlocker.GetComponentInChildren<Text>();
+                var text = m_loginBlocker.GetComponentInChildren<Text>(true);
                 if (text != null)
                 {
                     text.text = _blockerText;

@@ -10,6 +10,7 @@ namespace Host
         private void BuildEncounters(Transform _root)
         {
             encounterManager = Child(_root, "EncounterManager").AddComponent<EncounterManager>();
+            BuildAmbiencePreview(encounterManager);
             Fill(encounterManager);
         }
     }

@@ -109,6 +109,7 @@ namespace Wellatec.Ardent.CK.ViewModels
         }
 
         private string m_ambiencePath;
+        private string m_eventParameter;
 
         /// <summary>
         /// Heading row; it has no ambience path, so it is not meant to apply values.
@@ -123,6 +124,7 @@ namespace Wellatec.Ardent.CK.ViewModels
         {
             isParameter = true;
             m_ambiencePath = _ambience.ambiencePath;
+            m_eventParameter = _eventParam.eventParameter;
             minValue = _eventParam.paramMin;
             maxValue = _eventParam.paramMax;
             elementName = _eventParam.paramDisplayName;
@@ -138,8 +140,8 @@ namespace Wellatec.Ardent.CK.ViewModels
             }
 
             isGlobal = _eventParam.isGlobal;
-            // Looked up by display name, which in debug builds carries the hidden tag.
-            float result = AmbienceController.Instance.GetCurrentValueOfGlobalParameter(elementName);
+            // Looked up by the FMOD parameter name, the name ChangeParameter keys it by.
+            float result = AmbienceController.Instance.GetCurrentValueOfGlobalParameter(m_eventParameter);
 
             // -1 is taken as "no current value", so a global parameter actually set to -1 falls
             // back to its default.
@@ -152,9 +154,8 @@ namespace Wellatec.Ardent.CK.ViewModels
         [Binding]
         public void OnApplyButtonPressed()
         {
-            // Sends the display name as the parameter name, so it must match what the controller
-            // expects.
-            AmbienceController.Instance.ChangeParameter(m_ambiencePath, elementName, currentValue, isGlobal);
+            // Sends the FMOD parameter name; the display name is only shown.
+            AmbienceController.Instance.ChangeParameter(m_ambiencePath, m_eventParameter, currentValue, isGlobal);
         }
     }
 }

@@ -87,7 +87,7 @@ namespace Wellatec.Ardent.CK.ViewModels
                 // so earlier previews do not leave them changed.
                 if (!Debug.isDebugBuild && param.paramHidden)
                 {
-                    AmbienceController.Instance.ChangeParameter(_ambience.ambiencePath, param.paramDisplayName, param.paramDefaultValue, param.isGlobal);
+                    AmbienceController.Instance.ChangeParameter(_ambience.ambiencePath, param.eventParameter, param.paramDefaultValue, param.isGlobal);
                     continue;
                 }
 

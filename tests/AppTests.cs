@@ -281,13 +281,6 @@ public class AppTests : ClientTest
         Assert.Equal("http://127.0.0.1:3000/", database.GetBaseURI());
 
         // The UI sound buttons reach the UI audio controller, which plays nothing in this build.
-        if (UIAudioController.Instance == null)
-        {
-            GameObject audio = ClientScene.Child(scene.transform, "UIAudio");
-            audio.AddComponent<StudioEventEmitter>();
-            audio.AddComponent<StudioEventEmitter>();
-            Do(() => audio.AddComponent<UIAudioController>());
-        }
         Do(scene.menu.PlayConfirmUISound);
         Do(scene.menu.PlayDenyUISound);
         Assert.DoesNotContain(UIAudioController.Instance.GetComponents<StudioEventEmitter>(), _e => _e.IsPlaying());

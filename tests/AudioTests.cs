@@ -246,12 +246,12 @@ public class AudioTests : ClientTest
         Assert.True(Application.quitRequested);
 
         PlayerPrefs.SetString("codeLoginRememberedUserId", "user-1");
-        SceneManager.loadedScenes.Add("Splash");
+        SceneManager.loadedScenes.Add("GMCreationKit");
         Do(() => menu.OnSignOutButtonPressed());
         EngineLoop.RunFrames(1);
         Assert.False(PlayerPrefs.HasKey("codeLoginRememberedUserId"));
-        Assert.DoesNotContain("Splash", SceneManager.loadedScenes);
-        Assert.Contains("Menu", SceneManager.loadedScenes);
+        Assert.DoesNotContain("GMCreationKit", SceneManager.loadedScenes);
+        Assert.Contains("PCMenu", SceneManager.loadedScenes);
         Assert.Null(scene.interfaceFactory.GetComponentInChildren<SettingsMenuVM>());
 
         Do(() => menu = scene.interfaceFactory.CreateNewInterface(scene.Window<SettingsMenuVM>("SettingsMenu")).GetComponent<SettingsMenuVM>());

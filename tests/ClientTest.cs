@@ -32,6 +32,8 @@ public abstract class ClientTest : IDisposable
         AssetBundle.UnloadAllAssetBundles(true);
         Bugsnag.notified.Clear();
         Application.ResetRecords();
+        Application.platform = RuntimePlatform.LinuxPlayer;
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Input.ResetInput();
         Debug.isDebugBuild = false;
         EngineLoop.quiet = true;

@@ -90,6 +90,7 @@ namespace StandIn
 
         private static void Frame()
         {
+            RunDestroys();
             RunStarts();
             Send("FixedUpdate");
             RunCoroutines(Wait.FixedUpdate);

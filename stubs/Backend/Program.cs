@@ -1,5 +1,6 @@
 // Stands in for the PostgREST-style REST data server the client calls (tables, /rpc/ functions, analytics events)
-// and for the mailing-list proxy on port 8200; the rows live in PostgreSQL (db/schema.sql), contacts in memory.
+// and for the mailing-list proxy on port 8200; the rows live in PostgreSQL (db/schema.sql), contacts in memory. It also
+// answers the billing service's (Xsolla) token request, unpaid: nothing is paid or recorded there.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,6 +61,8 @@ app.MapMethods("/{table}", new[] { "PATCH" }, data.Patch).RequireHost(dataHosts)
 app.MapDelete("/{table}", data.Delete).RequireHost(dataHosts);
 app.MapPost("/rpc/{function}", data.Call).RequireHost(dataHosts);
 app.MapPost("/analytics/{event}", data.Analytics).RequireHost(dataHosts);
+// A Pay Station token for the merchant API's request; the purchase reaches the user's rows only through a test's own call.
+app.MapPost("/merchant/v2/merchants/{merchant}/token", (HttpContext _context) => Http.Reply(_context, 200, JsonSerializer.Serialize(new { token = Guid.NewGuid().ToString("N") }))).RequireHost(dataHosts);
 app.MapGet("/get/", mail.Handle).RequireHost(mailHost);
 app.MapPost("/post/", mail.Handle).RequireHost(mailHost);
 app.MapMethods("/patch/", new[] { "PATCH" }, mail.Handle).RequireHost(mailHost);

@@ -218,6 +218,22 @@ namespace StandIn
             return result;
         }
 
+        /// <summary>The app gains or loses focus: OnApplicationFocus(bool) on every active behaviour that declares it.</summary>
+        public static void SendApplicationFocus(bool _focus)
+        {
+            foreach (MonoBehaviour behaviour in s_behaviours.ToArray())
+            {
+                if (!behaviour.isActiveAndEnabled || behaviour.destroyed) continue;
+                for (Type type = behaviour.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
+                {
+                    MethodInfo method = type.GetMethod("OnApplicationFocus", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(bool) }, null);
+                    if (method == null) continue;
+                    Guard(() => method.Invoke(behaviour, new object[] { _focus }));
+                    break;
+                }
+            }
+        }
+
         private static MethodInfo FindMessage(Type _type, string _message)
         {
             if (s_messages.TryGetValue((_type, _message), out MethodInfo cached)) return cached;

@@ -22,6 +22,9 @@ namespace Wellatec.Ardent.CK.IAP
             public string token = null;
         }
 
+        /// <summary>The billing (Xsolla) merchant API's address; the host points it at this machine.</summary>
+        public static string xsollaApiBaseUri = "https://api.xsolla.com";
+
         public static async Task<List<DBProduct>> GetStoreProducts()
         {
             // Only Subscription and Currency products are listed; the category names come from the
@@ -32,7 +35,7 @@ namespace Wellatec.Ardent.CK.IAP
 
         public static async Task<string> RetrieveXsollaToken(string _xsollaJson, string _merchantId, string _authToken)
         {
-            string uri = $"https://api.xsolla.com/merchant/v2/merchants/{_merchantId}/token";
+            string uri = $"{xsollaApiBaseUri}/merchant/v2/merchants/{_merchantId}/token";
             UnityWebRequest request = UnityWebRequest.Post(uri, _xsollaJson);
             request.SetRequestHeader("Content-Type", "application/json");
             request.SetRequestHeader("Authorization", $"Basic {_authToken}");

@@ -111,6 +111,7 @@ namespace Wellatec.Ardent.CK.IAP
             {
                 m_manageButtonLink = value;
                 OnPropertyChanged(nameof(manageButtonLink));
+                OnPropertyChanged(nameof(purchaseButtonInteractable));
             }
         }
 
@@ -362,12 +363,14 @@ namespace Wellatec.Ardent.CK.IAP
 
         private async Task CheckPurchase()
         {
-            // Assumes the selection is still set; it was non-null when purchase was pressed, but a
-            // promo apply clears it.
-            string category = currentlySelectedProduct.productcategory;
+            // A promo apply clears the selection; the check then waits for a product to be chosen
+            // again, and only the loading screen is closed.
+            string category = currentlySelectedProduct?.productcategory;
 
             if (category == "Subscription" || category == "Currency")
                 await m_handler.CheckPurchaseAttempt(category == "Currency", DisplayPurchaseConfirmation);
+            else
+                DisplayPurchaseConfirmation(false);
         }
 
         private void DisplayPurchaseConfirmation(bool _success)

@@ -12,6 +12,7 @@ namespace Host
         private void BuildCreationKit(Transform _root)
         {
             cameraOrbit = Child(_root, "CameraOrbitController").AddComponent<CameraOrbitController>();
+            BuildCameraOrbit(_root);
             Fill(cameraOrbit);
             creationKit = Child(_root, "CreationKitUIController").AddComponent<CreationKitUIController>();
             Fill(creationKit);

@@ -92,7 +92,7 @@ public class MaterialsAdded
         originalRendersAndMaterials.Clear();
         foreach (var renderGUID in selectedRenderersGUID)
         {
-            GameObject objectToAddMaterial = GameObjectGUIDUtils.FindGameObjectFromGUID(_parent.transform, renderGUID).gameObject;
+            GameObject objectToAddMaterial = GameObjectGUIDUtils.FindGameObjectFromGUID(_parent.transform, renderGUID);
             if(objectToAddMaterial == null)
             {
                 continue;

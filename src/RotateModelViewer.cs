@@ -273,6 +273,7 @@ public class RotateModelViewer : MonoBehaviour
     {
         cameraRotateObject.transform.Rotate(Vector3.right, -_rotY);
         Vector3 angles = cameraRotateObject.transform.eulerAngles;
+        if (angles.x > 180f) angles.x -= 360f;
         angles.x = Mathf.Clamp(angles.x, minYRotation, maxYRotation);
         angles.y = 0.0f;
         angles.z = 0.0f;
@@ -297,9 +298,9 @@ public class RotateModelViewer : MonoBehaviour
         {
             m_data.gameObject.transform.localPosition = Vector3.zero;
 
-            var bound = GetChildColliderBounds(m_data.gameObject);
-
             m_data.gameObject.transform.localRotation = Quaternion.Euler(0, 180f + CreationKitUIController.Instance.encounterManager.GetCurrentStageDataRotation(), 0);
+
+            var bound = GetChildColliderBounds(m_data.gameObject);
             m_data.gameObject.transform.localPosition = Vector3.zero - bound.center;
         }
     }

@@ -51,6 +51,6 @@ public class YAxisCameraMovement : MonoBehaviour
         {
             return;
         }
-        transform.Translate(transform.position.x, -m_yPosition, transform.position.z);
+        transform.Translate(new Vector3(0f, -m_yPosition, 0f), Space.World);
     }
 }

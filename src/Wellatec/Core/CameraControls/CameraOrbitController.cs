@@ -273,8 +273,8 @@ namespace Wellatec.Core.CameraControls
 		#region Coroutines
 		/// <summary>
 		/// Moves the given transform and eases the FOV together. startPosition is read from the
-		/// y-axis anchor, so the caller is expected to pass that anchor. The final position is
-		/// snapped, but the FOV is only set by the last loop step, so it may end short of _newFOV.
+		/// y-axis anchor, so the caller is expected to pass that anchor. The final position and FOV
+		/// are snapped.
 		/// </summary>
 		private IEnumerator AnimateCameraTransition(Transform _transformToAnimate,float _newFOV,Vector3 _endPosition,float _durationSeconds)
 		{
@@ -298,6 +298,7 @@ namespace Wellatec.Core.CameraControls
 			}
 
 			_transformToAnimate.position = _endPosition;
+			m_orbitCamera.fieldOfView = _newFOV;
 		}
 
 		private float EaseInOutSine(float _completionPercent)

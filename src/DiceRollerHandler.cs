@@ -61,9 +61,8 @@ public class DiceRollerHandler : MonoBehaviour
 
         rolltotal += _modifier;
 
-        // A negative modifier is still added to the total but is not printed, so 4 with -1 shows
-        // "4 = 3".
-        string modifierString = (_modifier > 0) ? PlusString + _modifier.ToString() : string.Empty;
+        // A negative modifier is printed with its sign, so 4 with -1 shows "4 + -1 = 3".
+        string modifierString = (_modifier != 0) ? PlusString + _modifier.ToString() : string.Empty;
         
         sb.Append(modifierString + EqualsString + rolltotal.ToString());
 

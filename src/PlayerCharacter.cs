@@ -29,7 +29,7 @@ public class PlayerCharacter : IArdentDataType
     #region EQUALITY
     public override bool Equals(object _obj)
     {
-        return this == (PlayerCharacter)_obj;
+        return this == (_obj as PlayerCharacter);
     }
     public override int GetHashCode()
     {

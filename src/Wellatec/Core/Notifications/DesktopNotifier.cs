@@ -2,9 +2,11 @@ using System;
 using System.Text;
 using System.Threading;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace Wellatec.Core.Notifications
@@ -17,6 +19,8 @@ namespace Wellatec.Core.Notifications
     {
         private static string                   m_serverAddress             = "203.0.113.10";
         private static int                      m_serverPort                = 11000;
+        /// <summary>The relay's address, a setting: the host points it at its own relay.</summary>
+        public static string serverAddress { get { return m_serverAddress; } set { m_serverAddress = value; } }
         private static Thread                   m_listenThread;
         private static Thread                   m_monitorThread;
         private static Thread                   m_sendThread;
@@ -115,10 +119,10 @@ namespace Wellatec.Core.Notifications
                 if( received.Length > 0 )
                 {
                     // Parsing and the callback run on the main thread so handlers can use Unity
-                    // objects.
+                    // objects. A list or object field (a status list, a party) arrives as its JSON text.
                     Dispatcher.RunOnMainThread(() => 
                     {
-                        var _data = JsonConvert.DeserializeObject<Dictionary<string, string>>(received);
+                        var _data = JsonConvert.DeserializeObject<Dictionary<string, JToken>>(received).ToDictionary(_p => _p.Key, _p => _p.Value is JContainer ? _p.Value.ToString(Formatting.None) : (string)_p.Value);
                         messageReceivedCallback?.Invoke(_data);
                     });
                 }
@@ -129,7 +133,7 @@ namespace Wellatec.Core.Notifications
         {
             while( m_manualShutdown == false )
             {
-                Thread.Sleep(8000);
+                try { Thread.Sleep(8000); } catch (ThreadInterruptedException) { break; }
 
                 // Clears the flag and sends a probe. The next cycle, 8 seconds later, checks
                 // whether a reply set it again.
@@ -206,10 +210,12 @@ namespace Wellatec.Core.Notifications
             // itself.
             Dispatcher.RunOnMainThread(() =>
             {
-                // Setting this before the joins lets each worker loop end. Receive may still block
-                // until a datagram arrives.
+                // Setting this before the joins lets each worker loop end; closing the socket ends
+                // a Receive in progress and the interrupt ends the monitor's sleep.
                 m_manualShutdown = true;
                 m_keepAlive = false;
+                m_sendingSocket.Close();
+                m_monitorThread.Interrupt();
                 m_listenThread.Join();
                 m_sendThread.Join();
                 m_monitorThread.Join();

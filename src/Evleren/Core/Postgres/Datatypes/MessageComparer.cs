@@ -14,11 +14,10 @@ namespace Evleren.Core.Postgres.Datatypes
                 return true;
             }
 
-            // Reached only when exactly one side is null, since two nulls already matched by
-            // reference; the next line then dereferences the null side.
-            if (_item1 == null && _item2 == null)
+            // Two nulls already matched by reference, so one null side here means unequal.
+            if (_item1 == null || _item2 == null)
             {
-                return true;
+                return false;
             }
 
             return _item1.dateTime == _item2.dateTime

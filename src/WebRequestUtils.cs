@@ -121,9 +121,11 @@ public static class WebRequestUtils
             JSONParameters[paramMatches[i].Value].Add(parsedData[i]);
         }
 
+        // Input with no key, such as an empty list, is sent as the empty case above.
+        if (JSONParameters.Count == 0) return "[{}]";
+
         StringBuilder result = new StringBuilder();
         // Each key is assumed to appear once per object: 6 values over 3 keys gives 2 objects.
-        // Input with no key match reaches this with zero keys and throws DivideByZeroException.
         int listCount = parsedData.Count / JSONParameters.Count;
         for (int i = 0; i < listCount; i++)
         {

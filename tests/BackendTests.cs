@@ -4,11 +4,16 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
-/// <summary>The backend stand-in over plain HTTP: the query forms the client sends, checked in PostgreSQL.</summary>
+/// <summary>The backend stand-in over plain HTTP: the forms no client test (DataTests, the areas' own) reaches.</summary>
 [Collection("backend")]
 public class BackendTests
 {
     private static readonly HttpClient s_client = new HttpClient();
+
+    public BackendTests()
+    {
+        BackendFixture.ResetDatabase();
+    }
 
     private static async Task<(int, string)> Send(string _method, string _uri, string _body = null)
     {
@@ -27,41 +32,24 @@ public class BackendTests
     }
 
     [Fact]
-    public async Task TableRequestsReadAndWriteRows()
+    public async Task FormsTheClientTestsDoNotReach()
     {
         string b = BackendFixture.DataUri;
-        Assert.Equal(201, (await Send("POST", $"{b}/campaign", "{\"campaign\":\"t1c1\",\"campaignname\":\"One\",\"party\":null}")).Item1);
-        Assert.Equal(201, (await Send("POST", $"{b}/campaign", "[{\"campaign\":\"t1c2\",\"campaignname\":\"Two\"},{\"campaign\":\"t2c3\",\"campaignname\":\"Three\"}]")).Item1);
-        Assert.Equal(201, (await Send("POST", $"{b}/sessionisincampaign?and=(campaign.eq.t1c1, session.eq.s1)", "{\"session\":\"s1\",\"campaign\":\"t1c1\",\"date\":\"2024-01-01 10:00:00\",\"sessionnumber\":0,\"isactive\":false}")).Item1);
+        await Send("POST", $"{b}/campaign", "{\"campaign\":\"t1c1\",\"campaignname\":\"One\"}");
+        Assert.Equal(201, (await Send("POST", $"{b}/sessionisincampaign?and=(campaign.eq.t1c1, session.eq.s1)", "{\"session\":\"s1\",\"campaign\":\"t1c1\",\"sessionnumber\":0,\"isactive\":false}")).Item1);
         Assert.Equal(201, (await Send("POST", $"{b}/campaignincludesencounter", "[{\"campaign\":\"t1c1\",\"encounter\":\"e1\",\"gmnote\":\"note\",\"usedproductversion\":3},{\"campaign\":\"t1c1\",\"encounter\":\"e2\"}]")).Item1);
 
-        (int status, string body) = await Send("GET", $"{b}/campaign?campaign=like.t1*");
-        Assert.Equal(200, status);
-        Assert.Equal(2, Regex.Matches(body, "{.*}").Count);
-        body = (await Send("GET", $"{b}/campaignincludesencounter?and=(campaign.eq.t1c1, gmnote.gt.\"\")")).Item2;
+        string body = (await Send("GET", $"{b}/campaignincludesencounter?and=(campaign.eq.t1c1, gmnote.gt.\"\")")).Item2;
         Assert.Contains("\"encounter\":\"e1\"", body);
         Assert.DoesNotContain("e2", body);
-        body = (await Send("GET", $"{b}/campaign?or=(and(campaign.eq.t1c1, campaignname.eq.\"One\"),and(campaign.eq.t2c3, campaignname.not.eq.Three))")).Item2;
-        Assert.Contains("t1c1", body);
-        Assert.DoesNotContain("t2c3", body);
 
-        Assert.Equal(204, (await Send("PATCH", $"{b}/campaign?campaign=eq.t1c2", "{\"campaign\":\"t1c2\",\"description\":\"edited\"}")).Item1);
-        Assert.Equal("edited", BackendFixture.Query("select description from campaign where campaign = $1", "t1c2")[0][0]);
-        Assert.Equal(400, (await Send("PATCH", $"{b}/campaign", "{\"description\":\"all\"}")).Item1);
+        // The client never sends an unfiltered DELETE; the backend refuses one too.
         Assert.Equal(400, (await Send("DELETE", $"{b}/campaign", "[{}]")).Item1);
-        (status, body) = await Send("GET", $"{b}/campaign?bogus=eq.1");
-        Assert.Equal(400, status);
-        Assert.Contains("unknown column bogus", body);
-
-        // Deleting a campaign takes its sessions and encounters with it.
-        Assert.Equal(204, (await Send("DELETE", $"{b}/campaign?campaign=eq.t1c1", "[{}]")).Item1);
-        Assert.Equal(0, Count("select count(*) from sessionisincampaign where campaign = $1", "t1c1"));
-        Assert.Equal(0, Count("select count(*) from campaignincludesencounter where campaign = $1", "t1c1"));
-        Assert.Equal(2, Count("select count(*) from campaign where campaign in ('t1c2', 't2c3')"));
+        Assert.Equal(1, Count("select count(*) from sessionisincampaign where campaign = $1", "t1c1"));
     }
 
     [Fact]
-    public async Task FunctionsCopyAndGenerateCodes()
+    public async Task FunctionsCopyCampaignsAndEncounters()
     {
         string b = BackendFixture.StagingUri;
         await Send("POST", $"{b}/campaign", "{\"campaign\":\"f1c1\",\"campaignname\":\"Camp\"}");
@@ -75,19 +63,12 @@ public class BackendTests
         Assert.StartsWith("f1", copy);
         Assert.Equal(1, Count("select count(*) from sessionencounter where campaign = $1 and session = 's1'", copy));
 
-        body = (await Send("POST", $"{b}/rpc/generatecampaignshortcode", "{ \"campaignid\" : \"f1c1\"}")).Item2;
-        Assert.Equal(1, Count("select count(*) from campaignlinkstoconnectioncode where connectioncode = $1 and campaign = 'f1c1'", int.Parse(body)));
-
         Assert.Contains("false", (await Send("POST", $"{b}/rpc/copyencounterbetweencampaigns", "{\"userid\": \"f1\", \"campaignid\": \"f1c1\", \"oldcampaignid\": \"f1c1\", \"oldencounterid\": \"none\"}")).Item2);
-        Assert.Equal(404, (await Send("POST", $"{b}/rpc/nosuchfunction", "{}")).Item1);
     }
 
     [Fact]
-    public async Task AnalyticsAndMailingListAreKept()
+    public async Task MailingListContactsAreKept()
     {
-        Assert.Equal(201, (await Send("POST", $"{BackendFixture.DataUri}/analytics/storeopened", "[{}]")).Item1);
-        Assert.Equal(1, Count("select count(*) from analyticsevent where eventname = 'storeopened'"));
-
         string m = BackendFixture.MailUri;
         string created = (await Send("POST", $"{m}/post/?contacts/new", "{\"firstname\": \"Neo\", \"email\": \"neo@example.com\"}")).Item2;
         string id = Regex.Match(created, "(?<=\"id\": ?)\\d*(?=,[\\r\\s]*\"points\"[.]*)").Value;

@@ -22,14 +22,13 @@ public class MenuUIController : MonoBehaviour
     private bool m_showStoreLoadingOverlay = true;
 
     /// <summary>
-    /// Keeps a single instance; when one exists, the existing component is destroyed and this one
-    /// is not assigned.
+    /// Keeps a single instance; when one exists, this later component destroys itself.
     /// </summary>
     private void Awake()
     {
         if (Instance != null)
         {
-            DestroyImmediate(Instance);
+            DestroyImmediate(this);
             return;
         }
 

@@ -28,8 +28,7 @@ public static class StaticUIUtilities
             element.ignoreLayout = true;
         }
 
-        // The value is multiplied by 1000 before waiting: 0.5 waits 500 ms and 2 waits 2000 ms.
-        await Task.Delay((int)(_millisecondDelay * 1000));
+        await Task.Delay((int)_millisecondDelay);
 
         foreach (LayoutElement element in _layoutElements)
         {

@@ -120,7 +120,6 @@ namespace Wellatec.Core.UI.Tutorials
             if (m_currentStepIndex == m_copiedTutorialSteps.Count - 1)
             {
                 AnalyticsAccessor.LogTutorialComplete(m_tutorialName);
-                m_onEndTutorialEvent?.Invoke();
                 m_tutorialViewModelInstance?.Exit();
             }
             else

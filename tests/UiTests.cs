@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Firebase.Analytics;
-using FMODUnity;
 using Host;
 using StandIn;
 using UnityEngine;
@@ -12,7 +11,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Wellatec.Ardent.CK.IAP;
 using Wellatec.Ardent.CK.ViewModels;
-using Wellatec.Core.Audio;
 using Wellatec.Core.UI;
 using Wellatec.Core.UI.DragDrop.Example;
 using Wellatec.Core.UI.Flyout;
@@ -35,20 +33,11 @@ public class UiTests : ClientTest
         public DialogueBoxVM parent { get { return m_parentVM; } }
     }
 
-    /// <summary>The creation kit scene; the boot scene's UI audio (the audio area's) when this host lacks it.</summary>
+    /// <summary>The creation kit scene, loaded after the menu as a creation-kit login does.</summary>
     private void LoadCreationKit()
     {
-        Do(() =>
-        {
-            scene.Load("GMCreationKit");
-            if (UIAudioController.Instance == null)
-            {
-                GameObject audio = new GameObject("UIAudioController");
-                audio.AddComponent<StudioEventEmitter>();
-                audio.AddComponent<StudioEventEmitter>();
-                audio.AddComponent<UIAudioController>();
-            }
-        });
+        RunUntil(() => scene.menu != null);
+        Do(() => scene.Load("GMCreationKit"));
     }
 
     private static int Open(string _window)
@@ -342,7 +331,6 @@ public class UiTests : ClientTest
     public void UIControllersKeepOneLiveInstance()
     {
         LoadCreationKit();
-        RunUntil(() => scene.menu != null);
         // The newest creation-kit handler takes over.
         CreationKitUIHandler first = CreationKitUIHandler.Instance, second = null;
         Do(() => second = scene.BuildCreationKitUI(first.transform.parent));

@@ -9,10 +9,8 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Wellatec.Ardent.CK.IAP;
 using Wellatec.Ardent.CK.ViewModels;
 using Wellatec.Core.UI;
-using Wellatec.Core.UI.DragDrop.Example;
 using Wellatec.Core.UI.Flyout;
 using Wellatec.Core.UI.Tutorials;
 using Wellatec.Core.UI.ViewModels;
@@ -285,7 +283,7 @@ public class UiTests : ClientTest
         CreationKitUIHandler handler = CreationKitUIHandler.Instance;
         Assert.Same(scene.creationKitUI, handler);
         DefaultStatePopupVM defaultState = null;
-        StoreVM store = null;
+        Wellatec.Ardent.CK.IAP.StoreVM store = null;
         SettingsMenuVM settings = null;
         LoadingVM loading = null;
         DialogueBoxVM dialogue = null, another = null, inner = null;
@@ -377,8 +375,8 @@ public class UiTests : ClientTest
     public void ReorderableListMovesTheDroppedRowAndItsData()
     {
         LoadCreationKit();
-        ExampleDraggableListVM list = scene.draggableListExample;
-        ExampleDraggableListElementVM[] rows = list.GetComponentsInChildren<ExampleDraggableListElementVM>();
+        var list = scene.draggableListExample;
+        var rows = list.GetComponentsInChildren<Wellatec.Core.UI.DragDrop.Example.ExampleDraggableListElementVM>();
         Assert.Equal(new[] { "First Button", "Second Button", "Third Button", "Fourth Button", "Fifth Button" }, rows.Select(_row => _row.buttonText));
         RectTransform[] rects = rows.Select(_row => _row.GetComponent<RectTransform>()).ToArray();
         // The list's layout stacks the rows 100 apart.

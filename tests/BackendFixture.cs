@@ -64,10 +64,22 @@ public class BackendFixture : IDisposable
     public static void ResetDatabase()
     {
         string sql = "set client_min_messages = warning; drop schema public cascade; create schema public;\n" + File.ReadAllText(Path.Combine(Root, "db", "schema.sql"));
-        using (NpgsqlConnection connection = new NpgsqlConnection(ConnectionString))
+        for (int attempt = 1; ; attempt++)
         {
-            connection.Open();
-            new NpgsqlCommand(sql, connection).ExecuteNonQuery();
+            try
+            {
+                using (NpgsqlConnection connection = new NpgsqlConnection(ConnectionString))
+                {
+                    connection.Open();
+                    new NpgsqlCommand(sql, connection).ExecuteNonQuery();
+                    return;
+                }
+            }
+            catch (PostgresException exception) when (exception.SqlState == PostgresErrorCodes.DeadlockDetected && attempt < 5)
+            {
+                // A request the previous test left in flight can still hold a lock on a table.
+                Thread.Sleep(200);
+            }
         }
     }
 

@@ -130,10 +130,9 @@ public static class WebRequestUtils
             result.Append("{");
             foreach (var key in JSONParameters.Keys)
             {
-                // A key whose values are all "" is dropped from every object. Otherwise, an empty
-                // value becomes null. [{"a":1,"b":""},{"a":2,"b":"x"}] becomes [{"a": 1,"b":
+                // An empty value becomes null (also when it is "" in every object, so a cleared text is
+                // saved cleared). [{"a":1,"b":""},{"a":2,"b":"x"}] becomes [{"a": 1,"b":
                 // null},{"a": 2,"b": "x"}].
-                if (JSONParameters[key].Any(stringValue => { return stringValue != "\"\""; }))
                 {
                     string value = JSONParameters[key][i] == @"""""" ? "null" : JSONParameters[key][i];
                     result.Append($"{key} {value},");

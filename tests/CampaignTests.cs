@@ -15,6 +15,8 @@ using Object = UnityEngine.Object;
 public abstract class CreationKitTest : ClientTest
 {
     protected const string User = "u1";
+    protected const string Camp = User + "100";
+    protected const string Intro = User + "501";
 
     protected CreationKitTest(BackendFixture _backend) : base(_backend) { }
 
@@ -38,6 +40,15 @@ public abstract class CreationKitTest : ClientTest
         Press(Items(campaigns.campaignScrollRect).Single(_b => Label(_b) == _name));
         Relist(sessions.sessionScrollRect, _sessions + 1, () => Press("EditCampaignButton"));
         RunUntil(() => !campaigns.campaignMenuSelect.activeSelf);
+    }
+
+    /// <summary>The campaign "First" whose session "Intro" has the encounter "Goblins" placed on card1.</summary>
+    protected static void FirstWithIntro(string _campaignDescription = "", string _sessionDescription = "")
+    {
+        Campaign(Camp, "First", _campaignDescription);
+        SessionRow(Camp, Intro, "Intro", _sessionDescription);
+        EncounterRow(Camp, User + "701", "Goblins", "forest1");
+        Placement(Camp, Intro, User + "701", "card1");
     }
 
     protected static void Campaign(string _id, string _name, string _description = "")
@@ -140,7 +151,7 @@ public class CampaignTests : CreationKitTest
     [Fact]
     public void ListsTheUsersCampaignsAndSelectsOne()
     {
-        Campaign(User + "100", "First", "The first one");
+        Campaign(Camp, "First", "The first one");
         Campaign(User + "200", "Second", "The second one");
         Campaign("u2300", "Not mine");
         OpenKit();
@@ -155,7 +166,7 @@ public class CampaignTests : CreationKitTest
         List<Button> items = Items(campaigns.campaignScrollRect);
         Sprite selected = items[0].image.sprite;
         Press(items[1]);
-        Assert.Equal(User + "100", campaigns.currentCampaign.CampaignID);
+        Assert.Equal(Camp, campaigns.currentCampaign.CampaignID);
         Assert.Equal("The first one", Description.text);
         Assert.Same(selected, items[1].image.sprite);
         Assert.NotSame(selected, items[0].image.sprite);
@@ -200,10 +211,10 @@ public class CampaignTests : CreationKitTest
     [Fact]
     public void OpensACampaignWithItsSessionsAndEncounters()
     {
-        Campaign(User + "100", "First", "About it");
-        SessionRow(User + "100", User + "501", "Intro");
-        SessionRow(User + "100", User + "502", "Finale");
-        EncounterRow(User + "100", User + "701", "Goblins", "forest1");
+        Campaign(Camp, "First", "About it");
+        SessionRow(Camp, Intro, "Intro");
+        SessionRow(Camp, User + "502", "Finale");
+        EncounterRow(Camp, User + "701", "Goblins", "forest1");
         Campaign(User + "200", "Empty");
         Campaign("u2300", "Not mine");
         SessionRow("u2300", "u2501", "Not mine");
@@ -228,10 +239,7 @@ public class CampaignTests : CreationKitTest
     [Fact]
     public void DeletesCampaignsWithTheirSessionsAndEncounters()
     {
-        Campaign(User + "100", "First");
-        SessionRow(User + "100", User + "501", "Intro");
-        EncounterRow(User + "100", User + "701", "Goblins", "forest1");
-        Placement(User + "100", User + "501", User + "701", "card1");
+        FirstWithIntro();
         Campaign(User + "200", "Second");
         Campaign("u2300", "Not mine");
         OpenKit();
@@ -240,7 +248,7 @@ public class CampaignTests : CreationKitTest
         Press(Items(campaigns.campaignScrollRect)[1]);
         Relist(campaigns.campaignScrollRect, 1, () => Press("DeleteCampaignButton"));
         Assert.Equal(new[] { "Second" }, Labels(campaigns.campaignScrollRect));
-        Assert.Equal(0, Count("select count(*) from campaign where campaign = $1", User + "100"));
+        Assert.Equal(0, Count("select count(*) from campaign where campaign = $1", Camp));
         Assert.Equal(0, Count("select (select count(*) from sessionisincampaign) + (select count(*) from campaignincludesencounter) + (select count(*) from encounterinsession)"));
         Assert.False(scene.creationKit.saveBlockerObject.activeSelf);
 
@@ -256,29 +264,26 @@ public class CampaignTests : CreationKitTest
     [Fact]
     public void DuplicatesACampaign()
     {
-        Campaign(User + "100", "First", "About it");
-        SessionRow(User + "100", User + "501", "Intro");
-        EncounterRow(User + "100", User + "701", "Goblins", "forest1");
-        Placement(User + "100", User + "501", User + "701", "card1");
+        FirstWithIntro("About it");
         OpenKit();
 
         Relist(campaigns.campaignScrollRect, 2, () => Press("DuplicateCampaignButton"));
-        string copy = (string)Cell("select campaign from campaign where campaign <> $1", User + "100");
+        string copy = (string)Cell("select campaign from campaign where campaign <> $1", Camp);
         Assert.StartsWith(User, copy);
         Assert.Equal(new object[] { "First (Copy)", "About it" }, Rows("select campaignname, description from campaign where campaign = $1", copy).Single());
         Assert.Equal(new[] { "First (Copy)", "First" }, Labels(campaigns.campaignScrollRect));
         Assert.Equal(new object[] { "Intro", "Goblins", "card1" },
             Rows("select sessionname, encountername, imagetarget from sessionisincampaign s join encounterinsession p on p.campaign1 = s.campaign and p.session = s.session " +
                  "join campaignincludesencounter e on e.campaign = p.campaign2 and e.encounter = p.encounter where s.campaign = $1", copy).Single());
-        Assert.Equal(1, Count("select count(*) from encounterinsession where campaign1 = $1", User + "100"));
+        Assert.Equal(1, Count("select count(*) from encounterinsession where campaign1 = $1", Camp));
     }
 
     [Fact]
     public void CopiesAnEncounterIntoAnotherCampaign()
     {
-        Campaign(User + "100", "First");
-        EncounterRow(User + "100", User + "701", "Goblins", "forest1");
-        Rows("insert into stateinencounter (campaign, encounter, stateid, statename) values ($1, $2, 's1', 'Ambush')", User + "100", User + "701");
+        Campaign(Camp, "First");
+        EncounterRow(Camp, User + "701", "Goblins", "forest1");
+        Rows("insert into stateinencounter (campaign, encounter, stateid, statename) values ($1, $2, 's1', 'Ambush')", Camp, User + "701");
         Campaign(User + "200", "Second");
         Campaign(User + "300", "Third");
         OpenKit();
@@ -319,21 +324,21 @@ public class CampaignTests : CreationKitTest
     [Fact]
     public void GetsJoinCodesForACampaign()
     {
-        Campaign(User + "100", "First");
+        Campaign(Camp, "First");
         OpenKit();
         int first = Run(() => campaigns.currentCampaign.GetCampaignShortCode());
         int second = Run(() => campaigns.currentCampaign.GetCampaignShortCode());
 
         Assert.InRange(first, 100000, 999999);
         Assert.NotEqual(first, second);
-        Assert.Equal(new object[] { first, second }, Rows("select connectioncode from campaignlinkstoconnectioncode where campaign = $1 order by creationdate, connectioncode = $2 desc", User + "100", first).Select(_r => _r[0]));
+        Assert.Equal(new object[] { first, second }, Rows("select connectioncode from campaignlinkstoconnectioncode where campaign = $1 order by creationdate, connectioncode = $2 desc", Camp, first).Select(_r => _r[0]));
     }
 
     [Fact]
     public void LeavingACampaignAsksAboutUnsavedChangesAndCleansUp()
     {
-        Campaign(User + "100", "First");
-        SessionRow(User + "100", User + "501", "Intro");
+        Campaign(Camp, "First");
+        SessionRow(Camp, Intro, "Intro");
         OpenKit();
         OpenCampaign("First", 1);
         Press(Items(sessions.sessionScrollRect)[1]);

@@ -6,8 +6,6 @@ using Xunit;
 
 public class SessionTests : CreationKitTest
 {
-    private const string Camp = User + "100";
-    private const string Intro = User + "501";
     private const string Finale = User + "502";
 
     public SessionTests(BackendFixture _backend) : base(_backend) { }
@@ -133,11 +131,8 @@ public class SessionTests : CreationKitTest
     [Fact]
     public void DeletesSessions()
     {
-        Campaign(Camp, "First");
-        SessionRow(Camp, Intro, "Intro");
+        FirstWithIntro();
         SessionRow(Camp, Finale, "Finale");
-        EncounterRow(Camp, User + "701", "Goblins", "forest1");
-        Placement(Camp, Intro, User + "701", "card1");
         OpenKit();
         OpenCampaign("First", 2);
 
@@ -166,10 +161,7 @@ public class SessionTests : CreationKitTest
     [Fact]
     public void DuplicatesASession()
     {
-        Campaign(Camp, "First");
-        SessionRow(Camp, Intro, "Intro", "Meet the party");
-        EncounterRow(Camp, User + "701", "Goblins", "forest1");
-        Placement(Camp, Intro, User + "701", "card1");
+        FirstWithIntro("", "Meet the party");
         OpenKit();
         OpenCampaign("First", 1);
 
@@ -187,11 +179,8 @@ public class SessionTests : CreationKitTest
     [Fact]
     public void OpensASessionAndPlacesAndRemovesEncounters()
     {
-        Campaign(Camp, "First");
-        SessionRow(Camp, Intro, "Intro", "Meet the party");
-        EncounterRow(Camp, User + "701", "Goblins", "forest1");
+        FirstWithIntro("", "Meet the party");
         EncounterRow(Camp, User + "702", "Orcs", "forest1");
-        Placement(Camp, Intro, User + "701", "card1");
         OpenKit();
         OpenCampaign("First", 1);
 

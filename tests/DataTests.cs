@@ -142,9 +142,9 @@ public class DataTests : ClientTest
         Run(() => Db.PatchRequestData(m_campaigns + "?campaign=eq.a1", () => calls++, new DBCampaign { campaign = "a1", campaignname = "Renamed", description = "" }));
         Run(() => Db.PatchRequestData(m_campaigns + "?and=(campaign.eq.a2, party.eq.p)", () => calls++, new List<DBCampaign> { new DBCampaign { campaign = "a2", campaignname = "Second", party = "p" } }));
 
-        // A field left empty is not sent; one left null is.
+        // A field left empty is sent as null, as is one left null.
         Assert.Equal(2, calls);
-        Assert.Equal(new[] { "a1|Renamed|first|", "a2|Second||p" },
+        Assert.Equal(new[] { "a1|Renamed||", "a2|Second||p" },
             Rows("select campaign || '|' || campaignname || '|' || coalesce(description, '') || '|' || coalesce(party, '') from campaign order by campaign").Select(_r => (string)_r[0]));
 
         // Without a filter the client sends the PATCH and the backend refuses it.

@@ -497,7 +497,8 @@ public class FirebaseLogin : MonoBehaviour
             subscriptiontier = _returnedUser.subscriptiontier,
             visibleaccountname = _returnedUser.visibleaccountname,
             email = _returnedUser.email,
-            messagingpublickey = _returnedUser.messagingpublickey
+            messagingpublickey = _returnedUser.messagingpublickey,
+            wallet = _returnedUser.wallet
         };
 
         // Code logins keep the stored name and email. Other logins overwrite them with the
@@ -753,8 +754,9 @@ public class FirebaseLogin : MonoBehaviour
     public void SignOutCreationKit()
     {
         FirebaseFriends.SignOut();
-        // Only isDev is reset here. isTester keeps its value after sign-out.
+        // Both role flags end with the session, so the next account starts without them.
         AppManager.Instance.isDev = false;
+        AppManager.Instance.isTester = false;
 
         signIn.interactable = true;
         signUp.interactable = true;

@@ -45,6 +45,7 @@ namespace Evleren.Core.FirebaseFriends
             if (dependencyStatus == Firebase.DependencyStatus.Available)
             {
                 auth = FirebaseAuth.DefaultInstance;
+                rootReference = FirebaseDatabase.DefaultInstance.RootReference;
             }
             else
             {
@@ -91,7 +92,7 @@ namespace Evleren.Core.FirebaseFriends
         /// <summary>
         /// Object handler for firebase account creation tasks, with Account Creation Exception handling
         /// </summary>
-        private static AccountCreationException GetAccountCreationException(AggregateException _exception)
+        private static AccountCreationException GetAccountCreationException(Exception _exception)
         {
             Debug.Log($"{nameof(FirebaseFriends)}: Firebase account creation error: {_exception}");
             // Get firebase auth exception
@@ -375,12 +376,11 @@ namespace Evleren.Core.FirebaseFriends
             AccountCreationException accountException = AccountCreationException.e_none;
             try
             {
-                // Awaiting a faulted task rethrows its first inner exception, not an
-                // AggregateException. The exception types involved decide whether this catch runs
-                // or the error reaches the caller.
+                // Awaiting a faulted task rethrows its first inner exception, the FirebaseException
+                // itself, not an AggregateException.
                 newUser = await auth.CreateUserWithEmailAndPasswordAsync(_email, _password);
             }
-            catch (AggregateException exception)
+            catch (FirebaseException exception)
             {
                 accountException = GetAccountCreationException(exception);
                 success = false;
@@ -857,8 +857,7 @@ namespace Evleren.Core.FirebaseFriends
         [Obsolete("Please use ConvertArrayToReference for your own threaded purposes")]
         private static DatabaseReference ConvertArrayToReference(string[] _children, DatabaseReference rootReference)
         {
-            // An empty path returns rootReference itself. rootReference is never assigned in this
-            // class.
+            // An empty path returns rootReference itself, which InitialiseFirebaseAuth assigns.
             var tempReference = rootReference;
 
             for (int i = 0; i < _children.Length; i++)

@@ -48,6 +48,19 @@ namespace Evleren.Core.Postgres.Datatypes
 
             return subscriptiontype;
         }
+
+        /// <summary>Rows are equal when every column is.</summary>
+        public override bool Equals(object _other)
+        {
+            return _other is DBUser other && user == other.user && accounttype == other.accounttype && subscriptionperiod == other.subscriptionperiod
+                && subscriptionstatus == other.subscriptionstatus && subscriptiontype == other.subscriptiontype && subscriptiontier == other.subscriptiontier
+                && visibleaccountname == other.visibleaccountname && email == other.email && messagingpublickey == other.messagingpublickey && wallet == other.wallet;
+        }
+
+        public override int GetHashCode()
+        {
+            return (user ?? string.Empty).GetHashCode();
+        }
     }
 
     /// <summary>

@@ -35,7 +35,7 @@ public class FirebaseAuthVerifier : MonoBehaviour
           {
             if (!validated)
             {
-	            LogOffUser();
+	            Dispatcher.RunOnMainThread(LogOffUser);
             }
           });
           // The next check comes checkTime seconds after this one starts, whatever its result.

@@ -20,6 +20,7 @@ namespace Host
             BuildCards(_root);
             BuildWindows(_root);
             BuildCamera(_root);
+            BuildDeveloperPanel(_root);
         }
     }
 }

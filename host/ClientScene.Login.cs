@@ -1,6 +1,4 @@
-using FMODUnity;
 using UnityEngine;
-using Wellatec.Core.Audio;
 
 namespace Host
 {
@@ -42,15 +40,15 @@ namespace Host
 
             authVerifier = Child(_root, "FirebaseAuthVerifier").AddComponent<FirebaseAuthVerifier>();
             uploadFileHandler = Child(_root, "UploadFileHandler").AddComponent<UploadFileHandler>();
+        }
 
+        /// <summary>The creation kit's developer panel (it sets the open campaign's type): hidden until shown.</summary>
+        private void BuildDeveloperPanel(Transform _root)
+        {
             GameObject developerObject = Child(Child(_root, "DeveloperPanel", true).transform, "DeveloperSessionCreator", true);
             developerObject.SetActive(false);
             developerPanel = developerObject.AddComponent<DeveloperSessionCreator>();
             Fill(developerPanel);
-
-            // SetupAfterLogin reads the EULA handler from the AppManager's object; sign-up and sign-out play UI sounds.
-            if (appManager.GetComponent<EULAHandler>() == null) appManager.gameObject.AddComponent<EULAHandler>();
-            if (UIAudioController.Instance == null) Child(_root, "UIAudioController").AddComponent<UIAudioController>().gameObject.AddComponent<StudioEventEmitter>();
         }
 
         /// <summary>A serialized field's value.</summary>

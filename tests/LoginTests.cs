@@ -14,6 +14,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Wellatec.Ardent.CK.ViewModels;
 using Wellatec.Core.UI.ViewModels;
 using Wellatec.Core.Utils;
 using Xunit;
@@ -76,11 +77,24 @@ public class LoginTests : ClientTest
         });
     }
 
-    /// <summary>Signs in through the Sign In button and waits until the user is set up (then the scene has changed).</summary>
+    /// <summary>Signs in through the Sign In button and waits until the user is set up and the login screen is gone.</summary>
     private void SignIn(string _email)
     {
         PressSignIn(_email);
-        RunUntil(() => AppManager.Instance.currentUser != null);
+        RunUntil(() => AppManager.Instance.currentUser?.email == _email && scene.login == null);
+    }
+
+    /// <summary>Signs in on the sign-in service only (FirebaseFriends' own call): the menu stays.</summary>
+    private static void SignInToService(string _email)
+    {
+        Assert.Equal(SignInOutResult.e_Success, Run(() => FirebaseFriends.SignInWithEmailAndPassword(_email, Password)));
+    }
+
+    /// <summary>The creation kit's settings window's Sign Out: the kit unloads and the login screen loads again.</summary>
+    private void SignOutThroughSettings()
+    {
+        Do(() => scene.interfaceFactory.CreateNewInterface(scene.Window<SettingsMenuVM>("SettingsMenu")).GetComponent<SettingsMenuVM>().OnSignOutButtonPressed());
+        RunUntil(() => scene.login != null && FirebaseFriends.user == null);
     }
 
     /// <summary>Runs frames until a dialogue with the header is open; gives its view model.</summary>
@@ -255,12 +269,18 @@ public class LoginTests : ClientTest
         CloseDialogues();
 
         PressSignIn(m_email, "secret2");
-        DialogueBoxVM failure = WaitForDialogue("Login Failure");
+        WaitForDialogue("Login Failure");
         Assert.Equal(string.Empty, Login.loginPasswordInput.text);
         Assert.Equal(m_email, Login.loginEmailInput.text);
         Assert.True(Login.signIn.interactable);
         Assert.Null(FirebaseFriends.user);
         Assert.Null(AppManager.Instance.currentUser);
+
+        // The service call itself: a wrong password fails, an unverified account is signed out again.
+        Assert.Equal(SignInOutResult.e_Fail, Run(() => FirebaseFriends.SignInWithEmailAndPassword(m_email, "secret2")));
+        Account("new." + m_email, false);
+        Assert.Equal(SignInOutResult.e_Unverified, Run(() => FirebaseFriends.SignInWithEmailAndPassword("new." + m_email, Password)));
+        Assert.Null(FirebaseFriends.user);
     }
 
     [Fact]
@@ -281,7 +301,7 @@ public class LoginTests : ClientTest
         Assert.Equal(new object[] { "Ann", 50, "Developer" }, Rows("select visibleaccountname, wallet, accounttype from \"User\" where \"user\" = $1", uid).Single());
         Assert.True(Logged("FirebaseLogin: User's data was updated!"));
 
-        Do(() => Login.SignOut());
+        SignOutThroughSettings();
         Assert.False(AppManager.Instance.isDev);
         lock (EngineLoop.log) EngineLoop.log.Clear();
         SignIn(testerEmail);
@@ -290,7 +310,8 @@ public class LoginTests : ClientTest
         Assert.False(Logged("FirebaseLogin: User's data was updated!"));
 
         // A role ends with its account's session.
-        Do(() => Login.SignOut());
+        SignOutThroughSettings();
+        Assert.False(AppManager.Instance.isTester);
         SignIn(plainEmail);
         Assert.False(AppManager.Instance.isDev || AppManager.Instance.isTester);
         Assert.Equal(new object[] { "Tester", "Tess" }, Rows("select accounttype, visibleaccountname from \"User\" where \"user\" = $1", tester).Single());
@@ -339,11 +360,13 @@ public class LoginTests : ClientTest
         string uid = Account(m_email);
         UserRow(uid, m_email, "Tester");
         WaitForMenu();
-        SignIn(m_email);
+        SignInToService(m_email);
+        Assert.True(Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
         bool told = false;
         Do(() =>
         {
             Login.signOutAction = () => told = FirebaseFriends.user != null;
+            Login.signIn.interactable = false;
             Login.SignOut();
         });
         Assert.True(told);
@@ -354,10 +377,12 @@ public class LoginTests : ClientTest
         Assert.True(Login.signIn.interactable);
 
         // SignOutNoChanges only leaves the sign-in service; the mobile sign-out clears the app's user too.
-        SignIn(m_email);
+        SignInToService(m_email);
+        Assert.True(Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
         Do(() => Login.SignOutNoChanges());
         Assert.Null(FirebaseFriends.user);
         Assert.Equal(uid, AppManager.Instance.currentUser.user);
+        Assert.True(AppManager.Instance.isTester);
         bool mobileTold = false;
         FirebaseFriends.mobileSignOutAction = () => mobileTold = true;
         Run(() => FirebaseFriends.SignOutMobile());
@@ -373,19 +398,22 @@ public class LoginTests : ClientTest
         string uid = Account(m_email);
         UserRow(uid, m_email, "User");
         WaitForMenu();
-        SignIn(m_email);
+        SignInToService(m_email);
+        Assert.False(Run(() => Login.ValidateUserData()));
         Assert.Contains("\"total\":0", MailingList(m_email));
 
         // The first name given makes the contact, and the kit opens.
-        SceneManager.loadedScenes.Remove("GMCreationKit");
         Do(() => Login.usernameInput.text = "Ann");
         Run(() => Login.ContinueWithLogin());
         Assert.Equal("Ann", FirebaseFriends.user.DisplayName);
         Assert.Contains("GMCreationKit", SceneManager.loadedScenes);
+        Assert.DoesNotContain("PCMenu", SceneManager.loadedScenes);
         Assert.Contains("\"firstname\":\"Ann\"", MailingList(m_email));
 
         // From the settings: the contact is renamed, no scene change; the name field shows the current name.
-        SceneManager.loadedScenes.Remove("GMCreationKit");
+        SignOutThroughSettings();
+        SignInToService(m_email);
+        Assert.False(Run(() => Login.ValidateUserData()));
         Do(() => Login.usernameInput.text = "Annie");
         Run(() => Login.ContinueWithLogin(true));
         Do(() => { Login.usernameInput.text = ""; Login.ShowCurrentDisplayName(); });
@@ -404,10 +432,14 @@ public class LoginTests : ClientTest
     {
         string uid = Account(m_email, true, "Ann");
         WaitForMenu();
-        SignIn(m_email);
-        lock (EngineLoop.log) EngineLoop.log.Clear();
+        SignInToService(m_email);
 
-        Assert.Equal("User", Run(() => UserDataAccessor.PullUserData(uid)).accounttype);
+        // No row yet: it is made (with the mailing-list contact); then an unchanged row is not written again.
+        Assert.Null(Run(() => UserDataAccessor.PullUserData(uid)));
+        Assert.False(Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
+        Assert.Equal(new object[] { "User", "0", "Ann" }, Rows("select accounttype, subscriptionstatus, visibleaccountname from \"User\" where \"user\" = $1", uid).Single());
+        Assert.Contains("\"segments\":[\"6\"]", MailingList(m_email));
+        Assert.Equal(uid, AppManager.Instance.currentUser.user);
         Assert.False(Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
         Assert.False(Logged("UserDataAccessor: User's data was updated!"));
 
@@ -423,6 +455,7 @@ public class LoginTests : ClientTest
         // A code login keeps the stored name and takes the role from the row.
         Rows("update \"User\" set accounttype = 'Developer', visibleaccountname = 'Stored' where \"user\" = $1", uid);
         Assert.True(Run(() => Login.ValidateUserData()));
+        Assert.True(Login.CheckRoleOnCodeLogin());
         Assert.True(AppManager.Instance.isDev);
         Assert.Equal("Stored", Login.currentUser.visibleaccountname);
         Assert.Equal("Stored", Rows("select visibleaccountname from \"User\" where \"user\" = $1", uid).Single()[0]);
@@ -457,8 +490,10 @@ public class LoginTests : ClientTest
     public void AuthVerifierSignsOutWhenAnotherDeviceSignsIn()
     {
         string uid = Account(m_email);
+        UserRow(uid, m_email, "User");
         WaitForMenu();
-        SignIn(m_email);
+        SignInToService(m_email);
+        Assert.False(Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
         FirebaseAuthVerifier verifier = scene.authVerifier;
         Do(() => verifier.SetCurrentLoginAuth());
         RunUntil(() => verifier.loggedIn);
@@ -479,7 +514,8 @@ public class LoginTests : ClientTest
 
         // Developers are not checked.
         Rows("update \"User\" set accounttype = 'Developer' where \"user\" = $1", uid);
-        SignIn(m_email);
+        SignInToService(m_email);
+        Assert.True(Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
         Do(() => verifier.SetCurrentLoginAuth());
         RunUntil(() => verifier.loggedIn);
         FirebaseDatabase.DefaultInstance.GetReference("users/" + uid + "/LoginToken").SetValueAsync("another device").Wait();
@@ -516,7 +552,7 @@ public class LoginTests : ClientTest
     {
         string uid = Account(m_email);
         WaitForMenu();
-        SignIn(m_email);
+        SignInToService(m_email);
         bool ok = false;
         Run(() => FirebaseFriends.SetValueOfDatabase("red", new[] { "games", "g1", "colour" }, _ok => ok = _ok));
         Assert.True(ok);
@@ -543,7 +579,7 @@ public class LoginTests : ClientTest
     {
         string uid = Account(m_email);
         WaitForMenu();
-        SignIn(m_email);
+        SignInToService(m_email);
         File.WriteAllText(Path.Combine(Application.persistentDataPath, "f00d"), "notes");
         bool uploaded = false;
         Do(() => scene.uploadFileHandler.UploadFileToFirebase(null, "notes.txt", "f00d", () => uploaded = true));

@@ -32,8 +32,6 @@ public class LoginTests : ClientTest
 
     public override void Dispose()
     {
-        Application.platform = RuntimePlatform.LinuxPlayer;
-        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
         Application.version = "1.0";
         base.Dispose();
     }
@@ -88,6 +86,17 @@ public class LoginTests : ClientTest
     private static void SignInToService(string _email)
     {
         Assert.Equal(SignInOutResult.e_Success, Run(() => FirebaseFriends.SignInWithEmailAndPassword(_email, Password)));
+    }
+
+    /// <summary>An account with a row of the type, signed in on the service and its row pulled (the menu stays); gives its id.</summary>
+    private string SignedInWithRow(string _accountType)
+    {
+        string uid = Account(m_email);
+        UserRow(uid, m_email, _accountType);
+        WaitForMenu();
+        SignInToService(m_email);
+        Assert.Equal(_accountType != "User", Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
+        return uid;
     }
 
     /// <summary>The creation kit's settings window's Sign Out: the kit unloads and the login screen loads again.</summary>
@@ -357,11 +366,7 @@ public class LoginTests : ClientTest
     [Fact]
     public void SignOutClearsTheUserAndItsFlags()
     {
-        string uid = Account(m_email);
-        UserRow(uid, m_email, "Tester");
-        WaitForMenu();
-        SignInToService(m_email);
-        Assert.True(Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
+        string uid = SignedInWithRow("Tester");
         bool told = false;
         Do(() =>
         {
@@ -489,11 +494,7 @@ public class LoginTests : ClientTest
     [Fact]
     public void AuthVerifierSignsOutWhenAnotherDeviceSignsIn()
     {
-        string uid = Account(m_email);
-        UserRow(uid, m_email, "User");
-        WaitForMenu();
-        SignInToService(m_email);
-        Assert.False(Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
+        string uid = SignedInWithRow("User");
         FirebaseAuthVerifier verifier = scene.authVerifier;
         Do(() => verifier.SetCurrentLoginAuth());
         RunUntil(() => verifier.loggedIn);

@@ -121,19 +121,20 @@ public static class WebRequestUtils
             JSONParameters[paramMatches[i].Value].Add(parsedData[i]);
         }
 
+        // Input with no key, such as an empty list, is sent as the empty case above.
+        if (JSONParameters.Count == 0) return "[{}]";
+
         StringBuilder result = new StringBuilder();
         // Each key is assumed to appear once per object: 6 values over 3 keys gives 2 objects.
-        // Input with no key match reaches this with zero keys and throws DivideByZeroException.
         int listCount = parsedData.Count / JSONParameters.Count;
         for (int i = 0; i < listCount; i++)
         {
             result.Append("{");
             foreach (var key in JSONParameters.Keys)
             {
-                // A key whose values are all "" is dropped from every object. Otherwise, an empty
-                // value becomes null. [{"a":1,"b":""},{"a":2,"b":"x"}] becomes [{"a": 1,"b":
+                // An empty value becomes null (also when it is "" in every object, so a cleared text is
+                // saved cleared). [{"a":1,"b":""},{"a":2,"b":"x"}] becomes [{"a": 1,"b":
                 // null},{"a": 2,"b": "x"}].
-                if (JSONParameters[key].Any(stringValue => { return stringValue != "\"\""; }))
                 {
                     string value = JSONParameters[key][i] == @"""""" ? "null" : JSONParameters[key][i];
                     result.Append($"{key} {value},");

@@ -22,6 +22,7 @@ namespace Host
             BuildWindows(_root);
             BuildCamera(_root);
             BuildStore(_root);
+            BuildDeveloperPanel(_root);
         }
     }
 }

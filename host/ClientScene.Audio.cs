@@ -1,4 +1,6 @@
+using FMODUnity;
 using UnityEngine;
+using Wellatec.Core.Audio;
 
 namespace Host
 {
@@ -8,7 +10,13 @@ namespace Host
         /// <summary>Audio controllers (boot scene).</summary>
         private void BuildAudio(Transform _root)
         {
-
+            // The bus settings and the UI sounds' click and loading emitters (the downloads' loading overlay stops its sound).
+            GameObject audio = Child(_root, "Audio");
+            audio.AddComponent<AudioSettingsController>();
+            GameObject ui = Child(audio.transform, "UIAudioController");
+            ui.AddComponent<StudioEventEmitter>();
+            ui.AddComponent<StudioEventEmitter>();
+            ui.AddComponent<UIAudioController>();
         }
     }
 }

@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Host
 {
@@ -10,7 +11,28 @@ namespace Host
         private void BuildCards(Transform _root)
         {
             encounterDragDrop = Child(_root, "EncounterDragDrop").AddComponent<EncounterDragDrop>();
+            // The session's cards, the card packs and the pack's cards: scroll lists whose content sizes to its buttons.
+            encounterDragDrop.gridList = CardList(encounterDragDrop.transform, "AssignedCards");
+            encounterDragDrop.dataSetList = CardList(encounterDragDrop.transform, "CardPacks");
+            encounterDragDrop.imageTargetList = CardList(encounterDragDrop.transform, "PackCards");
+            // A pack button with its label; a session card with its picture, name and remove button; a card to pick.
+            encounterDragDrop.buttonPrefab = Prefab("CardPackButton", typeof(Image), typeof(Button));
+            Child(encounterDragDrop.buttonPrefab.transform, "Text", true).AddComponent<Text>();
+            encounterDragDrop.imageTargetPrefab = Prefab("AssignedCard", typeof(Image));
+            Child(encounterDragDrop.imageTargetPrefab.transform, "Name", true).AddComponent<Text>();
+            Child(encounterDragDrop.imageTargetPrefab.transform, "Remove", true).AddComponent<Button>();
+            encounterDragDrop.imageTargetDisplay = Prefab("CardDisplay", typeof(Image), typeof(Button));
             Fill(encounterDragDrop);
+        }
+
+        /// <summary>A ScrollRect whose content lays out its children and sizes itself to them.</summary>
+        private ScrollRect CardList(Transform _parent, string _name)
+        {
+            ScrollRect list = Child(_parent, _name, true).AddComponent<ScrollRect>();
+            list.content = Child(list.transform, "Content", true).GetComponent<RectTransform>();
+            list.content.gameObject.AddComponent<VerticalLayoutGroup>();
+            list.content.gameObject.AddComponent<SetContentSize>();
+            return list;
         }
     }
 }

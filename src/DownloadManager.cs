@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using Evleren.Core;
+using Evleren.Core.FirebaseFriends;
 using UnityEngine;
 using Wellatec.Core.UI;
 using Wellatec.Core.UI.ViewModels;
@@ -83,6 +84,9 @@ public class DownloadManager : MonoBehaviour
     private void ShowLoadingBar()
     {
         if (m_loadingVM != null) return;
+
+        // A new bar counts only the downloads from now on.
+        FirebaseFriends.ClearDownloadProgress();
 
         m_loadingVM = InterfaceFactory.Instance.CreateNewInterface(m_loadingWindowScheme, InterfaceLayer.e_front, null).gameObject.GetComponentInChildren<LoadingVM>();
         m_loadingBarVM = m_loadingVM.Setup(this);

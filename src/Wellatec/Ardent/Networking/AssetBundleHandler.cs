@@ -301,12 +301,11 @@ namespace Wellatec.Ardent.Networking
 
         private IEnumerator UnpackAssetBundle(string _bundleID, System.Action<bool, string> _onFinished)
         {
-            // Breaks out without invoking _onFinished, so callers polling for completion keep
-            // waiting.
+            // Waits for the load in flight, then finishes with its bundle below.
             if (IsBundleLoading(_bundleID))
             {
                 Debug.LogWarning("Attempted to load an asset bundle while it was currently loading: " + _bundleID);
-                yield break;
+                while (IsBundleLoading(_bundleID)) yield return null;
             }
 
             AssetBundle localBundle;

@@ -14,6 +14,8 @@ namespace Host
             Fill(campaignManager);
             sessionManager = Child(_root, "SessionManager").AddComponent<SessionManager>();
             Fill(sessionManager);
+            // Stopgap until the sessions area's build: the session's encounter list sizes to its buttons.
+            sessionManager.editSessionScrollRect.content.gameObject.AddComponent<SetContentSize>();
         }
     }
 }

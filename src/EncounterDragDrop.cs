@@ -451,7 +451,7 @@ public class EncounterDragDrop : MonoBehaviour
                 m_selectedDataSetName = foundCardAndBundle.Item2.name;
                 m_selectedDataSetName = m_selectedDataSetName.Replace("standalonewindows", string.Empty);
                 m_selectedDataSetName = m_selectedDataSetName.Replace("standaloneosx", string.Empty);
-                m_selectedDataSetName = m_selectedDataSetName.Replace("standalonelinux", string.Empty);
+                m_selectedDataSetName = m_selectedDataSetName.Replace("standalonelinux64", string.Empty);
                 AssignMarkerFinish(imageTargetSprite.name);
             });
 

@@ -28,7 +28,6 @@ public class AssetTests : ClientTest
         return scene.assetBundleHandler;
     }
 
-
     /// <summary>The storage path the client asks for a bundle on this platform (LinuxPlayer) and engine version.</summary>
     public static string ServerBundle(string _name)
     {
@@ -36,7 +35,7 @@ public class AssetTests : ClientTest
     }
 
     /// <summary>A bank as its bytes come in a bundle: a RIFF container.</summary>
-    public static TextAsset Bank(string _name)
+    private static TextAsset Bank(string _name)
     {
         return new TextAsset(Encoding.ASCII.GetBytes("RIFF" + _name)) { name = _name };
     }
@@ -46,9 +45,10 @@ public class AssetTests : ClientTest
         return Path.Combine(new[] { Application.persistentDataPath }.Concat(_parts).ToArray());
     }
 
-    private static DialogueBoxVM Dialogue(string _header)
+    /// <summary>Whether a dialogue with this header is open.</summary>
+    public static bool Shown(string _header)
     {
-        return Object.FindObjectsOfType<DialogueBoxVM>().FirstOrDefault(_d => _d.headerText == _header);
+        return Object.FindObjectsOfType<DialogueBoxVM>().Any(_d => _d.headerText == _header);
     }
 
     [Fact]
@@ -85,7 +85,7 @@ public class AssetTests : ClientTest
 
         // Not on the server: false, the error popup, a report, nothing cached.
         Assert.False(Run(() => handler.DownloadAssetBundleFromFirebase("ghost")));
-        RunUntil(() => Dialogue("File Not Found") != null);
+        RunUntil(() => Shown("File Not Found"));
         Assert.Contains(Bugsnag.notified, _e => _e is FileNotFoundException);
         Assert.False(File.Exists(Persistent("AssetBundles", "ghoststandalonelinux64")));
         Assert.False(Run(() => handler.DownloadMultipleAssetBundlesFromFirebase(new List<string> { "forest", "ghost" })));
@@ -250,7 +250,7 @@ public class AssetTests : ClientTest
         Assert.False(Directory.Exists(Persistent("TempAssetBundles")));
         Assert.Empty(Directory.GetFiles(Persistent("ImageRenders"), "*", SearchOption.AllDirectories));
         Assert.True(File.Exists(Persistent("keep.txt")));
-        Assert.NotNull(Dialogue("Cache Cleared"));
+        Assert.True(Shown("Cache Cleared"));
 
         // Without the bundle handler only the renders are cleared.
         Directory.CreateDirectory(Persistent("AssetBundles"));

@@ -13,6 +13,7 @@ namespace Host
             // Stopgap until the encounters area's build: the session's encounter buttons carry a label.
             Set(encounterManager, "m_sessionEncounterButton", Prefab("SessionEncounterButton", typeof(UnityEngine.UI.Button), typeof(UnityEngine.UI.Image)));
             Child(prefabs.transform.Find("SessionEncounterButton"), "Text", true).AddComponent<UnityEngine.UI.Text>();
+            BuildAmbiencePreview(encounterManager);
             Fill(encounterManager);
         }
     }

@@ -187,7 +187,7 @@ public class AssetTests : ClientTest
 
     private static int MenuLoads()
     {
-        return SceneManager.loadedScenes.Count(_s => _s == "Menu");
+        return SceneManager.loadedScenes.Count(_s => _s == ClientScene.BuildScenes[2]);
     }
 
     [Fact]

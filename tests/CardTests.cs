@@ -68,7 +68,7 @@ public class CardTests : ClientTest
             "('c1', 'c1', 'e1', 's1', 'forestcards_01', 'HF_Forest_Room_Hideout', true, 0), ('c1', 'c1', 'e3', 's1', 'forestcards_01', 'HF_Forest_Gone', true, 0)");
         UploadCards("forestcards_01", "HF_Forest_Path_Archway", "HF_Forest_Room_Hideout", "HF_Forest_Party");
 
-        RunUntil(() => SceneManager.loadedScenes.Contains("Menu"));
+        RunUntil(() => SceneManager.loadedScenes.Contains(ClientScene.BuildScenes[2]));
         Do(() => scene.Load("GMCreationKit"));
         // The creation kit opens on the user's first campaign; the user picks the session and presses edit.
         RunUntil(() => scene.campaignManager.currentCampaign != null && CreationKitUIController.Instance.sessionManager != null);

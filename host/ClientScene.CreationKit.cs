@@ -12,15 +12,17 @@ namespace Host
         private void BuildCreationKit(Transform _root)
         {
             cameraOrbit = Child(_root, "CameraOrbitController").AddComponent<CameraOrbitController>();
+            BuildCameraOrbit(_root);
             Fill(cameraOrbit);
             creationKit = Child(_root, "CreationKitUIController").AddComponent<CreationKitUIController>();
             Fill(creationKit);
-            creationKit.GetComponentInChildren<UnsavedChangesScreen>(true).gameObject.SetActive(false);
             BuildCampaigns(_root);
             BuildEncounters(_root);
             BuildCards(_root);
             BuildWindows(_root);
             BuildCamera(_root);
+            BuildStore(_root);
+            BuildDeveloperPanel(_root);
         }
     }
 }

@@ -23,6 +23,7 @@ public abstract class EncounterTestBase : ClientTest
 
     protected EncounterTestBase(BackendFixture _backend) : base(_backend) { }
 
+
     /// <summary>The user, two campaigns and the pack "hf1" (version 3) with the stage asset and its variants.</summary>
     protected void SignIn(string _accountType = "User")
     {
@@ -58,10 +59,11 @@ public abstract class EncounterTestBase : ClientTest
         Rows("insert into interactableinstate values ($1, 'int-lantern', $1 || 's2', $2)", _encounter, _campaign);
     }
 
-    /// <summary>Opens the creation kit and its manage-encounters menu on the first campaign.</summary>
+    /// <summary>Opens the creation kit (after the menu, as the app does) and its manage-encounters menu on "Mill".</summary>
     protected void OpenEncounters()
     {
-        scene.Load("GMCreationKit");
+        RunUntil(() => scene.menu != null);
+        Do(() => scene.Load("GMCreationKit"));
         RunUntil(() => Buttons(scene.campaignManager.campaignScrollRect).Count() == 2 && CreationKitUIController.Instance.encounterManager != null);
         Press(Button(scene.campaignManager.campaignScrollRect, "Mill"));
         Press(manager.manageEncounterButton);

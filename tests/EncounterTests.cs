@@ -23,7 +23,6 @@ public abstract class EncounterTestBase : ClientTest
 
     protected EncounterTestBase(BackendFixture _backend) : base(_backend) { }
 
-
     /// <summary>The user, two campaigns and the pack "hf1" (version 3) with the stage asset and its variants.</summary>
     protected void SignIn(string _accountType = "User")
     {

@@ -4,6 +4,7 @@
 # Settings: PGPORT_GAME (default 54329), PGDATA_GAME (default /tmp/game-pgdata-<port>).
 set -euo pipefail
 cd "$(dirname "$0")"
+export PATH="$PATH:/usr/lib/postgresql/15/bin"
 
 PORT=${PGPORT_GAME:-54329}
 DATA=${PGDATA_GAME:-${TMPDIR:-/tmp}/game-pgdata-$PORT}

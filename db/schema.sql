@@ -104,20 +104,12 @@ create table campaignlinkstoconnectioncode (
     creationdate text
 );
 
-create table asset (
-    asset text primary key,
-    modeltype text
-);
-
-create table assetiscomponentofproduct (
-    asset text not null references asset on delete cascade,
+create table productasset (
     product text not null,
-    primary key (asset, product)
+    asset text not null,
+    modeltype text,
+    primary key (product, asset)
 );
-
-create view productasset as
-    select c.product, a.asset, a.modeltype
-    from assetiscomponentofproduct c join asset a on a.asset = c.asset;
 
 create table assethasvariant (
     variant text not null,
@@ -145,11 +137,6 @@ create table product (
     description text
 );
 
--- Products whose release date has come (non-developer accounts see these).
-create view datefilteredproduct as
-    select * from product
-    where date is null or date <= to_char(localtimestamp, 'YYYY-MM-DD HH24:MI:SS');
-
 create table "User" (
     "user" text primary key,
     accounttype text,
@@ -176,7 +163,7 @@ create table transaction (
 create table productinstancetransaction (
     productinstance text primary key,
     product text,
-    transaction text references transaction on delete cascade
+    transaction text
 );
 
 create table subscriptionpurchase (
@@ -233,6 +220,10 @@ $$;
 create function nowtext() returns text language sql as $$
     select to_char(localtimestamp, 'YYYY-MM-DD HH24:MI:SS')
 $$;
+
+-- Products whose release date has come (non-developer accounts see these).
+create view datefilteredproduct as
+    select * from product where date is null or date <= nowtext();
 
 -- Copies an encounter with its states and active interactables into a campaign under a new id.
 create function copyencounterrows(_fromcampaign text, _encounter text, _tocampaign text, _newencounter text, _name text)

@@ -29,8 +29,7 @@ public abstract class EncounterTestBase : ClientTest
         Rows("insert into \"User\" (\"user\", accounttype) values ($1, $2)", User, _accountType);
         Rows("insert into campaign (campaign, campaignname, date) values ($1, 'Mill', '2024-01-02 10:00:00'), ($2, 'Coast', '2024-01-01 10:00:00')", Campaign, Other);
         Product("hf1", "Fantasy", "Core", "Pack", true, "High Fantasy");
-        Rows("insert into asset values ($1, 'Stage'), ('hf1_amb_master_01', 'Stage')", Asset);
-        Rows("insert into assetiscomponentofproduct values ($1, 'hf1'), ('hf1_amb_master_01', 'hf1')", Asset);
+        Rows("insert into productasset values ('hf1', $1, 'Stage'), ('hf1', 'hf1_amb_master_01', 'Stage')", Asset);
         Rows("insert into assethasvariant values ('Road', $1, true), ('Yard', $1, false), ('Loft', $1, false)", Asset);
         Rows("insert into assethasvarianthasinteractable values ('Yard', $1, '{Default}Lantern'), ('Yard', $1, '!NPC!Miller'), ('Loft', $1, ' {Default}Lantern ')", Asset);
         Do(() => AppManager.Instance.SetCurrentUser(new DBUser { user = User, accounttype = _accountType }));
@@ -248,7 +247,7 @@ public class EncounterTests : EncounterTestBase
 
         // A product code with no digit before its version.
         Product("forest", "Fantasy", "Core", "Pack", true, "Forest");
-        Rows("insert into assetiscomponentofproduct values ($1, 'forest')", Asset);
+        Rows("insert into productasset values ('forest', $1, 'Stage')", Asset);
         Bundle("forest_03");
         PressAndReload(manager.manageEncounterButton, scene.encounterList);
         PressAndReload(Button(scene.encounterList, "Create New Encounter"), scene.packList);

@@ -193,18 +193,11 @@ class DataApi
     public async Task Call(HttpContext _context)
     {
         string function = (string)_context.Request.RouteValues["function"];
-        string[] argumentNames;
         bool returnsSet;
-        await using (NpgsqlCommand lookup = m_db.CreateCommand("select coalesce(p.proargnames, '{}'), p.proretset from pg_proc p join pg_namespace n on n.oid = p.pronamespace where n.nspname = 'public' and p.proname = $1"))
+        await using (NpgsqlCommand lookup = m_db.CreateCommand("select p.proretset from pg_proc p join pg_namespace n on n.oid = p.pronamespace where n.nspname = 'public' and p.proname = $1"))
         {
             lookup.Parameters.Add(new NpgsqlParameter { Value = function });
-            await using NpgsqlDataReader reader = await lookup.ExecuteReaderAsync();
-            if (!await reader.ReadAsync())
-            {
-                throw new RequestFailed(404, $"unknown function {function}");
-            }
-            argumentNames = reader.GetFieldValue<string[]>(0);
-            returnsSet = reader.GetBoolean(1);
+            returnsSet = (bool?)await lookup.ExecuteScalarAsync() ?? throw new RequestFailed(404, $"unknown function {function}");
         }
 
         string body = await Http.Body(_context);
@@ -213,10 +206,6 @@ class DataApi
         List<string> sqlArguments = new List<string>();
         foreach (JsonProperty argument in arguments[0].EnumerateObject())
         {
-            if (!argumentNames.Contains(argument.Name))
-            {
-                throw new RequestFailed(400, $"function {function} has no argument {argument.Name}");
-            }
             command.Parameters.Add(Value(argument.Value));
             sqlArguments.Add($"{Quote(argument.Name)} := ${command.Parameters.Count}");
         }
@@ -342,7 +331,7 @@ class DataApi
         for (int i = 0; i < _list.Length; i++)
         {
             char c = _list[i];
-            if (c == '"' && (i == 0 || _list[i - 1] != '\\')) quoted = !quoted;
+            if (c == '"') quoted = !quoted;
             else if (!quoted && c == '(') depth++;
             else if (!quoted && c == ')') depth--;
             else if (!quoted && depth == 0 && c == ',')
@@ -372,7 +361,7 @@ class DataApi
         string value = dot < 0 ? "" : _filter.Substring(dot + 1);
         if (value.Length >= 2 && value[0] == '"' && value[^1] == '"')
         {
-            value = value[1..^1].Replace("\\\"", "\"").Replace("\\\\", "\\");
+            value = value[1..^1];
         }
         string sqlOperator = op switch
         {

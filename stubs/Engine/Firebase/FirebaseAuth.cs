@@ -16,8 +16,6 @@ namespace Firebase.Auth
 
     public sealed class SignInResult
     {
-        internal SignInResult(FirebaseUser _user) { User = _user; }
-
         public FirebaseUser User { get; }
     }
 

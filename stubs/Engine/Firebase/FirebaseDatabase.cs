@@ -1,5 +1,5 @@
 // Stand-in for the Firebase Realtime Database (namespace Firebase.Database): one JSON tree kept in the memory of the
-// process. Values read back as the SDK gives them: string, long, double, bool, Dictionary<string, object>, List<object>.
+// process. Values read back as the SDK gives them: string, long, double, bool, Dictionary<string, object>.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -112,7 +112,7 @@ namespace Firebase.Database
             get
             {
                 if (!(m_token is JObject node)) return Enumerable.Empty<DataSnapshot>();
-                return Tree.Ordered(node).Select(_p => new DataSnapshot(_p.Name, _p.Value)).ToList();
+                return node.Properties().OrderBy(_p => _p.Name, StringComparer.Ordinal).Select(_p => new DataSnapshot(_p.Name, _p.Value)).ToList();
             }
         }
 
@@ -146,7 +146,7 @@ namespace Firebase.Database
         public static TransactionResult Success(MutableData _data) { return new TransactionResult(true); }
     }
 
-    /// <summary>The tree's rules: nodes are objects keyed by strings, lists are stored as index-keyed nodes, empty nodes vanish.</summary>
+    /// <summary>The tree's rules: nodes are objects keyed by strings, empty nodes vanish.</summary>
     internal static class Tree
     {
         public static string[] Split(string _path)
@@ -223,8 +223,6 @@ namespace Firebase.Database
                         if (child != null) node[Convert.ToString(entry.Key, CultureInfo.InvariantCulture)] = child;
                     }
                     return node.Count == 0 ? null : node;
-                case IEnumerable list:
-                    return Indexed(list.Cast<object>().Select(FromObject));
                 default: throw new ArgumentException("Cannot store a value of type " + _value.GetType().FullName);
             }
         }
@@ -233,7 +231,6 @@ namespace Firebase.Database
         {
             switch (_token)
             {
-                case JArray array: return Indexed(array.Select(FromJson));
                 case JObject map:
                     JObject node = new JObject();
                     foreach (JProperty property in map.Properties())
@@ -254,16 +251,7 @@ namespace Firebase.Database
             switch (_token)
             {
                 case null: return null;
-                case JObject node:
-                    List<JProperty> properties = Ordered(node).ToList();
-                    int[] indexes = properties.Select(_p => Index(_p.Name)).ToArray();
-                    if (indexes.All(_i => _i >= 0) && indexes.Length > 0 && indexes.Max() + 1 < 2 * indexes.Length)
-                    {
-                        List<object> list = new List<object>(new object[indexes.Max() + 1]);
-                        for (int i = 0; i < indexes.Length; i++) list[indexes[i]] = ToValue(properties[i].Value);
-                        return list;
-                    }
-                    return properties.ToDictionary(_p => _p.Name, _p => ToValue(_p.Value));
+                case JObject node: return node.Properties().ToDictionary(_p => _p.Name, _p => ToValue(_p.Value));
                 case JValue value when value.Type == JTokenType.Boolean: return (bool)value;
                 case JValue value when value.Type == JTokenType.Integer: return (long)value;
                 case JValue value when value.Type == JTokenType.Float:
@@ -271,39 +259,6 @@ namespace Firebase.Database
                     return Math.Floor(number) == number && Math.Abs(number) < 9e18 ? (object)(long)number : number;
                 default: return _token.ToString();
             }
-        }
-
-        /// <summary>Children in the service's key order: integer keys by value first, then the other keys by text.</summary>
-        public static IEnumerable<JProperty> Ordered(JObject _node)
-        {
-            return _node.Properties()
-                .OrderBy(_p => Integer(_p.Name).HasValue ? 0 : 1)
-                .ThenBy(_p => Integer(_p.Name) ?? 0)
-                .ThenBy(_p => _p.Name, StringComparer.Ordinal);
-        }
-
-        private static JObject Indexed(IEnumerable<JToken> _items)
-        {
-            JObject node = new JObject();
-            int index = 0;
-            foreach (JToken item in _items)
-            {
-                if (item != null) node[index.ToString(CultureInfo.InvariantCulture)] = item;
-                index++;
-            }
-            return node.Count == 0 ? null : node;
-        }
-
-        private static int Index(string _key)
-        {
-            int? value = Integer(_key);
-            return value.HasValue && value.Value >= 0 ? value.Value : -1;
-        }
-
-        private static int? Integer(string _key)
-        {
-            if (_key.Length == 0 || (_key.Length > 1 && (_key[0] == '0' || _key.StartsWith("-0")))) return null;
-            return int.TryParse(_key, NumberStyles.AllowLeadingSign, CultureInfo.InvariantCulture, out int value) ? value : (int?)null;
         }
 
         private static void Prune(JObject _node)

@@ -11,7 +11,6 @@ namespace BugsnagUnity
         public static readonly List<Exception> notified = new List<Exception>();
         /// <summary>The user set by SetUser: id, email, name.</summary>
         public static (string id, string email, string name) user { get; private set; }
-        public static bool sessionStopped { get; private set; }
 
         public static void Notify(Exception _exception)
         {
@@ -21,6 +20,7 @@ namespace BugsnagUnity
 
         public static void SetUser(string _id, string _email, string _name) { user = (_id, _email, _name); }
 
-        public static void StopSession() { sessionStopped = true; }
+        /// <summary>Nothing is sent, so there is no session to end.</summary>
+        public static void StopSession() { }
     }
 }

@@ -14,7 +14,6 @@ namespace StandIn
         public string path;
         public bool sampleDataLoaded;
         internal string key;
-        internal int references;
     }
 
     public sealed class FmodBus

@@ -1,5 +1,5 @@
 // Stand-in for the FMOD for Unity runtime manager (namespace FMODUnity): the Studio system, banks loaded from
-// TextAssets (counted by asset name) and bus lookup; the state lives in StandIn.FmodState. Nothing plays.
+// TextAssets (keyed by asset name) and bus lookup; the state lives in StandIn.FmodState. Nothing plays.
 using System;
 using System.Linq;
 using FMOD;
@@ -13,7 +13,7 @@ namespace FMODUnity
     {
         public static FMOD.Studio.System StudioSystem { get { return new FMOD.Studio.System(); } }
 
-        /// <summary>Loads a bank from the asset's bytes; loading the same asset name again only counts it.</summary>
+        /// <summary>Loads a bank from the asset's bytes; loading the same asset name again only adds the sample data.</summary>
         public static void LoadBank(TextAsset _asset, bool _loadSamples = false)
         {
             lock (FmodState.sync)
@@ -25,18 +25,17 @@ namespace FMODUnity
                     if (result != RESULT.OK && result != RESULT.ERR_EVENT_ALREADY_LOADED) throw new BankLoadException(_asset.name, result);
                     bank.key = _asset.name;
                 }
-                bank.references++;
                 if (_loadSamples) bank.sampleDataLoaded = true;
             }
         }
 
-        /// <summary>Drops one load of the bank loaded under this asset name; the last one unloads it.</summary>
+        /// <summary>Unloads the bank loaded under this asset name.</summary>
         public static void UnloadBank(string _bankName)
         {
             lock (FmodState.sync)
             {
                 FmodBank bank = FmodState.banks.FirstOrDefault(_b => _b.key == _bankName);
-                if (bank != null && --bank.references <= 0) FmodState.banks.Remove(bank);
+                FmodState.banks.Remove(bank);
             }
         }
 

@@ -106,25 +106,16 @@ namespace FMODUnity
         [ParamRef] public string parameter;
         public float value;
 
-        [NonSerialized] private string m_found;
-
         /// <summary>Resolves the parameter name; an empty name is an error.</summary>
         public void Lookup()
         {
-            m_found = null;
-            if (string.IsNullOrEmpty(parameter))
-            {
-                Debug.LogError("StudioGlobalParameterTrigger: no parameter name set on " + name);
-                return;
-            }
-            m_found = parameter;
+            if (string.IsNullOrEmpty(parameter)) Debug.LogError("StudioGlobalParameterTrigger: no parameter name set on " + name);
         }
 
         public void TriggerParameters()
         {
-            if (m_found != parameter) Lookup();
-            if (m_found == null) return;
-            lock (FmodState.sync) FmodState.globals[m_found] = value;
+            if (string.IsNullOrEmpty(parameter)) return;
+            lock (FmodState.sync) FmodState.globals[parameter] = value;
         }
     }
 }

@@ -118,28 +118,13 @@ namespace UnityEngine.Networking
                     }
                 }
             }
-            catch (HttpRequestException exception)
-            {
-                Fail(exception.HttpRequestError == HttpRequestError.NameResolutionError ? "Cannot resolve destination host"
-                    : exception.HttpRequestError == HttpRequestError.ConnectionError ? "Cannot connect to destination host"
-                    : exception.Message);
-            }
-            catch (OperationCanceledException)
-            {
-                Fail(m_cancel.IsCancellationRequested ? "Request aborted" : "Request timeout");
-            }
             catch (Exception exception)
             {
-                Fail(exception.Message);
+                responseCode = 0;
+                isNetworkError = true;
+                error = exception.Message;
             }
             m_operation.Complete();
-        }
-
-        private void Fail(string _error)
-        {
-            responseCode = 0;
-            isNetworkError = true;
-            error = _error;
         }
     }
 

@@ -6,22 +6,10 @@ using UnityEngine;
 /// </summary>
 public class InterfaceElement : MonoBehaviour
 {
-    [SerializeField] private MonoBehaviourViewModel m_monoBehaviourViewModel;
-
     /// <summary>
-    /// The window's view model: the serialized one, else the first one on this object or its children.
+    /// The window's view model: the first one on this object or its children.
     /// </summary>
-    public MonoBehaviourViewModel monoBehaviourViewModel
-    {
-        get
-        {
-            if (m_monoBehaviourViewModel == null)
-            {
-                m_monoBehaviourViewModel = GetComponentInChildren<MonoBehaviourViewModel>(true);
-            }
-            return m_monoBehaviourViewModel;
-        }
-    }
+    public MonoBehaviourViewModel monoBehaviourViewModel { get { return GetComponentInChildren<MonoBehaviourViewModel>(true); } }
 
     /// <summary>
     /// Destroys the window at the end of the frame, or _delayMilliseconds later when asked.

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Wellatec.Core.UI;
@@ -64,17 +63,11 @@ public class InterfaceFactory : MonoBehaviour
     /// </summary>
     public InterfaceElement CreateNewInterface(WindowScheme windowScheme, InterfaceLayer _layer = InterfaceLayer.e_front, InterfaceElement _targetElement = null)
     {
-        Transform parent = _targetElement != null ? _targetElement.transform : GetLayerParent(_layer);
+        Transform parent = _targetElement != null ? _targetElement.transform : m_frontLayerParent;
         GameObject window = Instantiate(windowScheme.windowPrefab, parent);
         window.name = string.IsNullOrEmpty(windowScheme.windowName) ? windowScheme.windowPrefab.name : windowScheme.windowName;
 
         InterfaceElement element = window.GetComponent<InterfaceElement>();
-        if (element == null)
-        {
-            Destroy(window);
-            throw new Exception($"InterfaceFactory: The window prefab of {windowScheme.name} has no {nameof(InterfaceElement)} on its root!");
-        }
-
         m_openInterfaces.Add(element);
         return element;
     }
@@ -85,15 +78,5 @@ public class InterfaceFactory : MonoBehaviour
     public DialogueBoxVM CreateDialogueBox()
     {
         return CreateNewInterface(m_dialogueBoxWindowScheme).gameObject.GetComponentInChildren<DialogueBoxVM>();
-    }
-
-    private Transform GetLayerParent(InterfaceLayer _layer)
-    {
-        switch (_layer)
-        {
-            case InterfaceLayer.e_front:
-            default:
-                return m_frontLayerParent;
-        }
     }
 }

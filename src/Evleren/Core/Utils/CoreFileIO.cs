@@ -1,8 +1,9 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace Evleren.Core.Utils
@@ -15,65 +16,18 @@ namespace Evleren.Core.Utils
         #region JSON
 
         /// <summary>
-        /// Splits a JSON array into the raw text of each element, keeping nested objects, arrays and strings whole.
-        /// Text that is not an array is returned as the only element; empty text gives no elements.
+        /// Splits a JSON array into the JSON text of each element. Text that is not an array is returned as the only
+        /// element; empty text gives no elements.
         /// </summary>
         public static string[] SplitJSONArray(string _json)
         {
-            List<string> items = new List<string>();
-            string json = _json?.Trim();
-            if (string.IsNullOrEmpty(json)) return items.ToArray();
-            if (json[0] != '[') return new string[] { json };
+            if (string.IsNullOrWhiteSpace(_json)) return new string[0];
 
-            int depth = 0;
-            int itemStart = 1;
-            bool inString = false;
-            for (int i = 1; i < json.Length; i++)
-            {
-                char c = json[i];
-                if (inString)
-                {
-                    // An escaped character (\" or \\) never ends the string.
-                    if (c == '\\') i++;
-                    else if (c == '"') inString = false;
-                    continue;
-                }
+            // Strings are kept as written (no date conversion), so each element deserializes as the response had it.
+            JsonTextReader reader = new JsonTextReader(new StringReader(_json)) { DateParseHandling = DateParseHandling.None };
+            if (!(JToken.ReadFrom(reader) is JArray array)) return new string[] { _json.Trim() };
 
-                switch (c)
-                {
-                    case '"':
-                        inString = true;
-                        break;
-                    case '{':
-                    case '[':
-                        depth++;
-                        break;
-                    case '}':
-                    case ']':
-                        if (depth == 0)
-                        {
-                            AddArrayItem(items, json, itemStart, i);
-                            return items.ToArray();
-                        }
-                        depth--;
-                        break;
-                    case ',':
-                        if (depth == 0)
-                        {
-                            AddArrayItem(items, json, itemStart, i);
-                            itemStart = i + 1;
-                        }
-                        break;
-                }
-            }
-
-            throw new FormatException("CoreFileIO: JSON array is not closed.");
-        }
-
-        private static void AddArrayItem(List<string> _items, string _json, int _start, int _end)
-        {
-            string item = _json.Substring(_start, _end - _start).Trim();
-            if (item.Length > 0) _items.Add(item);
+            return array.Select(_item => _item.ToString(Formatting.None)).ToArray();
         }
 
         /// <summary>
@@ -89,16 +43,12 @@ namespace Evleren.Core.Utils
         #region Files
 
         /// <summary>
-        /// Whether the folder that holds the given file path exists; with _createIfMissing it is created first.
+        /// With _createIfMissing, creates the folder that holds the given file path when it is missing.
         /// </summary>
-        public static bool CheckFileDirectory(string _filePath, bool _createIfMissing)
+        public static void CheckFileDirectory(string _filePath, bool _createIfMissing)
         {
             string directory = Path.GetDirectoryName(_filePath);
-            if (string.IsNullOrEmpty(directory)) return true;
-
-            if (!Directory.Exists(directory) && _createIfMissing) Directory.CreateDirectory(directory);
-
-            return Directory.Exists(directory);
+            if (_createIfMissing && !string.IsNullOrEmpty(directory)) Directory.CreateDirectory(directory);
         }
 
         public static bool CheckFileExists(string _filePath)

@@ -16,14 +16,6 @@ namespace Wellatec.Ardent.Data
     {
         private const string VersionKeyPrefix = "RequiredAssetVersion_";
 
-        /// <summary>
-        /// The applier for each asset, by the file name (without extension) of its requiredasset path.
-        /// </summary>
-        private static readonly Dictionary<string, Func<IRequiredAssetApplier>> m_appliers = new Dictionary<string, Func<IRequiredAssetApplier>>
-        {
-            { "FMODMasterBanks", () => new FMODMasterBankApplier() },
-        };
-
         public async Task BeginUpdateProcess()
         {
             List<DBRequiredAsset> requiredAssets = await PostgreSQLAccessor.Instance.GetRequestData<List<DBRequiredAsset>>(PostgreSQLAccessor.Instance.GetBaseURI<DBRequiredAsset>());
@@ -41,14 +33,14 @@ namespace Wellatec.Ardent.Data
 
         private async Task UpdateAsset(DBRequiredAsset _requiredAsset)
         {
-            string assetName = Path.GetFileNameWithoutExtension(_requiredAsset.requiredasset ?? string.Empty);
-            if (!m_appliers.TryGetValue(assetName, out Func<IRequiredAssetApplier> createApplier))
+            // The FMOD master banks are the only required asset this build has an applier for.
+            if (Path.GetFileNameWithoutExtension(_requiredAsset.requiredasset) != "FMODMasterBanks")
             {
                 Debug.LogWarning($"{nameof(RequiredAssetsHandler)}: No applier for required asset {_requiredAsset.requiredasset}.");
                 return;
             }
 
-            IRequiredAssetApplier applier = createApplier();
+            IRequiredAssetApplier applier = new FMODMasterBankApplier();
             bool downloaded = false;
             applier.onDownloadSuccess = () => downloaded = true;
 

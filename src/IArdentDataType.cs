@@ -1,7 +1,6 @@
 /// <summary>
-/// Data shared in a session that can name itself.
+/// Data shared in a session that can name itself (each implementer has GetName).
 /// </summary>
 public interface IArdentDataType
 {
-    string GetName();
 }

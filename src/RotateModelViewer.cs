@@ -299,7 +299,6 @@ public class RotateModelViewer : MonoBehaviour
             m_data.gameObject.transform.localPosition = Vector3.zero;
 
             m_data.gameObject.transform.localRotation = Quaternion.Euler(0, 180f + CreationKitUIController.Instance.encounterManager.GetCurrentStageDataRotation(), 0);
-
             var bound = GetChildColliderBounds(m_data.gameObject);
             m_data.gameObject.transform.localPosition = Vector3.zero - bound.center;
         }

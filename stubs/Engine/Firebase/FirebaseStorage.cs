@@ -174,7 +174,8 @@ namespace Firebase.Storage
 
         public StorageProgress(Action<T> _handler) { m_handler = _handler; }
 
-        public void Report(T _value) { m_handler?.Invoke(_value); }
+        /// <summary>As the SDK does, the handler runs on the main thread.</summary>
+        public void Report(T _value) { StandIn.EngineLoop.Post(() => m_handler?.Invoke(_value)); }
     }
 
     public sealed class DownloadState

@@ -1,6 +1,5 @@
 // Stand-in for the engine's Component, Behaviour and MonoBehaviour: lookups through the GameObject, the enabled flag,
 // coroutines and delayed invokes; the lifecycle calls themselves come from StandIn.EngineLoop.
-using System;
 using System.Collections;
 using StandIn;
 
@@ -13,11 +12,8 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_gameObject; } internal set { m_gameObject = value; } }
         public Transform transform { get { return m_gameObject.transform; } }
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
-        public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
-        public bool CompareTag(string _tag) { return m_gameObject.CompareTag(_tag); }
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type _type) { return m_gameObject.GetComponent(_type); }
         public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
         public bool TryGetComponent<T>(out T _component) { return m_gameObject.TryGetComponent(out _component); }
         public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
@@ -25,7 +21,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool _includeInactive) { return m_gameObject.GetComponentsInChildren<T>(_includeInactive); }
         public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
-        public T[] GetComponentsInParent<T>() { return m_gameObject.GetComponentsInParent<T>(); }
 
         internal override void DestroyNow()
         {

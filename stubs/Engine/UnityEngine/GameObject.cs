@@ -15,12 +15,14 @@ namespace UnityEngine
         private Transform m_transform;
         private bool m_activeSelf = true;
 
-        public string tag { get; set; } = "Untagged";
-        public int layer { get; set; }
+        public GameObject(string _name)
+        {
+            name = _name;
+            all.Add(this);
+            m_transform = (Transform)AttachSilently(typeof(Transform));
+        }
 
-        public GameObject() : this("New Game Object") { }
-        public GameObject(string _name) : this(_name, true) { }
-        public GameObject(string _name, params Type[] _components) : this(_name, true)
+        public GameObject(string _name, params Type[] _components) : this(_name)
         {
             foreach (Type type in _components)
             {
@@ -28,18 +30,10 @@ namespace UnityEngine
             }
         }
 
-        internal GameObject(string _name, bool _activate)
-        {
-            name = _name;
-            all.Add(this);
-            m_transform = (Transform)AttachSilently(typeof(Transform));
-        }
-
         public GameObject gameObject { get { return this; } }
         public Transform transform { get { return m_transform; } }
         public bool activeSelf { get { return m_activeSelf; } }
         public bool activeInHierarchy { get { return m_activeSelf && (m_transform.parent == null || m_transform.parent.gameObject.activeInHierarchy); } }
-        public bool CompareTag(string _tag) { return tag == _tag; }
 
         public void SetActive(bool _value)
         {
@@ -140,16 +134,6 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default;
-        }
-
-        public T[] GetComponentsInParent<T>()
-        {
-            List<T> found = new List<T>();
-            for (Transform current = transform; current != null; current = current.parent)
-            {
-                found.AddRange(current.gameObject.GetComponents<T>());
-            }
-            return found.ToArray();
         }
 
         #endregion

@@ -9,8 +9,6 @@ using StandIn;
 
 namespace UnityEngine
 {
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
-
     public class Object
     {
         private static int s_nextId;
@@ -20,9 +18,6 @@ namespace UnityEngine
         internal bool destroyed;
 
         public virtual string name { get { return m_name; } set { m_name = value; } }
-        public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() { return m_instanceId; }
 
         public override string ToString() { return name + " (" + GetType().FullName + ")"; }
         public override bool Equals(object _other) { return ReferenceEquals(this, _other) || (_other == null && destroyed); }
@@ -40,50 +35,23 @@ namespace UnityEngine
 
         #region Instantiate
 
-        public static T Instantiate<T>(T _original) where T : Object { return (T)Instantiate((Object)_original); }
-        public static T Instantiate<T>(T _original, Transform _parent) where T : Object { return (T)Instantiate((Object)_original, _parent, false); }
-        public static T Instantiate<T>(T _original, Transform _parent, bool _worldPositionStays) where T : Object { return (T)Instantiate((Object)_original, _parent, _worldPositionStays); }
-        public static T Instantiate<T>(T _original, Vector3 _position, Quaternion _rotation) where T : Object { return Instantiate(_original, _position, _rotation, null); }
-        public static T Instantiate<T>(T _original, Vector3 _position, Quaternion _rotation, Transform _parent) where T : Object
-        {
-            T copy = (T)Instantiate((Object)_original, _parent, false);
-            Transform transform = TransformOf(copy);
-            transform.position = _position;
-            transform.rotation = _rotation;
-            return copy;
-        }
-        public static Object Instantiate(Object _original) { return Instantiate(_original, null, false); }
-        public static Object Instantiate(Object _original, Transform _parent) { return Instantiate(_original, _parent, false); }
-
-        public static Object Instantiate(Object _original, Transform _parent, bool _worldPositionStays)
+        public static T Instantiate<T>(T _original, Transform _parent) where T : Object
         {
             if (IsNull(_original))
             {
                 throw new ArgumentException("The Object you want to instantiate is null.");
             }
-            if (!(_original is GameObject) && !(_original is Component))
-            {
-                Object asset = (Object)Cloner.CopyPlain(_original, new Dictionary<object, object>(), 0);
-                asset.name = _original.name + "(Clone)";
-                return asset;
-            }
-
-            GameObject source = _original is Component component ? component.gameObject : (GameObject)_original;
+            GameObject source = (GameObject)(Object)_original;
             Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             GameObject copy = Cloner.CopyTree(source, map);
             copy.name = source.name + "(Clone)";
             Cloner.CopyFields(map);
             if (_parent != null)
             {
-                copy.transform.SetParent(_parent, _worldPositionStays);
+                copy.transform.SetParent(_parent, false);
             }
             copy.ActivateTree();
-            return _original is Component ? (Object)map[_original] : copy;
-        }
-
-        private static Transform TransformOf(Object _object)
-        {
-            return _object is GameObject gameObject ? gameObject.transform : ((Component)_object).transform;
+            return (T)(Object)copy;
         }
 
         #endregion
@@ -108,8 +76,6 @@ namespace UnityEngine
         }
 
         internal virtual void DestroyNow() { destroyed = true; }
-
-        public static void DontDestroyOnLoad(Object _target) { }
 
         public static T FindObjectOfType<T>() where T : Object { return FindObjectsOfType<T>().FirstOrDefault(); }
 
@@ -137,10 +103,8 @@ namespace UnityEngine
 
         internal static GameObject CopyTree(GameObject _source, Dictionary<object, object> _map)
         {
-            GameObject copy = new GameObject(_source.name, false);
+            GameObject copy = new GameObject(_source.name);
             copy.SetActiveSilently(_source.activeSelf);
-            copy.tag = _source.tag;
-            copy.layer = _source.layer;
             _map[_source] = copy;
             foreach (Component component in _source.components)
             {
@@ -242,12 +206,5 @@ namespace UnityEngine
             if (_value.GetType().IsValueType) return _value;
             return CopyPlain(_value, _map, _depth + 1);
         }
-    }
-
-    internal sealed class ReferenceEqualityComparer : IEqualityComparer<object>
-    {
-        public static readonly ReferenceEqualityComparer Instance = new ReferenceEqualityComparer();
-        public new bool Equals(object _a, object _b) { return ReferenceEquals(_a, _b); }
-        public int GetHashCode(object _o) { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(_o); }
     }
 }

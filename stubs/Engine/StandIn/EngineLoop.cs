@@ -38,24 +38,18 @@ namespace StandIn
         private static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         private static readonly List<Pending> s_coroutines = new List<Pending>();
         private static readonly List<(Object target, float at)> s_destroys = new List<(Object, float)>();
-        private static readonly List<(MonoBehaviour owner, string method, float at)> s_invokes = new List<(MonoBehaviour, string, float)>();
         private static readonly ConcurrentQueue<Action> s_posted = new ConcurrentQueue<Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> s_messages = new Dictionary<(Type, string), MethodInfo>();
         private static readonly MainThreadContext s_context = new MainThreadContext();
-
-        internal static readonly Stopwatch clock = Stopwatch.StartNew();
 
         /// <summary>Every line logged through Debug, for the host and tests to read.</summary>
         public static readonly List<(LogType type, string message)> log = new List<(LogType, string)>();
         /// <summary>When set, only exceptions are written to the console (the log list still gets every line).</summary>
         public static bool quiet;
-        /// <summary>The thread that runs frames; awaits started on it resume on it.</summary>
-        public static Thread mainThread { get; private set; }
 
         /// <summary>Makes the calling thread the main thread: awaits started on it resume inside the frame loop.</summary>
         public static void Install()
         {
-            mainThread = Thread.CurrentThread;
             SynchronizationContext.SetSynchronizationContext(s_context);
         }
 
@@ -96,7 +90,6 @@ namespace StandIn
             RunCoroutines(Wait.FixedUpdate);
             Send("Update");
             RunPosted();
-            RunInvokes();
             RunCoroutines(Wait.NextFrame);
             Send("LateUpdate");
             RunCoroutines(Wait.EndOfFrame);
@@ -135,7 +128,6 @@ namespace StandIn
             s_behaviours.Clear();
             s_coroutines.Clear();
             s_destroys.Clear();
-            s_invokes.Clear();
             while (s_posted.TryDequeue(out _)) { }
             lock (log) log.Clear();
         }
@@ -171,15 +163,6 @@ namespace StandIn
             for (int i = 0; i < count && s_posted.TryDequeue(out Action action); i++)
             {
                 Guard(action);
-            }
-        }
-
-        private static void RunInvokes()
-        {
-            foreach (var invoke in s_invokes.Where(_i => _i.at <= Time.time).ToArray())
-            {
-                s_invokes.Remove(invoke);
-                if (!invoke.owner.destroyed) Send(invoke.owner, invoke.method);
             }
         }
 
@@ -224,24 +207,18 @@ namespace StandIn
             foreach (MonoBehaviour behaviour in s_behaviours.ToArray())
             {
                 if (!behaviour.isActiveAndEnabled || behaviour.destroyed) continue;
-                for (Type type = behaviour.GetType(); type != null && type != typeof(MonoBehaviour); type = type.BaseType)
-                {
-                    MethodInfo method = type.GetMethod("OnApplicationFocus", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, new[] { typeof(bool) }, null);
-                    if (method == null) continue;
-                    Guard(() => method.Invoke(behaviour, new object[] { _focus }));
-                    break;
-                }
+                MethodInfo method = FindMessage(behaviour.GetType(), "OnApplicationFocus", typeof(bool));
+                if (method != null) Guard(() => method.Invoke(behaviour, new object[] { _focus }));
             }
         }
 
-        private static MethodInfo FindMessage(Type _type, string _message)
+        private static MethodInfo FindMessage(Type _type, string _message, params Type[] _parameters)
         {
             if (s_messages.TryGetValue((_type, _message), out MethodInfo cached)) return cached;
             MethodInfo found = null;
             for (Type type = _type; type != null && type != typeof(MonoBehaviour) && found == null; type = type.BaseType)
             {
-                found = type.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .FirstOrDefault(_m => _m.Name == _message && _m.GetParameters().Length == 0);
+                found = type.GetMethod(_message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, _parameters, null);
             }
             s_messages[(_type, _message)] = found;
             return found;
@@ -285,15 +262,12 @@ namespace StandIn
         {
             if (!(_component is MonoBehaviour behaviour) || !s_states.TryGetValue(behaviour, out State state)) return;
             StopCoroutines(behaviour, null);
-            s_invokes.RemoveAll(_i => _i.owner == behaviour);
             if (state.awoken) Send(behaviour, "OnDestroy");
             s_states.Remove(behaviour);
             s_behaviours.Remove(behaviour);
         }
 
         internal static void ScheduleDestroy(Object _target, float _delay) { s_destroys.Add((_target, Time.time + _delay)); }
-        internal static void ScheduleInvoke(MonoBehaviour _owner, string _method, float _delay) { s_invokes.Add((_owner, _method, Time.time + _delay)); }
-        internal static void CancelInvoke(MonoBehaviour _owner) { s_invokes.RemoveAll(_i => _i.owner == _owner); }
 
         #endregion
 
@@ -393,20 +367,6 @@ namespace StandIn
         private sealed class MainThreadContext : SynchronizationContext
         {
             public override void Post(SendOrPostCallback _callback, object _state) { s_posted.Enqueue(() => _callback(_state)); }
-
-            public override void Send(SendOrPostCallback _callback, object _state)
-            {
-                if (Thread.CurrentThread == mainThread)
-                {
-                    _callback(_state);
-                    return;
-                }
-                using (ManualResetEventSlim done = new ManualResetEventSlim())
-                {
-                    s_posted.Enqueue(() => { try { _callback(_state); } finally { done.Set(); } });
-                    done.Wait();
-                }
-            }
 
             public override SynchronizationContext CreateCopy() { return this; }
         }

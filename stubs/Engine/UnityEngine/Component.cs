@@ -1,5 +1,5 @@
 // Stand-in for the engine's Component, Behaviour and MonoBehaviour: lookups through the GameObject, the enabled flag,
-// coroutines and delayed invokes; the lifecycle calls themselves come from StandIn.EngineLoop.
+// coroutines; the lifecycle calls themselves come from StandIn.EngineLoop.
 using System.Collections;
 using StandIn;
 
@@ -75,8 +75,5 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine _routine) { EngineLoop.StopCoroutines(this, _routine); }
         public void StopAllCoroutines() { EngineLoop.StopCoroutines(this, null); }
-
-        public void Invoke(string _methodName, float _time) { EngineLoop.ScheduleInvoke(this, _methodName, _time); }
-        public void CancelInvoke() { EngineLoop.CancelInvoke(this); }
     }
 }

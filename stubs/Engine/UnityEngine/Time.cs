@@ -5,11 +5,8 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; } = 1f / 60f;
-        public static float unscaledDeltaTime { get { return deltaTime; } }
-        public static float fixedDeltaTime { get; set; } = 1f / 60f;
         public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         public static int frameCount { get; internal set; }
-        public static float realtimeSinceStartup { get { return (float)StandIn.EngineLoop.clock.Elapsed.TotalSeconds; } }
         internal static float levelLoadTime;
     }
 }

@@ -66,21 +66,6 @@ namespace UnityEngine
             return current;
         }
 
-        public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.children.IndexOf(this); }
-        public void SetSiblingIndex(int _index)
-        {
-            if (m_parent == null) return;
-            m_parent.children.Remove(this);
-            m_parent.children.Insert(System.Math.Max(0, System.Math.Min(_index, m_parent.children.Count)), this);
-        }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public bool IsChildOf(Transform _parent)
-        {
-            for (Transform current = this; current != null; current = current.m_parent) if (current == _parent) return true;
-            return false;
-        }
-
         #endregion
 
         #region Pose
@@ -104,12 +89,8 @@ namespace UnityEngine
 
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
         public Vector3 lossyScale { get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
 
         public Vector3 TransformPoint(Vector3 _point) { return position + rotation * Vector3.Scale(lossyScale, _point); }
-        public Vector3 TransformDirection(Vector3 _direction) { return rotation * _direction; }
 
         public Vector3 InverseTransformPoint(Vector3 _point)
         {
@@ -120,28 +101,14 @@ namespace UnityEngine
 
         private static float Divide(float _value, float _by) { return _by == 0f ? 0f : _value / _by; }
 
-        public void Rotate(Vector3 _eulers) { Rotate(_eulers, Space.Self); }
-        public void Rotate(Vector3 _eulers, Space _relativeTo)
-        {
-            Quaternion turn = Quaternion.Euler(_eulers);
-            if (_relativeTo == Space.Self) m_localRotation = m_localRotation * turn;
-            else rotation = turn * rotation;
-        }
-        public void Rotate(float _x, float _y, float _z) { Rotate(new Vector3(_x, _y, _z), Space.Self); }
-        public void Rotate(Vector3 _axis, float _angle) { Rotate(_axis, _angle, Space.Self); }
-        public void Rotate(Vector3 _axis, float _angle, Space _relativeTo)
-        {
-            Quaternion turn = Quaternion.AngleAxis(_angle, _axis);
-            if (_relativeTo == Space.Self) m_localRotation = m_localRotation * turn;
-            else rotation = turn * rotation;
-        }
+        /// <summary>Turns about the local axes.</summary>
+        public void Rotate(Vector3 _eulers) { m_localRotation = m_localRotation * Quaternion.Euler(_eulers); }
+        public void Rotate(Vector3 _axis, float _angle) { m_localRotation = m_localRotation * Quaternion.AngleAxis(_angle, _axis); }
 
-        public void Translate(Vector3 _translation) { Translate(_translation, Space.Self); }
         public void Translate(Vector3 _translation, Space _relativeTo)
         {
-            position += _relativeTo == Space.Self ? TransformDirection(_translation) : _translation;
+            position += _relativeTo == Space.Self ? rotation * _translation : _translation;
         }
-        public void Translate(float _x, float _y, float _z) { Translate(new Vector3(_x, _y, _z), Space.Self); }
 
         #endregion
     }

@@ -39,11 +39,6 @@ namespace UnityEngine
             }
         }
 
-        public void Normalize()
-        {
-            this = normalized;
-        }
-
         public static float Distance(Vector3 _a, Vector3 _b)
         {
             return (_a - _b).magnitude;
@@ -60,16 +55,6 @@ namespace UnityEngine
         public static Vector3 Scale(Vector3 _a, Vector3 _b)
         {
             return new Vector3(_a.x * _b.x, _a.y * _b.y, _a.z * _b.z);
-        }
-
-        public static float Dot(Vector3 _a, Vector3 _b)
-        {
-            return _a.x * _b.x + _a.y * _b.y + _a.z * _b.z;
-        }
-
-        public static Vector3 Cross(Vector3 _a, Vector3 _b)
-        {
-            return new Vector3(_a.y * _b.z - _a.z * _b.y, _a.z * _b.x - _a.x * _b.z, _a.x * _b.y - _a.y * _b.x);
         }
 
         public static Vector3 operator +(Vector3 _a, Vector3 _b) { return new Vector3(_a.x + _b.x, _a.y + _b.y, _a.z + _b.z); }

@@ -31,7 +31,6 @@ namespace UnityEngine
 
         public bool isDone { get { return m_isDone; } }
         public float progress { get; protected set; }
-        public bool allowSceneActivation { get; set; } = true;
 
         public event Action<AsyncOperation> completed
         {

@@ -12,13 +12,10 @@ namespace UnityEngine
         public static bool isDebugBuild { get; set; }
 
         public static void Log(object _message) { Write(LogType.Log, _message); }
-        public static void Log(object _message, Object _context) { Write(LogType.Log, _message); }
         public static void LogFormat(string _format, params object[] _args) { Write(LogType.Log, string.Format(_format, _args)); }
         public static void LogWarning(object _message) { Write(LogType.Warning, _message); }
-        public static void LogWarning(object _message, Object _context) { Write(LogType.Warning, _message); }
         public static void LogWarningFormat(string _format, params object[] _args) { Write(LogType.Warning, string.Format(_format, _args)); }
         public static void LogError(object _message) { Write(LogType.Error, _message); }
-        public static void LogError(object _message, Object _context) { Write(LogType.Error, _message); }
         public static void LogErrorFormat(string _format, params object[] _args) { Write(LogType.Error, string.Format(_format, _args)); }
         public static void LogException(Exception _exception) { Write(LogType.Exception, _exception); }
 

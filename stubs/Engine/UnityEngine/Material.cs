@@ -3,12 +3,7 @@ namespace UnityEngine
 {
     public class Material : Object
     {
-        [SerializeField] private Shader m_Shader;
-
-        public Material(Shader _shader) { m_Shader = _shader; }
-        private Material() { }
-
-        public Shader shader { get { return m_Shader; } set { m_Shader = value; } }
+        public Material(Shader _shader) { }
     }
 
     public class Shader : Object

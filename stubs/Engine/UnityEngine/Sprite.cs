@@ -3,17 +3,8 @@ namespace UnityEngine
 {
     public class Sprite : Object
     {
-        [SerializeField] private Texture2D m_texture;
-        [SerializeField] private Rect m_rect;
-
         private Sprite() { }
 
-        public Texture2D texture { get { return m_texture; } }
-        public Rect rect { get { return m_rect; } }
-
-        public static Sprite Create(Texture2D _texture, Rect _rect, Vector2 _pivot)
-        {
-            return new Sprite { m_texture = _texture, m_rect = _rect };
-        }
+        public static Sprite Create(Texture2D _texture, Rect _rect, Vector2 _pivot) { return new Sprite(); }
     }
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
         [SerializeField] private int m_height;
         [SerializeField] internal Color32[] pixels = new Color32[0];
 
-        internal Texture() { }
         internal Texture(int _width, int _height)
         {
             m_width = _width;

@@ -1,15 +1,11 @@
 // Stand-in for the engine's Application: the data folders, platform and network settings (settable by the host and
 // tests), and records of OpenURL and Quit instead of opening a browser or ending the process.
-using System;
 using System.IO;
 
 namespace UnityEngine
 {
     public static class Application
     {
-        /// <summary>Environment variable naming the stand-in's data root (default: a folder under the system temp dir).</summary>
-        public const string DataRootVariable = "STANDIN_DATA_ROOT";
-
         private static string s_persistentDataPath;
         private static string s_streamingAssetsPath;
 
@@ -63,11 +59,7 @@ namespace UnityEngine
             quitRequested = false;
         }
 
-        private static string DataRoot()
-        {
-            string root = Environment.GetEnvironmentVariable(DataRootVariable);
-            return string.IsNullOrEmpty(root) ? Path.Combine(Path.GetTempPath(), "standin-engine") : root;
-        }
+        private static string DataRoot() { return Path.Combine(Path.GetTempPath(), "standin-engine"); }
 
         private static string Ensure(string _path)
         {

@@ -21,22 +21,7 @@ namespace UnityEngine.EventSystems
 
         public GameObject currentSelectedGameObject { get { return m_currentSelected; } }
 
-        /// <summary>Selects an object: the one selected before gets OnDeselect, the new one OnSelect.</summary>
-        public void SetSelectedGameObject(GameObject _selected)
-        {
-            if (m_currentSelected == _selected) return;
-            GameObject previous = m_currentSelected;
-            m_currentSelected = _selected;
-            BaseEventData data = new BaseEventData(this);
-            if (previous != null)
-            {
-                foreach (IDeselectHandler handler in previous.GetComponents<IDeselectHandler>()) handler.OnDeselect(data);
-            }
-            if (_selected != null)
-            {
-                foreach (ISelectHandler handler in _selected.GetComponents<ISelectHandler>()) handler.OnSelect(data);
-            }
-        }
+        public void SetSelectedGameObject(GameObject _selected) { m_currentSelected = _selected; }
 
         protected virtual void OnEnable() { s_systems.Add(this); }
         protected virtual void OnDisable() { s_systems.Remove(this); }
@@ -66,6 +51,4 @@ namespace UnityEngine.EventSystems
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData _eventData); }
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData _eventData); }
     public interface IDropHandler : IEventSystemHandler { void OnDrop(PointerEventData _eventData); }
-    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData _eventData); }
-    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData _eventData); }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the UnityEngine.UI.Extensions toggles and ScrollRect helper: ExtensionsToggle (a toggle that belongs to
-// an ExtensionsToggleGroup through Group, set with Set), ExtensionsToggleGroup (keeps one toggle on unless
-// allowSwitchOff; lists its inactive toggles) and ScrollRect.ScrollToTop().
+// an ExtensionsToggleGroup through Group, set with Set), ExtensionsToggleGroup (keeps one toggle on; lists its
+// inactive toggles) and ScrollRect.ScrollToTop().
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -35,14 +35,14 @@ namespace UnityEngine.UI.Extensions
 
         public void Set(bool _value) { Set(_value, true); }
 
-        /// <summary>Sets isOn; a group without allowSwitchOff keeps one toggle on, and turning one on turns the others off.</summary>
+        /// <summary>Sets isOn; a group keeps one toggle on, and turning one on turns the others off.</summary>
         public void Set(bool _value, bool _sendCallback)
         {
             if (m_IsOn == _value) return;
             m_IsOn = _value;
             if (m_Group != null && IsActive())
             {
-                if (m_IsOn || (!m_Group.allowSwitchOff && !m_Group.AnyTogglesOn()))
+                if (m_IsOn || !m_Group.AnyTogglesOn())
                 {
                     m_IsOn = true;
                     m_Group.NotifyToggleOn(this, _sendCallback);
@@ -75,10 +75,7 @@ namespace UnityEngine.UI.Extensions
 
     public class ExtensionsToggleGroup : UIBehaviour
     {
-        [SerializeField] private bool m_AllowSwitchOff;
         private readonly List<ExtensionsToggle> m_Toggles = new List<ExtensionsToggle>();
-
-        public bool allowSwitchOff { get { return m_AllowSwitchOff; } set { m_AllowSwitchOff = value; } }
 
         internal void RegisterToggle(ExtensionsToggle _toggle)
         {

@@ -1,12 +1,11 @@
 // Stand-in for the engine's UnityEngine.UI InputField: holds the text, fires onValueChanged when the text changes and
-// onEndEdit when an edit ends (DeactivateInputField, or losing the selection); an edit starts with ActivateInputField or Select.
+// onEndEdit when an edit ends (DeactivateInputField); an edit starts with ActivateInputField.
 using System;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-    public class InputField : Selectable, ISelectHandler, IDeselectHandler
+    public class InputField : Selectable
     {
         [Serializable]
         public class SubmitEvent : UnityEvent<string> { }
@@ -23,8 +22,6 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } }
 
         public string text { get { return m_Text; } set { SetText(value, true); } }
-
-        public bool isFocused { get { return m_Focused; } }
 
         public void SetTextWithoutNotify(string _input) { SetText(_input, false); }
 
@@ -49,9 +46,5 @@ namespace UnityEngine.UI
             m_Focused = false;
             m_OnEndEdit.Invoke(m_Text);
         }
-
-        public virtual void OnSelect(BaseEventData _eventData) { ActivateInputField(); }
-        public virtual void OnDeselect(BaseEventData _eventData) { DeactivateInputField(); }
-
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the engine's UnityEngine.Events: UnityAction delegates and UnityEvent with runtime listeners
-// (AddListener, RemoveListener, RemoveAllListeners, Invoke); runtime listeners are not serialized, so a copy starts without them.
+// (AddListener, RemoveAllListeners, Invoke); runtime listeners are not serialized, so a copy starts without them.
 using System;
 using System.Collections.Generic;
 
@@ -21,8 +21,6 @@ namespace UnityEngine.Events
             m_listeners.Add(_listener);
         }
 
-        protected void Remove(Delegate _listener) { m_listeners?.Remove(_listener); }
-
         protected Delegate[] Listeners() { return m_listeners == null ? new Delegate[0] : m_listeners.ToArray(); }
 
         public void RemoveAllListeners() { m_listeners?.Clear(); }
@@ -32,7 +30,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction _call) { Add(_call); }
-        public void RemoveListener(UnityAction _call) { Remove(_call); }
 
         public void Invoke()
         {
@@ -44,7 +41,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> _call) { Add(_call); }
-        public void RemoveListener(UnityAction<T0> _call) { Remove(_call); }
 
         public void Invoke(T0 _arg0)
         {

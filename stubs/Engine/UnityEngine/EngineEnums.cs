@@ -2,7 +2,7 @@
 // ScreenOrientation, RuntimePlatform, NetworkReachability, TextureFormat (members with the engine's numbers).
 namespace UnityEngine
 {
-    /// <summary>Coordinate space a Transform move or turn is given in.</summary>
+    /// <summary>Coordinate space a Transform move is given in.</summary>
     public enum Space
     {
         World = 0,

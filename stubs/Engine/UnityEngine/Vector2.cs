@@ -37,7 +37,6 @@ namespace UnityEngine
         public static Vector2 operator -(Vector2 _a, Vector2 _b) { return new Vector2(_a.x - _b.x, _a.y - _b.y); }
 
         public static implicit operator Vector2(Vector3 _v) { return new Vector2(_v.x, _v.y); }
-        public static implicit operator Vector3(Vector2 _v) { return new Vector3(_v.x, _v.y, 0f); }
 
         public bool Equals(Vector2 _other) { return x.Equals(_other.x) && y.Equals(_other.y); }
         public override bool Equals(object _other) { return _other is Vector2 v && Equals(v); }

@@ -83,18 +83,11 @@ namespace UnityEngine
         /// <summary>A RectTransform takes the place of the plain Transform, keeping the hierarchy.</summary>
         internal Transform ReplaceTransform(Type _type)
         {
-            if (m_transform != null && m_transform.GetType() == _type) return m_transform;
+            if (m_transform.GetType() == _type) return m_transform;
             Transform replacement = (Transform)Activator.CreateInstance(_type, true);
             replacement.gameObject = this;
-            if (m_transform != null)
-            {
-                replacement.TakeOver(m_transform);
-                components[components.IndexOf(m_transform)] = replacement;
-            }
-            else
-            {
-                components.Insert(0, replacement);
-            }
+            replacement.TakeOver(m_transform);
+            components[components.IndexOf(m_transform)] = replacement;
             m_transform = replacement;
             return replacement;
         }

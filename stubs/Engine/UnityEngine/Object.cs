@@ -146,7 +146,7 @@ namespace UnityEngine
                 {
                     if (IsSerialized(field) && field.DeclaringType != typeof(Object))
                     {
-                        field.SetValue(_target, CopyValue(field.GetValue(_source), field.FieldType, _map, _depth));
+                        field.SetValue(_target, CopyValue(field.GetValue(_source), _map, _depth));
                     }
                 }
             }
@@ -183,7 +183,7 @@ namespace UnityEngine
             return (_type.IsValueType || _type.IsSerializable) && !typeof(Delegate).IsAssignableFrom(_type) && !_type.IsInterface && !_type.IsAbstract;
         }
 
-        private static object CopyValue(object _value, Type _declared, Dictionary<object, object> _map, int _depth)
+        private static object CopyValue(object _value, Dictionary<object, object> _map, int _depth)
         {
             if (_value == null || _value is string || _value.GetType().IsPrimitive || _value.GetType().IsEnum) return _value;
             if (_value is Object)
@@ -194,13 +194,13 @@ namespace UnityEngine
             if (_value is Array array)
             {
                 Array arrayCopy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
-                for (int i = 0; i < array.Length; i++) arrayCopy.SetValue(CopyValue(array.GetValue(i), null, _map, _depth + 1), i);
+                for (int i = 0; i < array.Length; i++) arrayCopy.SetValue(CopyValue(array.GetValue(i), _map, _depth + 1), i);
                 return arrayCopy;
             }
             if (_value is IList list && _value.GetType().IsGenericType)
             {
                 IList listCopy = (IList)Activator.CreateInstance(_value.GetType());
-                foreach (object item in list) listCopy.Add(CopyValue(item, null, _map, _depth + 1));
+                foreach (object item in list) listCopy.Add(CopyValue(item, _map, _depth + 1));
                 return listCopy;
             }
             if (_value.GetType().IsValueType) return _value;

@@ -248,7 +248,7 @@ public class FirebaseLogin : MonoBehaviour
             () => Dispatcher.RunOnMainThread(() =>
             {
                 InterfaceFactory.Instance.CreateDialogueBox().Setup("Email not Verified", "Your account has been created, but not verified. \nPlease check your emails (including Junk folder), and click the supplied link to verify your account.\nYou may need to wait up to 3 minutes between each verification request.",
-                    () => FirebaseFriends.SendVerificationEmail(true),
+                    async () => { await FirebaseFriends.auth.SignInWithEmailAndPasswordAsync(email, password); await FirebaseFriends.SendVerificationEmail(true); },
                     "Resend");
                 signIn.interactable = true;
                 signUp.interactable = true;

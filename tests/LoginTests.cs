@@ -183,10 +183,17 @@ public class LoginTests : ClientTest
 
         // Until the mailed link is clicked the account cannot sign in, and is signed out again.
         PressSignIn(m_email);
-        WaitForDialogue("Email not Verified");
+        DialogueBoxVM unverified = WaitForDialogue("Email not Verified");
         Assert.Null(FirebaseFriends.user);
         Assert.True(Login.signIn.interactable);
         Assert.Empty(Rows("select 1 from \"User\""));
+
+        // Resend signs the account in for the mail, then out again; once verified, it signs in.
+        Do(() => unverified.OnConfirmButtonPressed());
+        RunUntil(() => FirebaseAuth.verificationEmailsSent.Count == 2 && FirebaseFriends.user == null);
+        Assert.Equal(new[] { m_email, m_email }, FirebaseAuth.verificationEmailsSent);
+        FirebaseAuth.VerifyEmail(m_email);
+        SignIn(m_email);
     }
 
     [Fact]

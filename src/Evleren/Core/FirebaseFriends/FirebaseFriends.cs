@@ -405,7 +405,7 @@ namespace Evleren.Core.FirebaseFriends
 
         public static async Task SendVerificationEmail(bool _signOutAfterSend = false)
         {
-            // Throws a NullReferenceException when nobody is signed in, because user is then null.
+            // Needs a signed-in user: the login's Resend signs the unverified account in again first.
             await user.SendEmailVerificationAsync();
             Debug.Log("Email Verification Sent");
             if (_signOutAfterSend)

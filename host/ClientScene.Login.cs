@@ -38,7 +38,6 @@ namespace Host
             Get<UnityEngine.UI.Button>(checkPassword, "m_finishButton").onClick.AddListener(checkPassword.CheckCorrectPassword);
             Get<UnityEngine.UI.Button>(checkPassword, "m_resendButton").onClick.AddListener(login.ReSendEmailValidation);
 
-            authVerifier = Child(_root, "FirebaseAuthVerifier").AddComponent<FirebaseAuthVerifier>();
             uploadFileHandler = Child(_root, "UploadFileHandler").AddComponent<UploadFileHandler>();
         }
 

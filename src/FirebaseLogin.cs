@@ -544,6 +544,7 @@ public class FirebaseLogin : MonoBehaviour
             await CheckUserIsDevOrTester();
 
             AppManager.Instance.SetCurrentUser(m_currentUser);
+            FindObjectOfType<FirebaseAuthVerifier>().SetCurrentLoginAuth();
 
             // Outside developer accounts, the in-app console on mobile stays on only in debug
             // builds.
@@ -754,6 +755,7 @@ public class FirebaseLogin : MonoBehaviour
     public void SignOutCreationKit()
     {
         FirebaseFriends.SignOut();
+        FindObjectOfType<FirebaseAuthVerifier>().CleanData();
         // Both role flags end with the session, so the next account starts without them.
         AppManager.Instance.isDev = false;
         AppManager.Instance.isTester = false;

@@ -501,17 +501,15 @@ public class LoginTests : ClientTest
     [Fact]
     public void AuthVerifierSignsOutWhenAnotherDeviceSignsIn()
     {
-        string uid = SignedInWithRow("User");
+        string uid = Account(m_email);
+        UserRow(uid, m_email, "User");
+        WaitForMenu();
         FirebaseAuthVerifier verifier = scene.authVerifier;
-        Do(() => verifier.SetCurrentLoginAuth());
+        SignIn(m_email);
         RunUntil(() => verifier.loggedIn);
-        string token = verifier.currentLoginToken;
-        Assert.Equal(token, Node("users/" + uid + "/LoginToken"));
-        Do(() => verifier.SetCurrentLoginAuth());
-        EngineLoop.RunFrames(3);
-        Assert.Equal(token, Node("users/" + uid + "/LoginToken"));
+        Assert.Equal(verifier.currentLoginToken, Node("users/" + uid + "/LoginToken"));
 
-        // Checked every 5 s: the same token keeps the session, another device's token ends it.
+        // Checked every 5 s in the creation kit: the same token keeps the session, another device's token ends it.
         EngineLoop.RunFrames(700);
         Assert.NotNull(FirebaseFriends.user);
         FirebaseDatabase.DefaultInstance.GetReference("users/" + uid + "/LoginToken").SetValueAsync("another device").Wait();
@@ -520,11 +518,19 @@ public class LoginTests : ClientTest
         Assert.Null(AppManager.Instance.currentUser);
         Assert.False(verifier.loggedIn);
 
+        // A sign-out from the settings window ends the checks.
+        SignOutThroughSettings();
+        CloseDialogues();
+        SignIn(m_email);
+        RunUntil(() => verifier.loggedIn);
+        SignOutThroughSettings();
+        FirebaseDatabase.DefaultInstance.GetReference("users/" + uid + "/LoginToken").SetValueAsync("another device").Wait();
+        EngineLoop.RunFrames(700);
+        Assert.Null(Dialogue("Logged Out"));
+
         // Developers are not checked.
         Rows("update \"User\" set accounttype = 'Developer' where \"user\" = $1", uid);
-        SignInToService(m_email);
-        Assert.True(Run(() => UserDataAccessor.PullAndValidateUserData(uid)));
-        Do(() => verifier.SetCurrentLoginAuth());
+        SignIn(m_email);
         RunUntil(() => verifier.loggedIn);
         FirebaseDatabase.DefaultInstance.GetReference("users/" + uid + "/LoginToken").SetValueAsync("another device").Wait();
         EngineLoop.RunFrames(700);

@@ -143,8 +143,8 @@ public class AssetTests : ClientTest
         Assert.Empty(scene.downloadManager.currentAssets);
     }
 
-    [Fact]
-    public void RequiredBanksDownloadWhenNewerAndApplyFromDiskOtherwise()
+    /// <summary>The master banks' zip in the Storage stand-in folder, where the required asset row names it; gives its path.</summary>
+    public static string MasterBanksZip()
     {
         string zip = Path.Combine(FirebaseStorage.root, "required", "FMODMasterBanks.zip");
         Directory.CreateDirectory(Path.GetDirectoryName(zip));
@@ -155,6 +155,13 @@ public class AssetTests : ClientTest
                 using (Stream stream = archive.CreateEntry(bank).Open()) stream.Write(Encoding.ASCII.GetBytes("RIFF" + bank));
             }
         }
+        return zip;
+    }
+
+    [Fact]
+    public void RequiredBanksDownloadWhenNewerAndApplyFromDiskOtherwise()
+    {
+        string zip = MasterBanksZip();
         Rows("insert into requiredasset values ($1, $2, $3), ($4, $5, $6)", "required/FMODMasterBanks.zip", 2, "link", "required/Fonts.zip", 1, "link");
         string versionKey = "RequiredAssetVersion_required/FMODMasterBanks.zip";
 

@@ -145,8 +145,9 @@ public class AudioTests : ClientTest
     }
 
     [Fact]
-    public void UISoundsStayMutedAsWritten()
+    public void UISoundsPlayOnceTheMasterBanksAreApplied()
     {
+        // Without the master banks nothing plays.
         RunUntil(() => scene.menu != null);
         Do(() => scene.menu.PlayConfirmUISound());
         Do(() => scene.uiAudio.PlayUISound(UISounds.e_loading, false));
@@ -155,6 +156,18 @@ public class AudioTests : ClientTest
         Do(() => scene.uiAudio.StopLoadingSound());
         Do(() => scene.uiAudio.StopFireEmitter());
         Assert.False(Logged("Stopping loading sound"));
+
+        // The master banks as a required asset, applied on the next start: the fire loop starts, a menu button's
+        // confirm plays on the click emitter and a loading window plays the loading sound on its own.
+        AssetTests.MasterBanksZip();
+        Rows("insert into requiredasset values ($1, $2, $3)", "required/FMODMasterBanks.zip", 1, "link");
+        Do(() => scene = Host.ClientScene.Boot(new Host.HostSettings { dataFolder = dataFolder }));
+        RunUntil(() => Playing("event:/!USER/UI_Fire") != null && scene.menu != null);
+        Do(() => scene.menu.PlayConfirmUISound());
+        Do(() => scene.interfaceFactory.CreateNewInterface(scene.Window<LoadingVM>("Loading")).GetComponent<LoadingVM>().Setup("Loading"));
+        Assert.Equal(new[] { "event:/!USER/UI_Fire", "event:/!USER/UI_Confirm", "event:/!USER/UI_Load" }, FmodState.PlayingEvents().Select(_e => _e.path));
+        Do(() => scene.uiAudio.StopLoadingSound());
+        Assert.True(Logged("Stopping loading sound"));
 
         // A copy with one emitter says it cannot play the loading sound, and the scene's controller stays.
         Do(() => new GameObject("UIAudioCopy", typeof(UIAudioController)));

@@ -155,7 +155,7 @@ namespace Wellatec.Core.Audio
 
         private bool CanPlayUISound()
         {
-            return false;
+            return AudioSettingsController.Instance.uiSoundsEnabled;
         }
 
         public void StartFireEmitter()

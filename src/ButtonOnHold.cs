@@ -96,9 +96,11 @@ public class ButtonOnHold : MonoBehaviour
 
     private void OnPointerExitButton()
     {
-        // This cancels any pending hold, so onHoldEvents cannot fire after the pointer leaves.
+        // A press still pending ends as a click. This cancels its hold, so onHoldEvents cannot
+        // fire after the pointer leaves.
+        if (m_longClickTimer > 0)
+            TriggerOnPressEvents();
         m_longClickTimer = 0;
         m_isPressed = false;
-        TriggerOnPressEvents();
     }
 }

@@ -477,19 +477,22 @@ public class CameraTests : ClientTest
             Do(() => triggers[0].OnPointerDown(Pointer()));
         }
 
-        // Let go after 0.33 s: a click on the first frame without the finger.
+        // Let go after 0.33 s: a click on the first frame without the finger, and none from the exit that follows.
         Press();
         EngineLoop.RunFrames(20);
         Assert.Equal((0, 0), (clicks, holds));
         Input.SetTouches();
         EngineLoop.RunFrames(1);
+        Do(() => triggers[1].OnPointerExit(Pointer()));
         Assert.Equal((1, 0), (clicks, holds));
 
-        // Held 0.75 s: one hold, and no click when let go.
+        // Held 0.75 s: one hold, and no click when let go; a pointer passing over without a press gives nothing.
         Press();
         EngineLoop.RunFrames(60);
         Input.SetTouches();
+        Do(() => triggers[1].OnPointerExit(Pointer()));
         EngineLoop.RunFrames(5);
+        Do(() => triggers[1].OnPointerExit(Pointer()));
         Assert.Equal((1, 1), (clicks, holds));
 
         // Sliding off the button cancels the hold and counts as a click.

@@ -23,6 +23,12 @@ namespace Host
             Child(encounterDragDrop.imageTargetPrefab.transform, "Remove", true).AddComponent<Button>();
             encounterDragDrop.imageTargetDisplay = Prefab("CardDisplay", typeof(Image), typeof(Button));
             Fill(encounterDragDrop);
+            // The Available Cards menu's cancel: the session's lists rebuilt, then back to the session editor.
+            MenuButton(Get<GameObject>(creationKit, "m_availableCardsMenu").transform, "CancelCardAssign", () =>
+            {
+                encounterDragDrop.CancelMarkerAssign();
+                creationKit.ChangeMenu("Edit Session");
+            });
         }
 
         /// <summary>A ScrollRect whose content lays out its children and sizes itself to them.</summary>

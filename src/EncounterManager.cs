@@ -915,7 +915,7 @@ public class EncounterManager : MonoBehaviour
         {
             //Adds the option to Create a New Encounter.
             Button createNewEncounterButton = Instantiate(m_creationKitController.sessionManager.createSessionButtonPrefab, m_encounterDisplayScroll.content).GetComponent<Button>();
-            createNewEncounterButton.GetComponentInChildren<Text>().text = "Create New Encounter";
+            createNewEncounterButton.GetComponentInChildren<Text>(true).text = "Create New Encounter";
             // Creates the encounter object first, because picking a pack writes into
             // currentEncounter.
             createNewEncounterButton.onClick.AddListener(() =>
@@ -931,7 +931,7 @@ public class EncounterManager : MonoBehaviour
         foreach (Encounter encounter in encounters)
         {
             Button stageTransformButton = Instantiate(encounterButtonPrefab, m_encounterDisplayScroll.content).GetComponent<Button>();
-            stageTransformButton.GetComponentInChildren<Text>().text = encounter.name;
+            stageTransformButton.GetComponentInChildren<Text>(true).text = encounter.name;
             stageTransformButton.onClick.AddListener(() =>
             {
                 // Selecting an encounter enables the delete, copy and edit actions and makes it
@@ -1013,7 +1013,7 @@ public class EncounterManager : MonoBehaviour
             if (!this.m_creationKitController.sessionManager.currentSession.GetEncounters().ContainsValue(stageTransform))
             {
                 Button sessionStage = Instantiate(m_sessionEncounterButton, _scrollRect.content).GetComponent<Button>();
-                sessionStage.GetComponentInChildren<Text>().text = stageTransform.name;
+                sessionStage.GetComponentInChildren<Text>(true).text = stageTransform.name;
                 sessionStage.onClick.AddListener(() =>
                 {
                     EncounterDragDrop.Instance.AssignMarkerStart(stageTransform);

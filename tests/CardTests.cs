@@ -130,9 +130,16 @@ public class CardTests : ClientTest
         Press(Item(cards.gridList, "Market"));
         RunUntil(() => SessionCards().Count == 2 && Items(cards.gridList).Count == 1 && Item(scene.sessionManager.editSessionScrollRect, "Market") != null);
 
-        // Cancelling an assignment shows the session's cards again.
-        GameObject shown = Items(cards.gridList)[0];
-        Do(() => cards.CancelMarkerAssign());
-        RunUntil(() => shown == null && Items(cards.gridList).Count == 1);
+        // With no card left, cancelling an assignment in Available Cards shows the session editor again, with every
+        // encounter placeable.
+        Press(Item(cards.gridList, "Ambush"));
+        RunUntil(() => SessionCards().Count == 1 && Items(cards.gridList).Count == 0 && Item(scene.sessionManager.editSessionScrollRect, "Ambush") != null);
+        Press(Item(scene.sessionManager.editSessionScrollRect, "Market"));
+        RunUntil(() => Items(cards.dataSetList).Count == 3);
+        Assert.False(scene.sessionManager.editSessionMenu.activeSelf);
+        Do(() => ClientScene.Get<GameObject>(CreationKitUIController.Instance, "m_availableCardsMenu").transform.Find("CancelCardAssign").GetComponent<Button>().onClick.Invoke());
+        RunUntil(() => Items(scene.sessionManager.editSessionScrollRect).Count == 3);
+        Assert.True(scene.sessionManager.editSessionMenu.activeSelf);
+        Assert.Equal(new[] { "Ambush", "Market", "Lost" }, Items(scene.sessionManager.editSessionScrollRect).Select(_i => _i.GetComponentInChildren<Text>().text));
     }
 }

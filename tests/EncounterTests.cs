@@ -222,6 +222,35 @@ public class EncounterTests : EncounterTestBase
     }
 
     [Fact]
+    public void ListsRebuiltUnderTheHiddenPanelStayWhole()
+    {
+        SignIn();
+        EncounterRow(Campaign, "e1", "Mill Raid");
+        OpenEncounters();
+        string[] listed = { "Create New Encounter", "Mill Raid" };
+
+        // Campaign → Edit, five times: each rebuilds the encounter list while Manage Encounters is hidden.
+        Button edit = scene.campaignManager.campaignMenuSelect.transform.Find("EditCampaignButton").GetComponent<Button>();
+        for (int i = 0; i < 5; i++)
+        {
+            Button[] old = Buttons(scene.encounterList).ToArray();
+            Do(() => edit.onClick.Invoke());
+            RunUntil(() => old.All(_b => _b == null) && Buttons(scene.encounterList).Count() == 2);
+        }
+        Assert.False(manager.savedEncountersMenu.activeSelf);
+        PressAndReload(manager.manageEncounterButton, scene.encounterList);
+        Assert.Equal(listed, Buttons(scene.encounterList).Select(Label));
+
+        // Create New Encounter rebuilds the list and hides it for the pack choice; back, it is the same.
+        Button[] shown = Buttons(scene.encounterList).ToArray();
+        PressAndReload(Button(scene.encounterList, "Create New Encounter"), scene.packList);
+        RunUntil(() => shown.All(_b => _b == null) && Buttons(scene.encounterList).Count() == 2);
+        PressAndReload(manager.manageEncounterButton, scene.encounterList);
+        Assert.Equal(listed, Buttons(scene.encounterList).Select(Label));
+        NoExceptions();
+    }
+
+    [Fact]
     public void CreatesAnEncounterFromAPacksStage()
     {
         SignIn();

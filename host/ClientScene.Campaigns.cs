@@ -38,7 +38,7 @@ namespace Host
             campaigns.editCampaignMenu = edit.gameObject;
             campaigns.editCampaignName = Field(edit, "CampaignNameField", () => campaigns.campaignUnsaved = true);
             campaigns.editCampaignDescription = Field(edit, "CampaignDescriptionField", () => campaigns.campaignUnsaved = true);
-            campaigns.saveCampaign = MenuButton(edit, "SaveCampaignButton", campaigns.EditCampaign);
+            campaigns.saveCampaign = MenuButton(edit, "SaveCampaignButton", () => campaigns.EditCampaign());
             MenuButton(edit, "DeleteOpenCampaignButton", campaigns.DeleteCampaign);
             Fill(campaigns);
 

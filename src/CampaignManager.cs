@@ -231,13 +231,13 @@ public class CampaignManager : MonoBehaviour
 		editCampaignDescription.SetValue(currentCampaign.CampaignDescription);
 	}
 
-	public void EditCampaign()
+	public Task EditCampaign()
 	{
         // Clearing the flag also disables the save button until the next change.
         campaignUnsaved = false;
 		currentCampaign.CampaignName = editCampaignName.text;
         currentCampaign.CampaignDescription = editCampaignDescription.text;
-		SaveCampaignData();
+		return SaveCampaignData();
     }
 
     //Lists the loaded campaigns in the campaign select menu 
@@ -348,17 +348,18 @@ public class CampaignManager : MonoBehaviour
         m_creationKitController.saveBlockerObject.SetActive(false);
     }
 
-    public void SaveCampaignData()
+    public Task SaveCampaignData()
     {
-        DatabaseSaveCampaignData();
+        Task save = DatabaseSaveCampaignData();
         m_creationKitController.encounterManager.encounterUnsaved = false;
         // All three unsaved flags are cleared together, so every save button is disabled after a
         // campaign save.
         campaignUnsaved = false;
         m_creationKitController.sessionManager.sessionUnsaved = false;
+        return save;
     }
 
-    public async void DatabaseSaveCampaignData()
+    public async Task DatabaseSaveCampaignData()
     {
         m_creationKitController.saveBlockerObject.SetActive(true);
         // A campaign without an ID gets one built with the same user-id-plus-ticks rule as a new

@@ -37,9 +37,9 @@ public class UnsavedChangesScreen : MonoBehaviour
         saveAndContinue.onClick.AddListener(async () =>
         {
             EncounterManager currentEncounter = CreationKitUIController.Instance.encounterManager;
-            // The session save is awaited before saving the campaign and encounter states.
+            // The session and campaign saves are awaited before saving the encounter states.
             await CreationKitUIController.Instance.sessionManager.EditSession(); 
-            CreationKitUIController.Instance.campaignManager.EditCampaign();
+            await CreationKitUIController.Instance.campaignManager.EditCampaign();
             if (currentEncounter !=null && currentEncounter.currentEncounter != null)
             {
                 currentEncounter.DatabaseSaveExistingEncounter(currentEncounter.currentEncounter);

@@ -363,5 +363,19 @@ public class CampaignTests : CreationKitTest
         Assert.False(sessions.editSessionMenu.activeSelf);
         Assert.Equal("", Cell("select sessiondescription from sessionisincampaign"));
         RunUntil(() => Labels(campaigns.campaignScrollRect).SequenceEqual(new[] { "First" }));
+
+        // "Save and continue" saves the campaign before the campaigns are reloaded, and a later rename keeps it.
+        OpenCampaign("First", 1);
+        Type(campaigns.editCampaignDescription, "Saved on leaving");
+        Press("BackToCampaignsButton");
+        Relist(campaigns.campaignScrollRect, 1, () => Press(unsaved.saveAndContinue));
+        Assert.Equal("Saved on leaving", Description.text);
+        Assert.Equal("Saved on leaving", Cell("select description from campaign"));
+        OpenCampaign("First", 1);
+        Assert.Equal("Saved on leaving", campaigns.editCampaignDescription.text);
+        Type(campaigns.editCampaignName, "Renamed");
+        Press(campaigns.saveCampaign);
+        RunUntil(() => (string)Cell("select campaignname from campaign") == "Renamed");
+        Assert.Equal("Saved on leaving", Cell("select description from campaign"));
     }
 }

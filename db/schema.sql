@@ -98,6 +98,16 @@ create table defaultencounterstate (
     foreign key (campaign, defaultencounter) references campaignincludesencounter on delete cascade
 );
 
+-- A content uploader posts an asset's new default state here: it replaces the one before.
+create function defaultencounterstate_replace() returns trigger language plpgsql as $$
+begin
+    delete from defaultencounterstate where asset = new.asset;
+    return new;
+end $$;
+
+create trigger defaultencounterstate_insert before insert on defaultencounterstate
+    for each row execute function defaultencounterstate_replace();
+
 create table campaignlinkstoconnectioncode (
     connectioncode integer primary key,
     campaign text not null references campaign on delete cascade,

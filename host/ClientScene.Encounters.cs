@@ -66,7 +66,9 @@ namespace Host
             manager.stateNameField = Child(editing, "StateName", true).AddComponent<InputField>();
             manager.stateNameField.onEndEdit.AddListener(manager.CheckNameFieldIsValid);
             manager.stateInfoField = Child(editing, "StateInfo", true).AddComponent<TMP_InputField>();
+            manager.stateInfoField.onEndEdit.AddListener(manager.SetCurrentStageDataText);
             manager.gmNotesField = Child(Child(editing, "GMNotesPanel", true).transform, "GMNotes", true).AddComponent<TMP_InputField>();
+            manager.gmNotesField.onEndEdit.AddListener(manager.SetCurrentStageGMNote);
             manager.stateRotationField = Child(editing, "StateRotation", true).AddComponent<InputField>();
             manager.stateRotationField.onEndEdit.AddListener(_text => manager.SetCurrentStageDataRotationFromInputField());
             manager.stateRotationButtons = new[]

@@ -380,13 +380,13 @@ public class EncounterTests : EncounterTestBase
 
         Do(() => manager.manageStageTransformName.text = "Mill Siege");
         Type(manager.stateNameField, "Arrival at dusk");
-        Do(() => manager.SetCurrentStageGMNote("Bring rope\r\nand lamps"));
+        Act(() => { manager.gmNotesField.text = "Bring rope\r\nand lamps"; manager.gmNotesField.onEndEdit.Invoke(manager.gmNotesField.text); });
         Assert.True(manager.saveEncounter.interactable);
         Press(manager.saveEncounter);
         RunUntil(() => Rows("select 1 from stateinencounter where statename = 'Arrival at dusk'").Count == 1 && !CreationKitUIController.Instance.saveBlockerObject.activeSelf);
         Assert.False(manager.saveEncounter.interactable);
         // Saving again leaves one row per state and per active interactable.
-        Do(() => manager.SetCurrentStageDataText("Dust"));
+        Act(() => { manager.stateInfoField.text = "Dust"; manager.stateInfoField.onEndEdit.Invoke("Dust"); });
         Press(manager.saveEncounter);
         RunUntil(() => Rows("select 1 from stateinencounter where text = 'Dust'").Count == 1 && !CreationKitUIController.Instance.saveBlockerObject.activeSelf);
         Assert.Equal(new object[] { "Mill Siege", "Bring rope\nand lamps" }, Rows("select encountername, gmnote from campaignincludesencounter where encounter = 'e1'").Single());
@@ -486,12 +486,24 @@ public class EncounterTests : EncounterTestBase
     {
         SignIn("ContentUploader");
         EncounterRow(Campaign, "e1", "Mill Raid");
+        EncounterRow(Campaign, "e2", "Mill Watch");
         OpenEncounters();
         EditEncounter("Mill Raid");
         Button publish = Get<GameObject>(manager, "m_saveDefaultStateButton").GetComponent<Button>();
         Press(publish);
         Do(Window<Wellatec.Core.UI.ViewModels.DialogueBoxVM>().OnConfirmButtonPressed);
         RunUntil(() => Rows("select defaultencounter, campaign from defaultencounterstate where asset = $1", Asset).Count == 1);
+
+        // Another encounter of the same asset published becomes its default, in place of the first.
+        Press(manager.manageEncounterButton);
+        Press(Get<UnsavedChangesScreen>(CreationKitUIController.Instance, "m_unsavedChangesScreen").discardChanges);
+        RunUntil(() => manager.savedEncountersMenu.activeSelf && Buttons(scene.encounterList).Count() == 3);
+        EditEncounter("Mill Watch");
+        Press(publish);
+        Do(Window<Wellatec.Core.UI.ViewModels.DialogueBoxVM>().OnConfirmButtonPressed);
+        RunUntil(() => "e2".Equals(Rows("select defaultencounter from defaultencounterstate where asset = $1", Asset).Single()[0]));
+        RunFrames(5);
+        Assert.Null(Window<Wellatec.Core.UI.ViewModels.DialogueBoxVM>());
 
         // The account type is checked again in the table before publishing.
         Rows("delete from defaultencounterstate");

@@ -129,9 +129,14 @@ public class StoreTests : ClientTest
     {
         // A GM subscriber: the newest live purchase (by the ticks in its transaction id) was made through Xsolla.
         string uid = SignIn("2", null, "2031-01-15T08:00:00");
-        Rows("insert into subscriptionpurchase (\"user\", transaction, store, subscriptionstatus) values ($1, $2, 'AppStore', '2'), ($1, $3, 'Xsolla', '2'), ($1, $4, 'PlayAndroid', '0'), ('other', $5, 'PlayAndroid', '2')",
+        Rows("insert into subscriptionpurchase (\"user\", transaction, store, subscriptionstatus) values ($1, $2, 'appstore', '2'), ($1, $3, 'xsolla', '2'), ($1, $4, 'googleplay', '0'), ('other', $5, 'googleplay', '2')",
             uid, uid + "637000000000000000", uid + "638000000000000000", uid + "639000000000000000", "other639000000000000000");
-        OpenCreationKit();
+        // The store window reads the same purchase: the subscription shown, no purchase, Manage on Xsolla.
+        StoreVM store = OpenStore();
+        Assert.Equal("<b>Subscription: </b>GM", store.userSubscriptionText);
+        RunUntil(() => store.manageButtonLink == "xsolla");
+        Assert.False(store.purchaseButtonInteractable);
+        Do(store.OnCloseButtonPressed);
         Assert.Equal("Manage", scene.subscriptionWindow.purchaseButtonText);
         Assert.Equal("Renews on: \n2031-01-15", scene.subscriptionWindow.iosSubscriptionRenewDateText);
         Assert.True(scene.subscriptionWindow.purchaseButtonVisible);

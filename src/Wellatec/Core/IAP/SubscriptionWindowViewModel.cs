@@ -174,14 +174,14 @@ namespace Wellatec.Core.IAP
                 string renewalDate = DateTime.Parse(AppManager.Instance.SubscriptionRenewDateTime).ToString("yyyy-MM-dd");
                 // An App Store purchase shows the Manage button but leaves m_androidSubPurchased
                 // false, so clicking it opens the Xsolla pay station.
-                if (m_storePurchasedOn == "AppStore")
+                if (m_storePurchasedOn == "appstore")
                 {
                     purchaseButtonText = "Manage";
                     subscriptionInfoText = m_hasGMSubscriptionOnXsollaAndroidCopy;
                     iosSubscriptionRenewDateText = "Renews on: \n" + renewalDate;
                     purchaseButtonVisible = true;
                 }
-                else if(m_storePurchasedOn == "Xsolla")
+                else if(m_storePurchasedOn == "xsolla")
                 {
                     purchaseButtonText = "Manage";
                     subscriptionInfoText = m_hasGMSubscriptionOnXsollaAndroidCopy;
@@ -189,7 +189,7 @@ namespace Wellatec.Core.IAP
                     purchaseButtonVisible = true;
                     m_androidSubPurchased = true;
                 }
-                else if (m_storePurchasedOn == "PlayAndroid")
+                else if (m_storePurchasedOn == "googleplay")
                 {
                     purchaseButtonVisible = false;
                     iosSubscriptionRenewDateText = "Renews on: \n" + renewalDate;

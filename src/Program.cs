@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -10,14 +11,14 @@ class Program
 {
         private static volatile Dictionary<string, List<IPEndPoint>> m_topics;
         private static volatile Dictionary<IPEndPoint, long> m_aliveClients;
-        private static volatile Queue<(string, IPEndPoint)> m_queue;
+        private static volatile ConcurrentQueue<(string, IPEndPoint)> m_queue;
         private static UdpClient m_client;
 
         static void Main(string[] args) 
         {
             m_topics = new Dictionary<string, List<IPEndPoint>>();
             m_aliveClients = new Dictionary<IPEndPoint, long>();
-            m_queue = new Queue<(string, IPEndPoint)>();
+            m_queue = new ConcurrentQueue<(string, IPEndPoint)>();
             m_client = new UdpClient(new IPEndPoint(IPAddress.Any, 11000));
 
             new Thread(GetNotifInfo).Start();
@@ -44,7 +45,7 @@ class Program
         // handle the oldest queued message and return its parts
         private static string[] ProcessNotifInfo()
         {
-            (string, IPEndPoint) notif = m_queue.Dequeue();
+            m_queue.TryDequeue(out (string, IPEndPoint) notif);
             string[] parts = notif.Item1.Split(':');
 
             if (parts.Length < 2)
@@ -101,7 +102,7 @@ class Program
                 {
                     Thread.Sleep(1000);
                 }
-                else
+                else lock (m_topics)
                 {
                     string[] parts = ProcessNotifInfo();
                     if (parts[0] == "Publish" && parts.Length > 2)
@@ -120,12 +121,12 @@ class Program
         {
             while (true)
             {
-                foreach (string topic in m_topics.Keys)
+                lock (m_topics) foreach (string topic in m_topics.Keys)
                 {
                     m_topics[topic].RemoveAll(elem => !m_aliveClients.ContainsKey(elem) || DateTime.Now.Ticks - m_aliveClients[elem] > 200000000L);
                 }
 
-                PublishToTopic("Alive", "Alive");
+                lock (m_topics) PublishToTopic("Alive", "Alive");
                 Thread.Sleep(5000);
             }
         }

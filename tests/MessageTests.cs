@@ -103,6 +103,36 @@ public class NotifierTests : ClientTest, IClassFixture<RelayFixture>
     }
 
     [Fact]
+    public void QueuedMessagesReachTheRelayInOrderWhileTheSendThreadTakesThem()
+    {
+        // Each frame (at 60 a second) subscribes, publishes and unsubscribes while the send thread empties the queue.
+        RelayFixture.Send(m_peer, "Register:load");
+        Flush();
+        List<int> frames = new List<int>();
+        Task receiving = Task.Run(() =>
+        {
+            for (string message; frames.Count < 300 && (message = RelayFixture.Receive(m_peer)) != null; )
+            {
+                frames.Add(int.Parse(JObject.Parse(message)["i"].ToString()));
+            }
+        });
+        for (int i = 0; i < 300; i++)
+        {
+            Do(() =>
+            {
+                DesktopNotifier.SubscribeToTopic("t" + Time.frameCount);
+                DesktopNotifier.PublishNotification("load", "{\"i\":\"" + Time.frameCount + "\"}");
+                DesktopNotifier.UnsubscribeFromTopic("t" + Time.frameCount);
+            });
+            EngineLoop.Step();
+            Thread.Sleep(16);
+        }
+        receiving.Wait();
+        Assert.Equal(300, frames.Count);
+        Assert.Equal(frames.OrderBy(_f => _f), frames);
+    }
+
+    [Fact]
     public void EveryPayloadArrivesWithItsFieldsTextsAndType()
     {
         PlayerCharacter knight = MessageDataTests.Knight();

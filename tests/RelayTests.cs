@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
@@ -36,7 +37,7 @@ public class RelayRuleTests
     private static readonly Type s_program = Type.GetType("Program, NotificationServer");
     private readonly Dictionary<string, List<IPEndPoint>> m_topics = new Dictionary<string, List<IPEndPoint>>();
     private readonly Dictionary<IPEndPoint, long> m_alive = new Dictionary<IPEndPoint, long>();
-    private readonly Queue<(string, IPEndPoint)> m_queue = new Queue<(string, IPEndPoint)>();
+    private readonly ConcurrentQueue<(string, IPEndPoint)> m_queue = new ConcurrentQueue<(string, IPEndPoint)>();
     private readonly IPEndPoint m_sender = new IPEndPoint(IPAddress.Loopback, 5000);
 
     public RelayRuleTests()

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Threading;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -33,7 +34,7 @@ namespace Wellatec.Core.Notifications
         private static volatile bool            m_keepAlive                 = true;
         private static volatile bool            m_manualShutdown            = false;
         private static List<string>             m_subscribedTopics;
-        private static volatile Queue<string>   m_sendQueue;
+        private static volatile ConcurrentQueue<string> m_sendQueue;
 
         public delegate void OnMessageReceivedCallback( IDictionary<string, string> _notificationData );
 
@@ -51,7 +52,7 @@ namespace Wellatec.Core.Notifications
             // Subscribed topics survive a restart, so Setup can register them again on the new
             // socket.
             if( m_subscribedTopics == null ) { m_subscribedTopics = new List<string>(); } // only allocate the memory if not previously definfed
-            m_sendQueue         = new Queue<string>();
+            m_sendQueue         = new ConcurrentQueue<string>();
             m_keepAlive         = true;
             m_manualShutdown    = false;
         }
@@ -152,10 +153,8 @@ namespace Wellatec.Core.Notifications
             while(m_manualShutdown == false)
             {
                 // This loop polls without sleeping while the queue is empty.
-                if(m_sendQueue.Count > 0) 
+                if(m_sendQueue.TryDequeue(out var message)) 
                 { 
-                    var message = m_sendQueue.Dequeue();
-
                     try
                     {
                         m_sendingSocket.SendTo(Encoding.ASCII.GetBytes(message), m_endPoint);

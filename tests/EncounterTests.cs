@@ -68,12 +68,14 @@ public abstract class EncounterTestBase : ClientTest
         RunUntil(() => Buttons(scene.encounterList).Any(_b => Label(_b) == "Create New Encounter"));
     }
 
-    /// <summary>Selects the listed encounter and opens it in the editor with its stage and states.</summary>
+    /// <summary>Selects the listed encounter and opens it in the editor with its stage and the states loaded now (the
+    /// listed encounter may still hold those of an earlier edit).</summary>
     protected void EditEncounter(string _name)
     {
         Press(Button(scene.encounterList, _name));
+        ChosenStageData[] earlier = Get<Encounter>(manager, "m_hoveredEncounter").GetAllStates().ToArray();
         Press(Get<Button>(manager, "m_editEncounterButton"));
-        RunUntil(() => manager.stageInstance != null && manager.currentEncounter.GetAllStates().Count > 0);
+        RunUntil(() => manager.stageInstance != null && manager.currentEncounter.GetAllStates().Count > 0 && !manager.currentEncounter.GetAllStates().Intersect(earlier).Any());
         RunFrames(2);
     }
 

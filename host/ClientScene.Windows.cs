@@ -32,7 +32,7 @@ namespace Host
             BuildExamples(_root);
         }
 
-        /// <summary>A CreationKitUIHandler with its six popup schemes (the loading window carries a loading bar).</summary>
+        /// <summary>A CreationKitUIHandler with its six popup schemes (the loading window has no download bar).</summary>
         public CreationKitUIHandler BuildCreationKitUI(Transform _parent)
         {
             CreationKitUIHandler handler = Child(_parent, "CreationKitUIHandler").AddComponent<CreationKitUIHandler>();
@@ -40,7 +40,6 @@ namespace Host
             Set(handler, "m_storeWindowScheme", Window<StoreVM>("Store"));
             Set(handler, "m_settingsMenuWindowScheme", Window<SettingsMenuVM>("SettingsMenu"));
             WindowScheme loading = Window<LoadingVM>("Loading");
-            Child(loading.windowPrefab.transform, "LoadingBar", true).AddComponent<LoadingBarVM>();
             Set(handler, "m_loadingWindowScheme", loading);
             Set(handler, "m_dialogueBoxWindowScheme", Window<DialogueBoxVM>("DialogueBox"));
             Set(handler, "m_devErrorPopupWindowScheme", Window<DevErrorPopupVM>("DevErrorPopup"));

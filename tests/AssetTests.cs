@@ -110,6 +110,8 @@ public class AssetTests : ClientTest
     public void DownloadBarShowsDownloadThenUnpackFromItsOwnFiles()
     {
         AssetBundleHandler handler = Started();
+        // A developer's bar lists the assets it downloads.
+        Do(() => scene.appManager.isDev = true);
         // Megabytes of asset names, so the bar counts megabytes.
         AssetBundle.WriteFile(ServerBundle("cards_01"), Enumerable.Range(0, 90000).Select(_i => "assets/cards/card" + _i.ToString("D6") + ".prefab").ToArray());
         AssetBundle.WriteFile(ServerBundle("cards_02"), Enumerable.Range(0, 40000).Select(_i => "assets/cards/card" + _i.ToString("D6") + ".prefab").ToArray());
@@ -119,6 +121,7 @@ public class AssetTests : ClientTest
             float megabytes = new FileInfo(ServerBundle(bundle)).Length / 1048576f;
             List<string> texts = new List<string>();
             List<string> progress = new List<string>();
+            List<string> listed = new List<string>();
             System.Threading.Tasks.Task<bool> download = null;
             Do(() => download = handler.DownloadAssetBundleFromFirebase(bundle));
             RunUntil(() =>
@@ -127,10 +130,12 @@ public class AssetTests : ClientTest
                 if (window != null && window.showLoadingBar && !texts.Contains(window.loadingText)) texts.Add(window.loadingText);
                 LoadingBarVM bar = window != null ? window.GetComponentInChildren<LoadingBarVM>() : null;
                 if (bar != null && !progress.Contains(bar.progressText)) progress.Add(bar.progressText);
+                if (bar != null && !listed.Contains(bar.debugText)) listed.Add(bar.debugText);
                 return download.IsCompleted;
             });
             Assert.True(download.Result);
             Assert.Equal(new[] { "Downloading Files...", "Unpacking Files..." }, texts);
+            Assert.Contains(listed, _text => _text.StartsWith(bundle));
             // The second bar counts only its own file, not the one before.
             Assert.Contains($"{megabytes:F2}/{megabytes:F2}MB", progress);
             Assert.Contains("100%", progress);

@@ -258,6 +258,8 @@ public class UiTests : ClientTest
     public void LoadingOverlayShowsItsTextAndClosesAfterItsDelay()
     {
         LoadCreationKit();
+        // A developer's plain loading window runs no download bar.
+        Do(() => scene.appManager.isDev = true);
         LoadingVM loading = null;
         Do(() => (loading = CreationKitUIHandler.Instance.CreateLoadingScreen()).Setup("Copying encounter...", true, false));
         Assert.Equal(("Copying encounter...", true, true, false), (loading.loadingText, loading.showLoadingText, loading.useOpaqueBackground, loading.showLoadingBar));
@@ -274,6 +276,7 @@ public class UiTests : ClientTest
         Assert.True(loading != null);
         RunUntil(() => loading == null);
         Assert.True(Time.time - closedAt >= 0.1f - 1e-4f);
+        Assert.DoesNotContain(EngineLoop.log, _line => _line.type == LogType.Exception && _line.message.Contains(nameof(LoadingBarVM)));
     }
 
     [Fact]

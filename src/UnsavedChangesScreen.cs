@@ -37,12 +37,12 @@ public class UnsavedChangesScreen : MonoBehaviour
         saveAndContinue.onClick.AddListener(async () =>
         {
             EncounterManager currentEncounter = CreationKitUIController.Instance.encounterManager;
-            // The session and campaign saves are awaited before saving the encounter states.
+            // The session, campaign and encounter saves are awaited before the actions run.
             await CreationKitUIController.Instance.sessionManager.EditSession(); 
             await CreationKitUIController.Instance.campaignManager.EditCampaign();
             if (currentEncounter !=null && currentEncounter.currentEncounter != null)
             {
-                currentEncounter.DatabaseSaveExistingEncounter(currentEncounter.currentEncounter);
+                await currentEncounter.DatabaseSaveExistingEncounter(currentEncounter.currentEncounter);
             }
             gameObject.SetActive(false);
             CreationKitUIController.Instance.sessionManager.sessionUnsaved = false;

@@ -6,6 +6,7 @@ using Evleren.Ardent.Data;
 using Evleren.Core;
 using Evleren.Core.Postgres.Datatypes;
 using Firebase.Storage;
+using Npgsql;
 using StandIn;
 using UnityEngine;
 using UnityEngine.UI;
@@ -547,6 +548,33 @@ public class EncounterTests : EncounterTestBase
         RunUntil(() => manager.savedEncountersMenu.activeSelf && !unsaved.gameObject.activeSelf);
         RunUntil(() => (string)Rows("select text from stateinencounter where stateid = 'e1s1'").Single()[0] == "Fog on the road" && !CreationKitUIController.Instance.saveBlockerObject.activeSelf);
         Assert.Equal("Bring lamps", Rows("select gmnote from campaignincludesencounter where encounter = 'e1'").Single()[0]);
+
+        // With the encounter's row held, the list waits for the save: reopened, the encounter shows what was typed
+        // before leaving, and a later save keeps it.
+        EditEncounter("Mill Raid");
+        Act(() => { manager.stateInfoField.text = "Mist at noon"; manager.stateInfoField.onEndEdit.Invoke("Mist at noon"); });
+        Act(() => { manager.gmNotesField.text = "Bring rope"; manager.gmNotesField.onEndEdit.Invoke("Bring rope"); });
+        Press(Get<Button>(manager, "m_returnButton"));
+        Button[] listed = Buttons(scene.encounterList).ToArray();
+        using (NpgsqlConnection hold = new NpgsqlConnection(BackendFixture.ConnectionString))
+        {
+            hold.Open();
+            NpgsqlTransaction transaction = hold.BeginTransaction();
+            new NpgsqlCommand("select 1 from campaignincludesencounter where encounter = 'e1' for update", hold, transaction).ExecuteNonQuery();
+            Press(unsaved.saveAndContinue);
+            RunUntil(() => Rows("select 1 from pg_locks where not granted").Count > 0);
+            RunFrames(30);
+            Assert.False(manager.savedEncountersMenu.activeSelf);
+            Assert.All(listed, _button => Assert.True(_button != null));
+            transaction.Commit();
+        }
+        RunUntil(() => manager.savedEncountersMenu.activeSelf && listed.All(_b => _b == null) && Buttons(scene.encounterList).Count() == 2 && !CreationKitUIController.Instance.saveBlockerObject.activeSelf);
+        EditEncounter("Mill Raid");
+        Assert.Equal(("Bring rope", "Mist at noon"), (manager.gmNotesField.text, manager.stateInfoField.text));
+        Type(manager.stateRotationField, "45");
+        Press(manager.saveEncounter);
+        RunUntil(() => Rows("select 1 from stateinencounter where rotation = 45").Count == 1 && !CreationKitUIController.Instance.saveBlockerObject.activeSelf);
+        Assert.Equal(new object[] { "Bring rope", "Mist at noon" }, Rows("select gmnote, text from campaignincludesencounter join stateinencounter using (campaign, encounter) where stateid = 'e1s1'").Single());
 
         // With no encounter open (a campaign edit), saving goes on without blocking the kit.
         Do(() => scene.campaignManager.campaignUnsaved = true);

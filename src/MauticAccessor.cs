@@ -1,4 +1,5 @@
 using Evleren.Core.Postgres;
+using Newtonsoft.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using UnityEngine.Networking;
@@ -22,12 +23,12 @@ public static class MauticAccessor
 
     public static Task<UnityWebRequest> UpdateMauticContactName(string _mauticID, string _newAccountName)
     {
-        return PatchRequestToMautic("contacts/" + _mauticID + "/edit", "{\"firstname\": \"" + _newAccountName + "\"}");
+        return PatchRequestToMautic("contacts/" + _mauticID + "/edit", "{\"firstname\": " + JsonConvert.ToString(_newAccountName) + "}");
     }
 
     public static Task<UnityWebRequest> CreateMauticContact(string _email, string _accountName)
     {
-        return PostRequestToMautic("contacts/new", "{\"firstname\": \"" + _accountName + "\", \"email\": \"" + _email + "\"}");
+        return PostRequestToMautic("contacts/new", "{\"firstname\": " + JsonConvert.ToString(_accountName) + ", \"email\": " + JsonConvert.ToString(_email) + "}");
     }
 
     public static async Task CreateMauticContact(string _email, string _accountName, string _segmentID)

@@ -437,6 +437,13 @@ public class LoginTests : ClientTest
 
         Run(() => MauticAccessor.AddToDoNotContact(m_email));
         Assert.Contains("\"donotcontact\":true", MailingList(m_email));
+
+        // A name with quotes is kept as typed, on a rename and on a new contact (the list's JSON writes " as \u0022).
+        Do(() => Login.usernameInput.text = "Ann \"Nan\"");
+        Run(() => Login.ContinueWithLogin(true));
+        Assert.Contains("\"firstname\":\"Ann \\u0022Nan\\u0022\"", MailingList(m_email));
+        Run(() => MauticAccessor.CreateMauticContact("new" + m_email, "Ann \"Nan\"", "6"));
+        Assert.Contains("\"firstname\":\"Ann \\u0022Nan\\u0022\"", MailingList("new" + m_email));
     }
 
     [Fact]

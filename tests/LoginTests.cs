@@ -587,6 +587,10 @@ public class LoginTests : ClientTest
         Assert.Equal("Ann", Node("archive/g1/hero/name"));
         Run(() => FirebaseFriends.DeleteValueFromDatabse(new[] { "games", "g1" }, null));
         Assert.Null(Node("games"));
+        // A rejected write (the root holds only children) runs no callback.
+        bool written = false;
+        Run(() => FirebaseFriends.SetValuesOfDatabaseFromJson("3", new string[0], () => written = true));
+        Assert.False(written);
         Run(() => FirebaseFriends.GetValueFromDatabase(new[] { "games", "g1" }, _ok => ok = _ok));
         Assert.Empty(FirebaseFriends.GetKeysFromSnapshot(new string[0]));
 
@@ -615,6 +619,17 @@ public class LoginTests : ClientTest
         bool missing = false;
         Run(() => FirebaseFriends.UploadFileToStoragePath("userData/x", "/no/such/file", true, null, () => missing = true));
         Assert.True(missing);
+        // Failed uploads and downloads never report success; a failed download reports its error once.
+        bool succeeded = false;
+        int failures = 0;
+        foreach (bool monitored in new[] { false, true })
+        {
+            Run(() => FirebaseFriends.UploadFileToStoragePath("userData/x", "/no/such/file", monitored, () => succeeded = true));
+            Run(() => FirebaseFriends.UploadFileToStorageURL("gs://" + FirebaseStorage.bucket + "/userData/x", "/no/such/file", monitored, () => succeeded = true));
+        }
+        Run(() => FirebaseFriends.GetFileFromStoragePathAsync("userData/" + uid + "/notes.txt", Path.Combine(stored, "copy"), true, () => succeeded = true, () => failures++, null));
+        Assert.False(succeeded);
+        Assert.Equal(1, failures);
         bool deleted = false;
         Run(() => FirebaseFriends.DeleteFileFromStoragePath("userData/" + uid + "/notes.txt", () => deleted = true));
         Assert.True(deleted);

@@ -587,7 +587,7 @@ namespace Evleren.Core.FirebaseFriends
                             _fileNotFoundCallback?.Invoke();
                         }
                     },
-                    () => { downloadTasks.Remove(downloadFileTask); _errorCallback?.Invoke(); }
+                    () => downloadTasks.Remove(downloadFileTask)
                     );
 
                     // The not-found callback has already stopped the timer, removed the task and
@@ -597,9 +597,7 @@ namespace Evleren.Core.FirebaseFriends
                         downloadTasks.Remove(downloadFileTask);
                         return;
                     }
-                    // Cancels and faults other than not-found already ran the error callback
-                    // inside the handler. This branch calls it a second time, so callers may be
-                    // notified twice.
+                    // Cancels and faults other than not-found tell the caller here, once.
                     if (output == null)
                     {
                         downloadPercentage[percentIndex] = 0;
@@ -637,11 +635,14 @@ namespace Evleren.Core.FirebaseFriends
             else
             {
                 // With no progress reporting the path is passed as it is, with no file URI prefix.
-                // The success callback runs even when the handler logged a failure.
+                // A missing file goes to the not-found callback (the error callback when none is
+                // given), any other failure to the error callback; success only when the file came.
                 await storageReference.GetFileAsync(_localTargetPath).ContinueWith(task =>
                 {
-                    TaskOutputHandlerGeneric(task);
-                    _callbackFunction?.Invoke();
+                    if (TaskOutputHandlerGeneric(task, (notFound) => (_fileNotFoundCallback ?? _errorCallback)?.Invoke(), _errorCallback) != null)
+                    {
+                        _callbackFunction?.Invoke();
+                    }
                 });
             }
         }
@@ -673,16 +674,18 @@ namespace Evleren.Core.FirebaseFriends
                     Debug.Log(string.Format("Progress: {0}% of bytes transferred.", ((float)uploadState.BytesTransferred / (float)uploadState.TotalByteCount) * 100d));
                 }), cancelToken).ContinueWith(task =>
                 {
-                    TaskOutputHandlerGeneric(task);
-                    _callbackFunction?.Invoke();
+                    if (TaskOutputHandlerGeneric(task) != null)
+                    {
+                        _callbackFunction?.Invoke();
+                    }
                 });
             }
             else
             {
                 await storageReference.PutFileAsync(_localTargetPath).ContinueWith(task =>
                 {
-                    // The callback runs whether or not the upload succeeded.
-                    TaskOutputHandlerStorageMetadata(task);
+                    // The callback runs only when the upload succeeded.
+                    if (TaskOutputHandlerStorageMetadata(task) == null) return;
 
                     string url = storage.GetReferenceFromUrl(_targetURL).ToString();
 
@@ -706,9 +709,9 @@ namespace Evleren.Core.FirebaseFriends
                 }), cancelToken).ContinueWith(task =>
                 {
                     TaskOutputHandlerGeneric(task);
-                    // A fault is reported as "not found" only when a _fileNotFound callback was
-                    // supplied. Otherwise the success callback runs even after a fault.
-                    if (task.IsFaulted && _fileNotFound != null)
+                    // A fault is reported through the _fileNotFound callback, when one is given;
+                    // only an upload without a fault runs the success callback.
+                    if (task.IsFaulted)
                     {
                         _fileNotFound?.Invoke();
                     }
@@ -724,7 +727,7 @@ namespace Evleren.Core.FirebaseFriends
                 Task result = Task.WhenAll(storageReference.PutFileAsync(_localTargetPath).ContinueWith(task =>
                 {
                     TaskOutputHandlerStorageMetadata(task);
-                    if (task.IsFaulted && _fileNotFound != null)
+                    if (task.IsFaulted)
                     {
                         _fileNotFound?.Invoke();
                     }
@@ -744,8 +747,10 @@ namespace Evleren.Core.FirebaseFriends
 
             await storageReference.DeleteAsync().ContinueWith(task =>
             {
-                TaskOutputHandlerGeneric(task, null, null);
-                _callbackFunction?.Invoke();
+                if (TaskOutputHandlerGeneric(task, null, null) != null)
+                {
+                    _callbackFunction?.Invoke();
+                }
             });
         }
 
@@ -845,8 +850,10 @@ namespace Evleren.Core.FirebaseFriends
 
             await pasteRef.SetRawJsonValueAsync(_jsonData).ContinueWith(task =>
             {
-                TaskOutputHandlerGeneric(task);
-                _callbackFunction?.Invoke();
+                if (TaskOutputHandlerGeneric(task) != null)
+                {
+                    _callbackFunction?.Invoke();
+                }
             });
 
         }
@@ -878,9 +885,10 @@ namespace Evleren.Core.FirebaseFriends
 
             await deleteRef.RemoveValueAsync().ContinueWith(task =>
             {
-                TaskOutputHandlerGeneric(task);
-
-                _callbackFunction?.Invoke();
+                if (TaskOutputHandlerGeneric(task) != null)
+                {
+                    _callbackFunction?.Invoke();
+                }
             });
         }
 

@@ -16,20 +16,14 @@ public class AndroidOBBInitialiser : MonoBehaviour
     [Obsolete]
     async void DownloadOBB()
     {
-        // Fixed five-second wait before querying the downloader, then any existing main expansion
-        // file is deleted so the download replaces it.
+        // Fixed five-second wait before querying the downloader; any existing main expansion file
+        // is deleted only once the download has replaced it.
         await Task.Delay(5000);
 
         IGooglePlayObbDownloader googleDownloaderInstance = GooglePlayObbDownloadManager.GetGooglePlayObbDownloader();
 
         string _existingObbPath = googleDownloaderInstance.GetMainOBBPath();
         Debug.LogWarning($"ANDROID GOOGLE OBB PATH: {_existingObbPath}");
-        if (!string.IsNullOrEmpty(_existingObbPath))
-        {
-            Debug.Log("Deleting Existing OBB");
-            System.IO.File.Delete(_existingObbPath);
-            await Task.Delay(10);
-        }
 
 
         string oldObbPath = googleDownloaderInstance.GetExpansionFilePath();
@@ -46,11 +40,20 @@ public class AndroidOBBInitialiser : MonoBehaviour
         string localOBBPath = System.IO.Path.Combine(oldObbPath, obbFileName);
         Debug.Log($"Local Download path:{localOBBPath}");
 
-        // Failure only logs a warning; the menu below still loads either way.
-        await FirebaseFriends.GetFileFromStoragePathAsync(firebasePath, localOBBPath, false, () => Debug.Log("OBB Finished successfully"), _errorCallback: () => Debug.LogWarning("OBB NOT FOUND"), _downloadTaskBar: null);
+        // The file is downloaded beside the existing one, which it replaces only on success. Failure
+        // only logs a warning; the menu below still loads either way.
+        bool downloaded = false;
+        await FirebaseFriends.GetFileFromStoragePathAsync(firebasePath, localOBBPath + ".download", false, () => { downloaded = true; Debug.Log("OBB Finished successfully"); }, _errorCallback: () => Debug.LogWarning("OBB NOT FOUND"), _downloadTaskBar: null);
 
         await Task.Delay(10);
 
+        if (downloaded && !string.IsNullOrEmpty(_existingObbPath))
+        {
+            Debug.Log("Deleting Existing OBB");
+            System.IO.File.Delete(_existingObbPath);
+            await Task.Delay(10);
+        }
+        if (downloaded) System.IO.File.Move(localOBBPath + ".download", localOBBPath);
 
 
 

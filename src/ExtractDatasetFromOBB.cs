@@ -38,9 +38,15 @@ public class ExtractDatasetFromOBB : MonoBehaviour
 			// IO, so they are loaded through a web request.
 			WWW request = new WWW(inputFilePath);
 			yield return request;
-			// The request error is never checked, so a failed read still goes on to write the
-			// file.
-			SaveDatasetFile(request.bytes, outputFilePath);
+			// A failed read is reported and keeps any earlier copy.
+			if (!string.IsNullOrEmpty(request.error))
+			{
+				Debug.LogWarning("Failed to Unpack Dataset from OBB Correctly: " + outputFilePath + " (" + request.error + ")");
+				Bugsnag.Notify(new System.IO.FileLoadException("Failed to Unpack Dataset from OBB Correctly: " + outputFilePath));
+			}
+			else
+				SaveDatasetFile(request.bytes, outputFilePath);
+			request.Dispose();
 		}
 		yield return new WaitForFixedUpdate();
 

@@ -79,6 +79,7 @@ public class AssetTests : ClientTest
             Assert.Equal("caveentrance", asset.name);
             Assert.Same(handler.FindLoadedBundle("CAVE"), bundle);
             Assert.NotNull(handler.LoadObjectFromBundle("forest", "forest"));
+            Assert.NotNull(handler.LoadObjectFromBundle("forest", "Forest"));
             Assert.Null(handler.LoadObjectFromBundle(handler.FindLoadedBundle("siren"), "caveentrance"));
         });
         Assert.Equal(new[] { "bank:/siren", "bank:/forest" }, FmodState.LoadedBanks());
@@ -223,6 +224,12 @@ public class AssetTests : ClientTest
         Do(() => scene.obbInitialiser.UnpackDatasetsFromStreamingAssets());
         RunUntil(() => MenuLoads() == 3);
         Assert.Equal("new", File.ReadAllText(Persistent("Vuforia", "HighFantasy.dat")));
+
+        // A file missing from the streaming assets keeps the copy there is.
+        File.Delete(Path.Combine(Application.streamingAssetsPath, "Vuforia", "HighFantasy.dat"));
+        Do(() => scene.obbInitialiser.UnpackDatasetsFromStreamingAssets());
+        RunUntil(() => MenuLoads() == 4);
+        Assert.Equal("new", File.ReadAllText(Persistent("Vuforia", "HighFantasy.dat")));
     }
 
     [Fact]
@@ -239,6 +246,12 @@ public class AssetTests : ClientTest
         // No code calls it (an obsolete step): it is run as its scene once did.
         Do(() => downloadObb.Invoke(scene.obbInitialiser, null));
         RunUntil(() => MenuLoads() == 2, 20);
+        Assert.Equal("new", File.ReadAllText(Persistent("obb", obbName)));
+
+        // Not on the server: the expansion file there is stays, and the menu still loads.
+        File.Delete(Path.Combine(FirebaseStorage.root, "AndroidOBB", "Developer", "Test", obbName));
+        Do(() => downloadObb.Invoke(scene.obbInitialiser, null));
+        RunUntil(() => MenuLoads() == 3, 20);
         Assert.Equal("new", File.ReadAllText(Persistent("obb", obbName)));
     }
 

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : IEnumerator
+    public class WWW : IEnumerator, IDisposable
     {
         private readonly Task<byte[]> m_task;
 
@@ -31,6 +31,26 @@ namespace UnityEngine
                 }
             }
         }
+
+        /// <summary>The failed read's message; null when the read succeeded (blocks until done).</summary>
+        public string error
+        {
+            get
+            {
+                try
+                {
+                    m_task.Wait();
+                    return null;
+                }
+                catch (AggregateException exception)
+                {
+                    return exception.InnerException.Message;
+                }
+            }
+        }
+
+        /// <summary>Frees the request; the stand-in holds nothing beyond the bytes read.</summary>
+        public void Dispose() { }
 
         object IEnumerator.Current { get { return null; } }
         bool IEnumerator.MoveNext() { return !m_task.IsCompleted; }

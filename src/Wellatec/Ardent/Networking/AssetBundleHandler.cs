@@ -451,8 +451,8 @@ namespace Wellatec.Ardent.Networking
             else
             {
                 _bundleName = GetBundleID(_bundleName, AppManager.PlatformSwitch());
-                // Unlike FindLoadedBundle, this match is case-sensitive and exact.
-                foundLoadedBundle = loadedAssetBundles.Find(bundle => bundle.name == _bundleName);
+                // As in FindLoadedBundle, the match ignores case.
+                foundLoadedBundle = loadedAssetBundles.Find(bundle => bundle.name.Equals(_bundleName, System.StringComparison.CurrentCultureIgnoreCase));
             }
 
             if (foundLoadedBundle != null)

@@ -21,7 +21,7 @@ public class AvailableClasses : IArdentDataType
     }
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return System.HashCode.Combine(charName, characterPrefab, assetBundle);
     }
     /// <summary>
     /// Only charName, characterPrefab and assetBundle decide equality. Race, class, isFree and

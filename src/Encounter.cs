@@ -77,7 +77,7 @@ public class Encounter
     }
     public override int GetHashCode()
 	{
-		return base.GetHashCode();
+		return System.HashCode.Combine(name, prefabUsed, assetBundleUsed);
 	}
 	/// <summary>
 	/// Equality uses name, prefab, asset bundle, dataset and image target only. IDs, visibility,

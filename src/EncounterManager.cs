@@ -873,7 +873,7 @@ public class EncounterManager : MonoBehaviour
 
         foreach (Encounter encounter in encounters)
         {
-            encounterProductDictionary.Add(encounter, null);
+            encounterProductDictionary[encounter] = null;
         }
 
         List<DBDefaultState> premadeEncounters = new();

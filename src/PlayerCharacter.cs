@@ -33,7 +33,7 @@ public class PlayerCharacter : IArdentDataType
     }
     public override int GetHashCode()
     {
-        return base.GetHashCode();
+        return System.HashCode.Combine(characterID, characterOwner, assetBundleName, characterName, iconName, prefabName);
     }
 
     /// <summary>

@@ -221,6 +221,11 @@ public class EncounterTests : EncounterTestBase
         // An encounter whose product is gone still lists, without its pack.
         Press(Button(scene.encounterList, "Lost Pack"));
         Assert.EndsWith("Unable to display encounter information!", manager.encounterDetails.text);
+        // A second encounter of the same name and stage equals the first: both list, and a hash set keeps one.
+        EncounterRow(Campaign, "e3", "Mill Raid");
+        PressAndReload(manager.manageEncounterButton, scene.encounterList);
+        Assert.Equal(2, Buttons(scene.encounterList).Count(_b => Label(_b) == "Mill Raid"));
+        Assert.Single(new HashSet<Encounter>(manager.encounters.Where(_e => _e.name == "Mill Raid")));
         NoExceptions();
     }
 

@@ -275,6 +275,7 @@ public class MessageDataTests : ClientTest
         stunned.hasStatusEffect = true;
         stunned.statusEffectName = "Stunned";
         Assert.True(knight == stunned);
+        Assert.Single(new HashSet<PlayerCharacter> { knight, stunned });
         Assert.True(knight != new PlayerCharacter { characterOwner = "u1", characterName = "Sir Ash", iconName = "knight_icon", assetBundleName = "dark_knight_03", prefabName = "Knight", characterID = "k1" });
         Assert.False(knight.Equals("Sir Ryn"));
         ArdentPartyDataMessage party = JsonConvert.DeserializeObject<ArdentPartyDataMessage>(JsonConvert.SerializeObject(new ArdentPartyDataMessage { playerCharacters = { stunned } }));

@@ -221,6 +221,10 @@ public class StageTests : EncounterTestBase
         Assert.Equal(("hf1_03", "n"), (listed.assetBundleUsed, listed.gmNote));
         Assert.Equal(("hf1_03", "cards", "card1", true), (placed.assetBundleUsed, placed.datasetName, placed.imageTargetName, placed.isVisible));
 
+        // Equal variant rows hash alike, so a hash set keeps one of each.
+        Assert.Single(new HashSet<DBVariant> { new DBVariant { asset = "a", variant = "Yard" }, new DBVariant { asset = "a", variant = "Yard" } });
+        Assert.Single(new HashSet<DBVariantInteractable> { new DBVariantInteractable { asset = "a", variant = "Yard", interactable = "Lantern" }, new DBVariantInteractable { asset = "a", variant = "Yard", interactable = "Lantern" } });
+
         Tag tag = new Tag();
         tag.InitilizeFromByteArray(new Tag("Location", "Forest").ToByteArray());
         Assert.True(tag.Equals(new Tag("Location", "Forest")));

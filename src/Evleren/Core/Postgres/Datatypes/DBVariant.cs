@@ -22,7 +22,7 @@ namespace Evleren.Core.Postgres.Datatypes
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			return HashCode.Combine(asset, variant, isapproach);
 		}
 
 		/// <summary>

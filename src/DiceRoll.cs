@@ -18,8 +18,8 @@ public class DiceRoll : MonoBehaviour
 
     public void ClearData()
     {
-        diceNumber.text = string.Empty;
-        rollmodifier.text = string.Empty;
+        diceNumber.text = "1";
+        rollmodifier.text = "0";
     }
 
     // Start is called before the first frame update

@@ -352,7 +352,10 @@ public class MessageDataTests : ClientTest
         Assert.Equal("1", d6.diceNumber.text);
         Do(panel.ClearData);
         Assert.All(displays, _d => Assert.Equal("", _d.text));
-        Assert.Equal(("", "", ""), (d6.diceNumber.text, d20.diceNumber.text, d20.rollmodifier.text));
+        Assert.Equal(("1", "1", "0"), (d6.diceNumber.text, d20.diceNumber.text, d20.rollmodifier.text));
+        // A cleared die rolls one die with no modifier.
+        Do(d6.diceButton.onClick.Invoke);
+        Assert.InRange(int.Parse(displays[0].text), 1, 6);
     }
 
     [Fact]

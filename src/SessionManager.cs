@@ -538,9 +538,13 @@ public class SessionManager : MonoBehaviour
         
         foreach (var dBSessionEncounter in data)
         {
-            // Find returns null when no loaded encounter matches the link's ID.
+            // Find returns null when no loaded encounter matches the link's ID; that link is skipped.
             var encounter =
                 m_creationKitController.encounterManager.encounters.Find((encounter) => dBSessionEncounter.encounter == encounter.encounterID);
+            if (encounter == null)
+            {
+                continue;
+            }
             encounter.campaignID = dBSessionEncounter.campaign1;
             encounter.imageTargetName = dBSessionEncounter.imagetarget;
             encounter.datasetName = dBSessionEncounter.dataset;

@@ -213,6 +213,21 @@ public class SessionTests : CreationKitTest
     }
 
     [Fact]
+    public void OpensASessionWithALinkToAnEncounterOutsideTheCampaign()
+    {
+        FirstWithIntro();
+        Campaign(User + "200", "Other");
+        EncounterRow(User + "200", User + "703", "Stray", "forest1");
+        Rows("insert into encounterinsession values ($1, $2, $3, $4, 'cards', 'card2', false, 0)", Camp, User + "200", User + "703", Intro);
+        OpenKit();
+        OpenCampaign("First", 1);
+
+        // The link whose encounter is not among the campaign's is skipped; the rest load.
+        Edit("Intro", 1);
+        Assert.Equal(new[] { "card1" }, sessions.currentSession.GetMarkersInSession());
+    }
+
+    [Fact]
     public void SessionFindsItsEncountersByMarkerNameAndId()
     {
         Session session = new Session("Intro", "", "v", Intro, 0);

@@ -229,7 +229,7 @@ public class TriggerableActions
 
             case ActionTypes.StopAnimation:
                 animatorToPlayAnim.rootPosition = Vector3.zero;
-                animatorToPlayAnim.StopPlayback();
+                animatorToPlayAnim.speed = 0;
                 break;
 
             case ActionTypes.PlayParticleEffect:

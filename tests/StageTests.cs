@@ -186,6 +186,10 @@ public class StageTests : EncounterTestBase
         Assert.True(Part("Props/Sparks").GetComponent<ParticleSystem>().isPlaying);
         Assert.Null(lantern.GetComponent<Animator>().playingState);
         RunUntil(() => lantern.GetComponent<Animator>().playingState == "swing");
+        // A stop action halts the lantern's animation.
+        TriggerableActions stop = new TriggerableActions { actionType = TriggerableActions.ActionTypes.StopAnimation, animatorGameObjectGUID = Asset + "|Props|Lantern" };
+        Do(() => { stop.FillActionsData(stage.gameObject); stop.Execute(); });
+        Assert.Equal(0f, lantern.GetComponent<Animator>().speed);
 
         // An event of another object, or a key nobody registered, runs nothing.
         Do(() => Part("Props/Sparks").GetComponent<ParticleSystem>().Stop());

@@ -454,6 +454,12 @@ public class CameraTests : ClientTest
         Do(() => copy.ApplyMaterial());
         Assert.Equal(new[] { skin, cloth }, body.materials);
         Assert.Equal(4, copy.materialsToAdd[0].selectedRenderersGUID.Count);
+
+        // An interactable whose own object is not in the model still takes its materials.
+        Interactable gone = new Interactable { selectedInteractableGUID = "Stage|Gone" };
+        gone.materialsToAdd.Add(new MaterialsAdded { materialToAdd = aura, selectedRenderersGUID = { "Stage|Body" } });
+        Do(() => { gone.FillListData(stage, null); gone.ApplyMaterial(); });
+        Assert.Equal(new[] { skin, cloth, aura }, body.materials);
     }
 
     [Fact]

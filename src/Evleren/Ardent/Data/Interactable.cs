@@ -123,13 +123,13 @@ namespace Evleren.Ardent.Data
 
         private void FindInteractable(GameObject _parent)
         {
-            // If the GUID is not found and this returns null, the TryGetComponent call below
-            // fails. The receiver is added only when the object does not already have one, so
-            // repeated calls never stack components.
+            // If the GUID is not found this returns null, and no receiver is added. The receiver is
+            // added only when the object does not already have one, so repeated calls never stack
+            // components.
             selectedInteractable = GameObjectGUIDUtils.FindGameObjectFromGUID(_parent.transform, selectedInteractableGUID);
 
             LocalAnimEventReciever _reviever;
-            if (!selectedInteractable.TryGetComponent(out _reviever))
+            if (selectedInteractable != null && !selectedInteractable.TryGetComponent(out _reviever))
             {
                 selectedInteractable.AddComponent<LocalAnimEventReciever>();
             }
@@ -163,7 +163,7 @@ namespace Evleren.Ardent.Data
             if (animGameObject == null)
             {
                 Exception _excp = new Exception($"Interactable failed to find Anim Game Object. " +
-                    $"Gameobject: {selectedInteractable.name}. " +
+                    $"Gameobject: {selectedInteractable?.name}. " +
                     $"Attempted GUID: {selectedAnimGUID}");
                 Bugsnag.Notify(_excp);
                 return;

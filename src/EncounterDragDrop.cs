@@ -195,16 +195,16 @@ public class EncounterDragDrop : MonoBehaviour
             m_assignedMarkerButtons.Add(button);
         }
 
-        CreationKitUIController.Instance.encounterManager.PopulateSessionEncounterList(CreationKitUIController.Instance.sessionManager.editSessionScrollRect);
-        gridList.ScrollToTop();
-        gridList.content.GetComponent<SetContentSize>().ResizeDelay(0.2f);
-
-        // Invalid encounters are dropped only from the in-memory session. No database delete is
-        // made for them here.
+        // Invalid encounters are dropped only from the in-memory session, before the encounter
+        // list is redrawn. No database delete is made for them here.
         toRemove.ForEach(image =>
         {
             stageTransforms.Remove(image);
         });
+
+        CreationKitUIController.Instance.encounterManager.PopulateSessionEncounterList(CreationKitUIController.Instance.sessionManager.editSessionScrollRect);
+        gridList.ScrollToTop();
+        gridList.content.GetComponent<SetContentSize>().ResizeDelay(0.2f);
     }
 
     public async void PopulateDataSetList(ScrollRect _list)

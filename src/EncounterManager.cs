@@ -1764,7 +1764,7 @@ public class EncounterManager : MonoBehaviour
         // 5, and exactly 360 becomes 0.
         if (targetRotation < 0)
         {
-            targetRotation = 360 - (targetRotation * -1);
+            targetRotation = 360 - (targetRotation * -1) % 360;
         }
 
         if (targetRotation > 360)
@@ -1864,6 +1864,7 @@ public class EncounterManager : MonoBehaviour
         if (m_stagePrefabToLoad == null)
         {
             Debug.LogErrorFormat("Unable to get prefab for gameobject: {0}", _prefabName);
+            return;
         }
 
         //Creates the current instance using the appropriate prefab.

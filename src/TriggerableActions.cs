@@ -94,10 +94,12 @@ public class TriggerableActions
 
     /// <summary>
     /// Must run before Execute or CancelActionsAndDispose; it creates the cancellation source both
-    /// depend on, and a second call replaces the source without disposing the old one.
+    /// depend on, and a second call first cancels and disposes the old one.
     /// </summary>
     public void FillActionsData(GameObject _parent)
     {
+        m_cancelSource?.Cancel();
+        m_cancelSource?.Dispose();
         m_cancelSource = new CancellationTokenSource();
         m_cancelToken = m_cancelSource.Token;
 
@@ -283,6 +285,7 @@ public class TriggerableActions
     {
         m_cancelSource.Cancel();
         m_cancelSource.Dispose();
+        m_cancelSource = null;
     }
 
     private void UpdateEmitterParams(StudioEventEmitter _emitter)

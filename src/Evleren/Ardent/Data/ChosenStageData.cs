@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Evleren.Core.Utils;
 using UnityEngine;
 
@@ -121,9 +122,9 @@ namespace Evleren.Ardent.Data
             if (_data1.chosenIndex != _data2.chosenIndex)
                 return false;
 
-            // Only the number of interactable indexes is compared, not their contents. variant,
-            // tags, markerId, visibility and stateInfoRead are ignored.
-            if (_data1.interactableIndexes.Count != _data2.interactableIndexes.Count)
+            // The interactable indexes are compared in order. variant, tags, markerId, visibility
+            // and stateInfoRead are ignored.
+            if (!_data1.interactableIndexes.SequenceEqual(_data2.interactableIndexes))
                 return false;
 
             if (_data1.myState != _data2.myState)

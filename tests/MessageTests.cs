@@ -275,6 +275,7 @@ public class MessageDataTests : ClientTest
         stunned.hasStatusEffect = true;
         stunned.statusEffectName = "Stunned";
         Assert.True(knight == stunned);
+        Assert.Single(new HashSet<PlayerCharacter> { knight, stunned });
         Assert.True(knight != new PlayerCharacter { characterOwner = "u1", characterName = "Sir Ash", iconName = "knight_icon", assetBundleName = "dark_knight_03", prefabName = "Knight", characterID = "k1" });
         Assert.False(knight.Equals("Sir Ryn"));
         ArdentPartyDataMessage party = JsonConvert.DeserializeObject<ArdentPartyDataMessage>(JsonConvert.SerializeObject(new ArdentPartyDataMessage { playerCharacters = { stunned } }));
@@ -351,7 +352,10 @@ public class MessageDataTests : ClientTest
         Assert.Equal("1", d6.diceNumber.text);
         Do(panel.ClearData);
         Assert.All(displays, _d => Assert.Equal("", _d.text));
-        Assert.Equal(("", "", ""), (d6.diceNumber.text, d20.diceNumber.text, d20.rollmodifier.text));
+        Assert.Equal(("1", "1", "0"), (d6.diceNumber.text, d20.diceNumber.text, d20.rollmodifier.text));
+        // A cleared die rolls one die with no modifier.
+        Do(d6.diceButton.onClick.Invoke);
+        Assert.InRange(int.Parse(displays[0].text), 1, 6);
     }
 
     [Fact]

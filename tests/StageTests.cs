@@ -186,6 +186,10 @@ public class StageTests : EncounterTestBase
         Assert.True(Part("Props/Sparks").GetComponent<ParticleSystem>().isPlaying);
         Assert.Null(lantern.GetComponent<Animator>().playingState);
         RunUntil(() => lantern.GetComponent<Animator>().playingState == "swing");
+        // A stop action halts the lantern's animation.
+        TriggerableActions stop = new TriggerableActions { actionType = TriggerableActions.ActionTypes.StopAnimation, animatorGameObjectGUID = Asset + "|Props|Lantern" };
+        Do(() => { stop.FillActionsData(stage.gameObject); stop.Execute(); });
+        Assert.Equal(0f, lantern.GetComponent<Animator>().speed);
 
         // An event of another object, or a key nobody registered, runs nothing.
         Do(() => Part("Props/Sparks").GetComponent<ParticleSystem>().Stop());
@@ -220,6 +224,10 @@ public class StageTests : EncounterTestBase
         Encounter placed = new DBSessionEncounter { encounter = "e1", product = "hf1", usedproductversion = 3, asset = "a", dataset = "cards", imagetarget = "card1", isvisible = true }.ToEncounter();
         Assert.Equal(("hf1_03", "n"), (listed.assetBundleUsed, listed.gmNote));
         Assert.Equal(("hf1_03", "cards", "card1", true), (placed.assetBundleUsed, placed.datasetName, placed.imageTargetName, placed.isVisible));
+
+        // Equal variant rows hash alike, so a hash set keeps one of each.
+        Assert.Single(new HashSet<DBVariant> { new DBVariant { asset = "a", variant = "Yard" }, new DBVariant { asset = "a", variant = "Yard" } });
+        Assert.Single(new HashSet<DBVariantInteractable> { new DBVariantInteractable { asset = "a", variant = "Yard", interactable = "Lantern" }, new DBVariantInteractable { asset = "a", variant = "Yard", interactable = "Lantern" } });
 
         Tag tag = new Tag();
         tag.InitilizeFromByteArray(new Tag("Location", "Forest").ToByteArray());

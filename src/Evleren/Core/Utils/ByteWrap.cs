@@ -60,7 +60,7 @@ namespace Evleren.Core.Utils
 
         public byte GetUByte()
         {
-            if (m_arrayIndex <= m_arrayData.Length)
+            if (m_arrayIndex < m_arrayData.Length)
             {
                 return m_arrayData[m_arrayIndex++];
             }
@@ -102,7 +102,7 @@ namespace Evleren.Core.Utils
 
         public sbyte GetSByte()
         {
-            if (m_arrayIndex <= m_arrayData.Length)
+            if (m_arrayIndex < m_arrayData.Length)
             {
                 return (sbyte)m_arrayData[m_arrayIndex++];
             }
@@ -166,7 +166,7 @@ namespace Evleren.Core.Utils
 
         public bool GetBool()
         {
-            if (m_arrayIndex <= m_arrayData.Length)
+            if (m_arrayIndex < m_arrayData.Length)
             {
                 bool v = BitConverter.ToBoolean(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 1;
@@ -180,9 +180,7 @@ namespace Evleren.Core.Utils
             if (m_arrayIndex <= m_arrayData.Length - 2)
             {
                 char v = BitConverter.ToChar(this.m_arrayData, this.m_arrayIndex);
-                // The cursor moves one byte even though two bytes are read. Readers must match the
-                // setChar writer, which also moves one byte.
-                m_arrayIndex += 1;
+                m_arrayIndex += 2;
                 return v;
             }
             return '0';
@@ -231,7 +229,7 @@ namespace Evleren.Core.Utils
 
         public void SetUByte(byte _value)
         {
-            if (m_arrayIndex <= m_arrayData.Length)
+            if (m_arrayIndex < m_arrayData.Length)
             {
                 m_arrayData[m_arrayIndex++] = _value;
             }
@@ -239,9 +237,7 @@ namespace Evleren.Core.Utils
 
         public void SetUShort(ushort _value)
         {
-            // This uses a strict less-than, unlike the readers. A 2-byte value that would end
-            // exactly at the array end is not written.
-            if (m_arrayIndex < m_arrayData.Length - 2)
+            if (m_arrayIndex <= m_arrayData.Length - 2)
             {
                 BitConverter.GetBytes(_value).CopyTo(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 2;
@@ -250,7 +246,7 @@ namespace Evleren.Core.Utils
 
         public void SetUInt(uint _value)
         {
-            if (m_arrayIndex < m_arrayData.Length - 4)
+            if (m_arrayIndex <= m_arrayData.Length - 4)
             {
                 BitConverter.GetBytes(_value).CopyTo(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 4;
@@ -259,7 +255,7 @@ namespace Evleren.Core.Utils
 
         public void SetULong(ulong _value)
         {
-            if (m_arrayIndex < m_arrayData.Length - 8)
+            if (m_arrayIndex <= m_arrayData.Length - 8)
             {
                 BitConverter.GetBytes(_value).CopyTo(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 8;
@@ -268,7 +264,7 @@ namespace Evleren.Core.Utils
 
         public void SetSByte(sbyte _value)
         {
-            if (m_arrayIndex <= m_arrayData.Length)
+            if (m_arrayIndex < m_arrayData.Length)
             {
                 m_arrayData[m_arrayIndex++] = (byte)_value;
             }
@@ -276,7 +272,7 @@ namespace Evleren.Core.Utils
 
         public void SetSShort(short _value)
         {
-            if (m_arrayIndex < m_arrayData.Length - 2)
+            if (m_arrayIndex <= m_arrayData.Length - 2)
             {
                 BitConverter.GetBytes(_value).CopyTo(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 2;
@@ -285,7 +281,7 @@ namespace Evleren.Core.Utils
 
         public void SetSInt(int _value)
         {
-            if (m_arrayIndex < m_arrayData.Length - 4)
+            if (m_arrayIndex <= m_arrayData.Length - 4)
             {
                 BitConverter.GetBytes(_value).CopyTo(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 4;
@@ -294,7 +290,7 @@ namespace Evleren.Core.Utils
 
         public void SetSLong(long _value)
         {
-            if (m_arrayIndex < m_arrayData.Length - 8)
+            if (m_arrayIndex <= m_arrayData.Length - 8)
             {
                 BitConverter.GetBytes(_value).CopyTo(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 8;
@@ -303,7 +299,7 @@ namespace Evleren.Core.Utils
 
         public void SetFloat(float _value)
         {
-            if (m_arrayIndex < m_arrayData.Length - 4)
+            if (m_arrayIndex <= m_arrayData.Length - 4)
             {
                 BitConverter.GetBytes(_value).CopyTo(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 4;
@@ -312,7 +308,7 @@ namespace Evleren.Core.Utils
 
         public void SetDouble(double _value)
         {
-            if (m_arrayIndex < m_arrayData.Length - 8)
+            if (m_arrayIndex <= m_arrayData.Length - 8)
             {
                 BitConverter.GetBytes(_value).CopyTo(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 8;
@@ -330,12 +326,10 @@ namespace Evleren.Core.Utils
 
         public void setChar(char _value)
         {
-            if (m_arrayIndex < m_arrayData.Length)
+            if (m_arrayIndex <= m_arrayData.Length - 2)
             {
-                // BitConverter gives two bytes for a char, but the cursor moves only one byte. The
-                // next write overwrites the high byte.
                 BitConverter.GetBytes(_value).CopyTo(this.m_arrayData, this.m_arrayIndex);
-                m_arrayIndex += 1;
+                m_arrayIndex += 2;
             }
         }
 

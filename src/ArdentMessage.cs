@@ -29,11 +29,11 @@ public class ArdentMessage : IArdentDataType
 	#region Equality
 	public override bool Equals(object _obj)
 	{
-		return this == (ArdentMessage)_obj;
+		return this == (_obj as ArdentMessage);
 	}
 	public override int GetHashCode()
 	{
-		return base.GetHashCode();
+		return (chatUID, senderAlias, chatAlias, senderCharacter, encryptedMessage).GetHashCode();
 	}
 	/// <summary>
 	/// The sender alias, not the chat alias, serves as this record's name.

@@ -34,7 +34,16 @@ class Program
                 while (true)
                 {
                     IPEndPoint sender = new IPEndPoint(IPAddress.Any, 11000);
-                    byte[] data = m_client.Receive(ref sender);
+                    byte[] data;
+                    try
+                    {
+                        data = m_client.Receive(ref sender);
+                    }
+                    catch (SocketException e) when (e.SocketErrorCode == SocketError.ConnectionReset)
+                    {
+                        // a subscriber's port closed after a send: keep receiving from the others
+                        continue;
+                    }
                     string message = Encoding.ASCII.GetString(data, 0, data.Length);
                     m_queue.Enqueue((message, sender));
                     Console.WriteLine(sender?.ToString() + " -- Sent -- " + message);

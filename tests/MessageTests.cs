@@ -252,7 +252,7 @@ public class MessageDataTests : ClientTest
         Assert.True(message == copy && message.Equals(copy));
         Assert.Contains(copy, new List<ArdentMessage> { message });
         Assert.True(message != new ArdentMessage("chat1", "ryn", "Party", "k1", "c2VjcmV0"));
-        Assert.False(message == null);
+        Assert.False(message == null || message.Equals("Ryn"));
         Assert.Equal("Ryn", message.GetName());
 
         DecryptedMessage hello = new DecryptedMessage { alias = "Ryn", dateTime = "2024-05-01 10:00", message = "Hi", senderUserId = "u1", recipientUserId = "u2" };

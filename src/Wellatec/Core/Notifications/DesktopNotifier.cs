@@ -95,9 +95,10 @@ namespace Wellatec.Core.Notifications
             {
                 // Datagrams longer than 2048 bytes do not fit in this buffer.
                 var bytes = new byte[2048];
+                int length;
                 try
                 {
-                    m_sendingSocket.Receive(bytes);
+                    length = m_sendingSocket.Receive(bytes);
                 }
                 catch (System.Exception _e)
                 {
@@ -112,9 +113,7 @@ namespace Wellatec.Core.Notifications
                     continue;
                 }
 
-                // Decodes the whole buffer, so the text ends in trailing NUL characters and Length
-                // never becomes zero.
-                var received = Encoding.ASCII.GetString(bytes, 0, bytes.Length);
+                var received = Encoding.ASCII.GetString(bytes, 0, length);
                 if (received.StartsWith("Alive")) { m_keepAlive = true; continue; }
 
                 if( received.Length > 0 )

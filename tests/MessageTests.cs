@@ -252,7 +252,7 @@ public class MessageDataTests : ClientTest
         Assert.True(message == copy && message.Equals(copy));
         Assert.Contains(copy, new List<ArdentMessage> { message });
         Assert.True(message != new ArdentMessage("chat1", "ryn", "Party", "k1", "c2VjcmV0"));
-        Assert.False(message == null);
+        Assert.False(message == null || message.Equals("Ryn"));
         Assert.Equal("Ryn", message.GetName());
 
         DecryptedMessage hello = new DecryptedMessage { alias = "Ryn", dateTime = "2024-05-01 10:00", message = "Hi", senderUserId = "u1", recipientUserId = "u2" };
@@ -314,6 +314,26 @@ public class MessageDataTests : ClientTest
         Assert.Equal(("Sir Ryn", "c1", "s1", false, null), (recent.charactername, recent.campaign, recent.session, recent.isactive, recent.lastrundate));
         DBCampaignData fresh = new DBCampaignData(new DBCampaign { campaign = "c2", campaignname = "Dusk", description = "Rain" }, new DBSession { session = "s2", sessionname = "One" }, "u1");
         Assert.Equal(("c2", "Dusk", "Rain", "s2", "One", "u1", null), (fresh.campaign, fresh.campaignname, fresh.campaigndescription, fresh.session, fresh.sessionname, fresh.user, fresh.character));
+    }
+
+    [Fact]
+    public void ByteBufferWritesAndReadsUpToItsLastByte()
+    {
+        // The buffer (Evleren.Core.Utils.ByteWrap) is internal: it is driven through reflection.
+        byte[] data = new byte[8];
+        object wrap = Activator.CreateInstance(typeof(CharacterStatusUpdateMessage).Assembly.GetType("Evleren.Core.Utils.ByteWrap"), data);
+        object Call(string _method, params object[] _args) => wrap.GetType().GetMethod(_method).Invoke(wrap, _args);
+        Call("SetUByte", (byte)200);
+        Call("SetSByte", (sbyte)-2);
+        Call("setChar", 'Ж');
+        Call("SetSInt", 123456);
+        Call("SetUByte", (byte)1);
+        Call("SetSByte", (sbyte)1);
+        Call("Seek", 100);
+        Call("setChar", 'x');
+        Call("Seek", 0);
+        Assert.Equal(((byte)200, (sbyte)-2, 'Ж', 123456), ((byte)Call("GetUByte"), (sbyte)Call("GetSByte"), (char)Call("GetChar"), (int)Call("GetSInt")));
+        Assert.Equal(((byte)0, (sbyte)0, false), ((byte)Call("GetUByte"), (sbyte)Call("GetSByte"), (bool)Call("GetBool")));
     }
 
     [Fact]

@@ -120,6 +120,11 @@ public class CameraTests : ClientTest
         Input.SetAxis("Mouse Y", -100f);
         EngineLoop.RunFrames(2);
         NearAngle(0f, xAnchor.eulerAngles.x);
+        // With a minimum below the horizon, a slow tilt down stops there and does not jump to the top.
+        Host.ClientScene.Set(orbit, "m_xAxisMinimumAngleClampDegrees", -10f);
+        Input.SetAxis("Mouse Y", -1f);
+        EngineLoop.RunFrames(3);
+        NearAngle(-10f, xAnchor.eulerAngles.x);
 
         // A drag begun over the image goes on outside it until the button is released.
         Do(() => orbit.OnPointerExit(Pointer()));
@@ -144,6 +149,19 @@ public class CameraTests : ClientTest
         Input.SetMouseButton(1, true);
         EngineLoop.RunFrames(1);
         Near(new Vector3(-1.1f * 250f / 60f, 0f, 0f), yAnchor.position);
+
+        // Without the options menu's sliders the rest is still set up: the saved X inversion shows on its toggle.
+        Toggle invertX = null;
+        Do(() =>
+        {
+            CameraOrbitController bare = new GameObject("BareOrbit").AddComponent<CameraOrbitController>();
+            Host.ClientScene.Set(bare, "m_orbitCamera", camera);
+            Host.ClientScene.Set(bare, "m_yAxisAnchorTransform", yAnchor);
+            Host.ClientScene.Set(bare, "m_xAxisAnchorTransform", xAnchor);
+            Host.ClientScene.Set(bare, "m_invertXOrbitToggle", invertX = new GameObject("InvertX").AddComponent<Toggle>());
+        });
+        EngineLoop.RunFrames(1);
+        Assert.True(invertX.isOn);
     }
 
     [Fact]

@@ -80,15 +80,6 @@ namespace Wellatec.Core.CameraControls
 			if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer)
 				Debug.LogWarning("AssetViewerCameraController: The Asset Viewer Camera Controller is active while targeting an iOS or Android build. This camera controller is designed for mouse ONLY and will not work in a build.");
 
-			// Initializing the slider speeds. They range from 1x to 5x the mouse acceleration
-			m_orbitSpeedSlider.maxValue = m_mouseOrbitAcceleration * 5.0f;
-			m_orbitSpeedSlider.minValue = m_mouseOrbitAcceleration * 1.0f;
-
-			m_panningSpeedSlider.maxValue = m_mousePanningAcceleration * 5.0f;
-			m_panningSpeedSlider.minValue = m_mousePanningAcceleration * 1.0f;
-
-			// Reached after the sliders are already used, so a null slider fails before these
-			// checks run.
 			if (m_orbitCamera == null)
 				throw new System.Exception("CameraOrbitController: The Orbit Camera object is null!");
 
@@ -104,6 +95,10 @@ namespace Wellatec.Core.CameraControls
 			// Initializing the PanningSpeed parameters to the values in the inspector
 			if (m_panningSpeedSlider != null)
 			{
+				// Initializing the slider speeds. They range from 1x to 5x the mouse acceleration
+				m_panningSpeedSlider.maxValue = m_mousePanningAcceleration * 5.0f;
+				m_panningSpeedSlider.minValue = m_mousePanningAcceleration * 1.0f;
+
 				// Set the player's pan speed setting
 				if (PlayerPrefs.HasKey(PanSpeedKey))
 					m_mousePanningAcceleration = float.Parse(PlayerPrefs.GetString(PanSpeedKey));
@@ -122,6 +117,9 @@ namespace Wellatec.Core.CameraControls
 			// Check if the _orbitSpeed is valid, if not, set the slider to the value in the inspector
 			if (m_orbitSpeedSlider != null)
 			{
+				m_orbitSpeedSlider.maxValue = m_mouseOrbitAcceleration * 5.0f;
+				m_orbitSpeedSlider.minValue = m_mouseOrbitAcceleration * 1.0f;
+
 				// Set the player's orbit speed setting
 				if (PlayerPrefs.HasKey(OrbitSpeedKey))
 					m_mouseOrbitAcceleration = float.Parse(PlayerPrefs.GetString(OrbitSpeedKey));
@@ -231,10 +229,13 @@ namespace Wellatec.Core.CameraControls
 		/// </summary>
 		private void Orbit()
 		{
-			// Pitch is clamped on the euler x value, which Unity reports as 0 to 360. With the
-			// default 0 to 80 range, tilting below the horizon reads as about 359 and snaps to 80.
+			// Pitch is clamped on the euler x value, which Unity reports as 0 to 360. A pitch below
+			// the horizon is read back as negative, so it is not clamped to the maximum.
+			float pitch = m_xAxisAnchorTransform.rotation.eulerAngles.x;
+			if (pitch > 180.0f)
+				pitch -= 360.0f;
 			m_xAxisAnchorTransform.eulerAngles = new Vector3(
-				Mathf.Clamp(m_xAxisAnchorTransform.rotation.eulerAngles.x 
+				Mathf.Clamp(pitch 
 				+ (Input.GetAxis("Mouse Y") * m_mouseOrbitAcceleration * Time.deltaTime * (m_invertYOrbit ? 1 : -1)), m_xAxisMinimumAngleClampDegrees, m_xAxisMaximumAngleClampDegrees),
 				m_xAxisAnchorTransform.rotation.eulerAngles.y,
 				m_xAxisAnchorTransform.rotation.eulerAngles.z);

@@ -68,11 +68,12 @@ namespace Wellatec.Core.UI.DragDrop
 		}
 
 		/// <summary>
-		/// Runs even when the element is not draggable, so it also starts the glide back to the
-		/// stored target.
+		/// An element that is not draggable stored no target on the press, so it starts no glide.
 		/// </summary>
 		public void OnPointerUp(PointerEventData eventData)
 		{
+			if (!isDraggable)
+				return;
 			ResetElement();
 		}
 

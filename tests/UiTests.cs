@@ -242,6 +242,11 @@ public class UiTests : ClientTest
         Assert.Equal((1, 1), (confirmed, second));
         Do(() => (box = InterfaceFactory.Instance.CreateDialogueBox()).SetupAsErrorPopup("Copy failed", "The encounter could not be copied."));
         Assert.Equal((true, "The encounter could not be copied.", false), (box.isErrorPopup, box.bodyText, box.showSecondOption));
+        // Set up again with two options and then plainly: no error look, no second button and no earlier second action.
+        Do(() => { box.SetupWithSecondOption("Unsaved changes", "Save first?", null, "", () => second++, "Discard"); box.Setup("Copy failed", "The encounter could not be copied."); });
+        Assert.Equal((false, false), (box.isErrorPopup, box.showSecondOption));
+        Do(box.OnSecondButtonPressed);
+        Assert.Equal(1, second);
         Do(box.OnConfirmButtonPressed);
         EngineLoop.Step();
         Assert.True(closed == null && box == null);
@@ -410,6 +415,10 @@ public class UiTests : ClientTest
         Do(() => rows[3].OnDrop(drag));
         Assert.True(Logged("do not belong to the same list"));
         Assert.Equal("First Button", list.dataList[2].name);
+        // A row that cannot be dragged stays where it is when pressed and let go.
+        Do(() => { rows[4].isDraggable = false; rows[4].OnPointerDown(drag); rows[4].OnPointerUp(drag); });
+        EngineLoop.RunFrames(30);
+        Assert.Equal(new Vector2(0f, -400f), rects[4].anchoredPosition);
     }
 
     [Fact]

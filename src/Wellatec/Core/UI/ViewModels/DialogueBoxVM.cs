@@ -153,11 +153,18 @@ namespace Wellatec.Core.UI.ViewModels
 			// The back button is shown only when there is a confirm action, giving a way out that
 			// skips it.
 			backButtonVisible = m_onConfirmAction != null;
+			// A plain dialogue has no second option and no error look; the other setups set theirs
+			// again after this call.
+			m_onConfirmSecondAction = null;
+			if (showSecondOption)
+				showSecondOption = false;
+			if (isErrorPopup)
+				isErrorPopup = false;
         }
 
 		/// <summary>
-		/// Values are applied before calling Setup. backButtonVisible is set again afterwards
-		/// because Setup would otherwise overwrite it from the confirm action.
+		/// Values are applied before calling Setup. The second action, showSecondOption and
+		/// backButtonVisible are set afterwards because Setup would otherwise overwrite them.
 		/// </summary>
 		public void SetupWithSecondOption (
 			string _headerText, string _bodyText,
@@ -165,25 +172,23 @@ namespace Wellatec.Core.UI.ViewModels
 			Action _onConfirmSecondAction = null, string _secondButtonText = "",
 			bool _secondOptionIsNegative = false, bool _showBackButton = true)
         {
-			// showSecondOption is never reset in this class. A reused instance keeps the second
-			// button after a plain Setup.
-			m_onConfirmSecondAction = _onConfirmSecondAction;
-			showSecondOption = true;
-
 			if (_secondButtonText != string.Empty)
 				confirmSecondButtonText = _secondButtonText;
 
 			secondOptionIsNegative = _secondOptionIsNegative;
 			Setup(_headerText, _bodyText, _onConfirmAction, _confirmButtonText);
+			m_onConfirmSecondAction = _onConfirmSecondAction;
+			showSecondOption = true;
 			backButtonVisible = _showBackButton;
         }
 
 		public void SetupAsErrorPopup ( string _headerText, string _bodyText, Action _onConfirmAction = null, string _confirmButtonText = "" )
         {
-			// Set before Setup so the log line in Setup reports the error state. Like the second
-			// option, it is never cleared.
+			// Set before Setup so the log line in Setup reports the error state, and again after it,
+			// as Setup clears it for a plain dialogue.
 			isErrorPopup = true;
 			Setup(_headerText, _bodyText, _onConfirmAction, _confirmButtonText);
+			isErrorPopup = true;
         }
 	}
 }

@@ -151,14 +151,23 @@ public class SetContentSize : MonoBehaviour
     IEnumerator ResizeCoroutine(float _delay)
     {
         yield return new WaitForSeconds(_delay);
-        Resize();
+        // The coroutine outlives this component, which may be destroyed while it waits.
+        if (this != null)
+        {
+            Resize();
+        }
     }
 
     private void GetColumnAndRow(GridLayoutGroup _gridLayoutGroup, out int _column, out int _row)
     {
         //Columns!
         _column = 0;
-        // Needs at least one child; GetChild(0) throws on an empty grid.
+        // An empty grid has no first child to measure from: no rows.
+        _row = 0;
+        if (_gridLayoutGroup.transform.childCount == 0)
+        {
+            return;
+        }
         var startPos = _gridLayoutGroup.transform.GetChild(0).localPosition;
         foreach(Transform child in _gridLayoutGroup.transform)
         {

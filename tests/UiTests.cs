@@ -501,6 +501,15 @@ public class UiTests : ClientTest
         EngineLoop.RunFrames(10);
         Assert.Equal(330f, grid.sizeDelta.y);
         RunUntil(() => grid.sizeDelta.y == 440f);
+        // An empty flexible grid is only its padding.
+        RectTransform empty = null;
+        Do(() =>
+        {
+            empty = (RectTransform)ClientScene.Child(grid.parent, "EmptyGrid", true).transform;
+            empty.gameObject.AddComponent<GridLayoutGroup>().padding.top = 15;
+            empty.gameObject.AddComponent<SetContentSize>().Resize();
+        });
+        Assert.Equal(new Vector2(0f, 15f), empty.sizeDelta);
 
         // Layout elements are left out for the given milliseconds, then back in.
         LayoutElement[] sections = scene.expandableMenus.Select(_menu => _menu.GetComponent<LayoutElement>()).ToArray();

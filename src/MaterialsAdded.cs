@@ -59,6 +59,11 @@ public class MaterialsAdded
         foreach (KeyValuePair<Renderer, Material[]> originalRendersAndMaterial in originalRendersAndMaterials)
         {
             Renderer render = originalRendersAndMaterial.Key;
+            // A destroyed Renderer is skipped here too, as ApplyMaterials skips it.
+            if (render == null)
+            {
+                continue;
+            }
             Material[] materials = originalRendersAndMaterial.Value;
             render.materials = materials;
         }

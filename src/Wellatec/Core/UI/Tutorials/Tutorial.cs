@@ -71,6 +71,11 @@ namespace Wellatec.Core.UI.Tutorials
                     m_copiedTutorialSteps.Add(step);
                 }
             }
+            // With every target hidden there is no step to show.
+            if (m_copiedTutorialSteps.Count == 0)
+            {
+                return;
+            }
             m_onBeginTutorialEvent?.Invoke();
             m_currentStepIndex = 0;
 

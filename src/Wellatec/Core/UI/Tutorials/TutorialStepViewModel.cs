@@ -79,6 +79,7 @@ namespace Wellatec.Core.UI.Tutorials
 
         private GameObject m_replicatedTextField;
         private RotationEnabledViewModel m_parentVM;
+        private Shadow m_fallbackShadow;
 
         private string m_tutorialMessage;
         private string m_triggerPromptMessage;
@@ -333,6 +334,12 @@ namespace Wellatec.Core.UI.Tutorials
                 fitsBottom = position_y - _targetObjectTransform.rect.height / 2 - (TextFieldPadding + textRect.height) > m_tutorialStep.paddingAmount - (CanvasHeight / 2);
             }
 
+            // Only the fallback below adds a shadow, so one left by an earlier step goes.
+            if (m_fallbackShadow != null)
+            {
+                Destroy(m_fallbackShadow);
+            }
+
             //Handling text box position:
             if (fitsTop || fitsBottom)
             {
@@ -382,7 +389,7 @@ namespace Wellatec.Core.UI.Tutorials
                 textRect.y = position_y - targetHeightHalf + (TextFieldPadding + _textFieldTransform.rect.height);
 
                 //Stop the text overlapping the button
-                var shadow = textComponent.gameObject.AddComponent<Shadow>();
+                var shadow = m_fallbackShadow = textComponent.gameObject.AddComponent<Shadow>();
                 shadow.effectColor = new Color(0, 0, 0, 0.75f);
                 shadow.effectDistance = new Vector2(5, 5);
                 textComponent.alignment = TextAnchor.LowerCenter;

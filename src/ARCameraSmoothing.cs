@@ -90,11 +90,15 @@ public class ARCameraSmoothing : MonoBehaviour
     }
 
     /// <summary>
-    /// Overrides the tracked pose after other updates; before OnTrackablesUpdated first runs, the
-    /// smoothed values are their defaults.
+    /// Overrides the tracked pose after other updates; before OnTrackablesUpdated first runs there
+    /// is no smoothed pose, and the camera is left as it is.
     /// </summary>
     void LateUpdate()
     {
+        if (rotations.Count == 0)
+        {
+            return;
+        }
         transform.rotation = smoothedRotation;
 
         transform.position = smoothedPosition;

@@ -110,7 +110,7 @@ namespace Wellatec.Core.UI.ViewModels
 			FirebaseFriends.downloadPercentage.ForEach(download => { totalDownloadPercentage += download; });
 
 			// The per-download percentages are averaged and scaled to 0..1. With an empty list,
-			// 0/0 gives NaN.
+			// 0/0 gives NaN, which is shown as the zero placeholder below.
 			progressAmount = (totalDownloadPercentage / FirebaseFriends.downloadPercentage.Count) * 0.01f;
 			float totalDownloadSize = 0.0f;
 			FirebaseFriends.downloadSize.ForEach(totalSize => { totalDownloadSize += totalSize; });
@@ -119,14 +119,15 @@ namespace Wellatec.Core.UI.ViewModels
 			m_downloadSize = totalDownloadSize / 1048576;
 			m_downloadedMB = m_downloadSize * ((totalDownloadPercentage / FirebaseFriends.downloadPercentage.Count) * 0.01f);
 
-			if (m_downloadedMB <= 1)
+			if (m_downloadedMB <= 1 || float.IsNaN(m_downloadedMB))
 			{
 				progressAmount = 0.0f;
 				progressText = $"0.00/0.00MB";
 			}
-			// Always runs and replaces the placeholder text set just above, so only progressAmount
-			// keeps the zero reset.
-			progressText = $"{m_downloadedMB.ToString("F2")}/{m_downloadSize.ToString("F2")}MB";
+			else
+			{
+				progressText = $"{m_downloadedMB.ToString("F2")}/{m_downloadSize.ToString("F2")}MB";
+			}
 
 			GenerateDebugText();
 		}

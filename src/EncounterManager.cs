@@ -781,6 +781,8 @@ public class EncounterManager : MonoBehaviour
                         {
                             CreationKitUIHandler.Instance.CreateDefaultStatePopup(InterfaceLayer.e_front).Setup(() =>
                             {
+                                // The imported states are not saved under this encounter yet.
+                                encounterUnsaved = true;
                                 DatabaseLoadStates(defaultState.defaultencounter, defaultState.campaign, callback);
                             });
                         }
@@ -1273,7 +1275,10 @@ public class EncounterManager : MonoBehaviour
             // lookup throws.
             if (directLists[m_currentEditedState.chosenIndex].stateName == data.stateName)
             {
+                // Reapplying the saved variant is no edit, so the unsaved flag stays as it was.
+                bool wasUnsaved = encounterUnsaved;
                 m_viewStateButtons[m_viewStateButtons.IndexOf(viewStateButton)].Set(true, true);
+                encounterUnsaved = wasUnsaved;
             }
         }
 

@@ -64,12 +64,12 @@ public class AppTests : ClientTest
         Assert.Same(FirebaseAuth.DefaultInstance, FirebaseFriends.auth);
 
         // A second AppManager (its scene loaded again, in a frame) leaves the first in place and removes only its own
-        // component; it still cleans up the temporary bundles.
+        // component; it leaves the temporary bundles that the first may be using.
         Directory.CreateDirectory(TempBundles);
         AppManager second = null;
         EngineLoop.Post(() => second = ClientScene.Child(scene.appManager.transform.parent, "AppManager2").AddComponent<AppManager>());
         EngineLoop.RunFrames(3);
-        Assert.False(Directory.Exists(TempBundles));
+        Assert.True(Directory.Exists(TempBundles));
         Assert.Same(scene.appManager, AppManager.Instance);
         Assert.True(second == null);
         Assert.NotNull(scene.appManager.transform.parent.Find("AppManager2"));

@@ -590,6 +590,7 @@ public class LoginTests : ClientTest
         // A rejected write (the root holds only children) runs no callback.
         bool written = false;
         Run(() => FirebaseFriends.SetValuesOfDatabaseFromJson("3", new string[0], () => written = true));
+        Run(() => FirebaseFriends.GetThenSetValueOfDatabase(new[] { "archive", "g1", "hero", "name" }, new string[0], () => written = true));
         Assert.False(written);
         Run(() => FirebaseFriends.GetValueFromDatabase(new[] { "games", "g1" }, _ok => ok = _ok));
         Assert.Empty(FirebaseFriends.GetKeysFromSnapshot(new string[0]));

@@ -178,7 +178,7 @@ namespace Evleren.Core
             persistentDataPath = Application.persistentDataPath;
 
             // The first instance becomes the singleton. A later one destroys only this component,
-            // not its GameObject, and it still runs InitAppManager after that.
+            // not its GameObject, and leaves the initialisation to the first.
             if (Instance == null)
             {
                 Instance = this;
@@ -186,6 +186,7 @@ namespace Evleren.Core
             else
             {
                 Destroy(this);
+                return;
             }
 
             InitAppManager();

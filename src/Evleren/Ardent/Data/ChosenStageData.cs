@@ -91,9 +91,8 @@ namespace Evleren.Ardent.Data
 
         public override int GetHashCode()
         {
-            // Reference hash, so states that compare equal can hash differently. Do not use them
-            // as keys in hash-based collections.
-            return base.GetHashCode();
+            // Hashes fields that == compares, so states that compare equal hash alike.
+            return HashCode.Combine(stateID, stageTransformName, stateName, stateInfo, chosenIndex, myState);
         }
 
         public static bool operator ==(ChosenStageData _data1, ChosenStageData _data2)

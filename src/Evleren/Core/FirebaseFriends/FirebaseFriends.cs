@@ -837,8 +837,10 @@ namespace Evleren.Core.FirebaseFriends
 
             await targetSetReference.SetValueAsync(_valueSnapshot.Value).ContinueWith(task =>
             {
-                TaskOutputHandlerGeneric(task, null, null);
-                _callbackFunction?.Invoke();
+                if (TaskOutputHandlerGeneric(task, null, null) != null)
+                {
+                    _callbackFunction?.Invoke();
+                }
             });
             Debug.Log("Value Updated");
         }

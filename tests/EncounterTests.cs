@@ -76,7 +76,7 @@ public abstract class EncounterTestBase : ClientTest
         Press(Button(scene.encounterList, _name));
         ChosenStageData[] earlier = Get<Encounter>(manager, "m_hoveredEncounter").GetAllStates().ToArray();
         Press(Get<Button>(manager, "m_editEncounterButton"));
-        RunUntil(() => manager.stageInstance != null && manager.currentEncounter.GetAllStates().Count > 0 && !manager.currentEncounter.GetAllStates().Intersect(earlier).Any());
+        RunUntil(() => manager.stageInstance != null && manager.currentEncounter.GetAllStates().Count > 0 && !manager.currentEncounter.GetAllStates().Intersect(earlier, ReferenceEqualityComparer.Instance).Any());
         RunFrames(2);
     }
 

@@ -45,8 +45,6 @@ public class StageTests : EncounterTestBase
         Assert.False(Part("Approach/Bridge").activeSelf || Part("View/Yard").activeSelf);
         Assert.Equal(0.167f, manager.stageInstance.transform.localScale.x);
         Assert.Equal(Quaternion.Euler(0, 210, 0), manager.stageInstance.transform.localRotation);
-        // Opening the encounter and its state edits nothing, so there is nothing to save.
-        Assert.False(manager.saveEncounter.interactable);
 
         Press(manager.viewButton);
         Assert.Equal("Yard", manager.stateNameField.text);

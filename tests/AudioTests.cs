@@ -147,8 +147,10 @@ public class AudioTests : ClientTest
     [Fact]
     public void UISoundsPlayOnceTheMasterBanksAreApplied()
     {
-        // Without the master banks nothing plays.
-        RunUntil(() => scene.menu != null);
+        // Without the master banks nothing plays: they are listed as a required asset, but not on the server yet, so
+        // the start's update fails.
+        Rows("insert into requiredasset values ($1, $2, $3)", "required/FMODMasterBanks.zip", 1, "link");
+        RunUntil(() => scene.menu != null && Logged("Updating required/FMODMasterBanks.zip failed"));
         Do(() => scene.menu.PlayConfirmUISound());
         Do(() => scene.uiAudio.PlayUISound(UISounds.e_loading, false));
         Do(() => scene.uiAudio.StartFireEmitter());
@@ -157,10 +159,9 @@ public class AudioTests : ClientTest
         Do(() => scene.uiAudio.StopFireEmitter());
         Assert.False(Logged("Stopping loading sound"));
 
-        // The master banks as a required asset, applied on the next start: the fire loop starts, a menu button's
-        // confirm plays on the click emitter and a loading window plays the loading sound on its own.
+        // On the server, the master banks are applied on the next start: the fire loop starts, a menu button's confirm
+        // plays on the click emitter and a loading window plays the loading sound on its own.
         AssetTests.MasterBanksZip();
-        Rows("insert into requiredasset values ($1, $2, $3)", "required/FMODMasterBanks.zip", 1, "link");
         Do(() => scene = Host.ClientScene.Boot(new Host.HostSettings { dataFolder = dataFolder }));
         RunUntil(() => Playing("event:/!USER/UI_Fire") != null && scene.menu != null);
         Do(() => scene.menu.PlayConfirmUISound());

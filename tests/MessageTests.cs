@@ -325,12 +325,12 @@ public class MessageDataTests : ClientTest
         object Call(string _method, params object[] _args) => wrap.GetType().GetMethod(_method).Invoke(wrap, _args);
         Call("SetUByte", (byte)200);
         Call("SetSByte", (sbyte)-2);
-        Call("setChar", 'Ж');
+        Call("SetChar", 'Ж');
         Call("SetSInt", 123456);
         Call("SetUByte", (byte)1);
         Call("SetSByte", (sbyte)1);
         Call("Seek", 100);
-        Call("setChar", 'x');
+        Call("SetChar", 'x');
         Call("Seek", 0);
         Assert.Equal(((byte)200, (sbyte)-2, 'Ж', 123456), ((byte)Call("GetUByte"), (sbyte)Call("GetSByte"), (char)Call("GetChar"), (int)Call("GetSInt")));
         Assert.Equal(((byte)0, (sbyte)0, false), ((byte)Call("GetUByte"), (sbyte)Call("GetSByte"), (bool)Call("GetBool")));

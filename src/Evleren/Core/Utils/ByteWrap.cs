@@ -324,7 +324,7 @@ namespace Evleren.Core.Utils
             }
         }
 
-        public void setChar(char _value)
+        public void SetChar(char _value)
         {
             if (m_arrayIndex <= m_arrayData.Length - 2)
             {

@@ -14,9 +14,9 @@ namespace Evleren.Core.Utils
         private byte[] m_arrayData;
         private int m_arrayIndex;
 
-        public ByteWrap(byte[] _aD)
+        public ByteWrap(byte[] _arrayData)
         {
-            this.m_arrayData = _aD;
+            this.m_arrayData = _arrayData;
             this.m_arrayIndex = 0;
         }
 
@@ -333,18 +333,18 @@ namespace Evleren.Core.Utils
             }
         }
 
-        public void SetCharArray(char[] a)
+        public void SetCharArray(char[] _value)
         {
             // The whole array is written only if the 2-byte count and 2 bytes per char fit. The
             // count is cast to ushort, so arrays over 65535 chars wrap.
-            if (m_arrayIndex <= m_arrayData.Length - ((a.Length * 2) + 2))
+            if (m_arrayIndex <= m_arrayData.Length - ((_value.Length * 2) + 2))
             {
-                BitConverter.GetBytes((ushort)(a.Length)).CopyTo(this.m_arrayData, this.m_arrayIndex);
+                BitConverter.GetBytes((ushort)(_value.Length)).CopyTo(this.m_arrayData, this.m_arrayIndex);
                 m_arrayIndex += 2;
 
-                for (int i = 0; i < a.Length; i++)
+                for (int i = 0; i < _value.Length; i++)
                 {
-                    BitConverter.GetBytes(a[i]).CopyTo(this.m_arrayData, this.m_arrayIndex);
+                    BitConverter.GetBytes(_value[i]).CopyTo(this.m_arrayData, this.m_arrayIndex);
                     m_arrayIndex += 2;
                 }
             }

@@ -37,7 +37,7 @@ namespace Wellatec.Core.Notifications
         /// </summary>
         public ArdentMessage ToArdentMessage()
         {
-            ArdentMessage _message = new ArdentMessage
+            return new ArdentMessage
             {
                 chatUID          = chatUID,
                 senderAlias      = senderAlias,
@@ -45,8 +45,6 @@ namespace Wellatec.Core.Notifications
                 senderCharacter  = senderCharacter,
                 encryptedMessage = encryptedMessage
             };
-
-            return _message;
         }
 
         public int NotificationType()       { return notificationType; }

@@ -46,7 +46,7 @@ class Program
                     }
                     string message = Encoding.ASCII.GetString(data, 0, data.Length);
                     m_queue.Enqueue((message, sender));
-                    Console.WriteLine(sender?.ToString() + " -- Sent -- " + message);
+                    Console.WriteLine(sender + " -- Sent -- " + message);
                 }
             }
         }

@@ -10,7 +10,7 @@ namespace Wellatec.Core.Notifications
     public class KickedFromCampaign : INotificationBase
     {
         /// <summary>
-        /// Notification payload telling a player their character was removed from a campaign.
+        /// Name of the campaign the character was removed from.
         /// </summary>
         public string          campaignName;
         public string          characterName;

@@ -10,7 +10,7 @@ namespace Wellatec.Core.Notifications
     public class PlayerLeftCampaign : INotificationBase
     {
         /// <summary>
-        /// Notification payload telling the campaign owner that a player left.
+        /// Name of the campaign the player left.
         /// </summary>
         public string          campaignName;
         public int             notificationType = (int)EArdentNotificationType.PlayerLeftCampaign;  // make sure not to change this var type if you want parsing to work as intended.

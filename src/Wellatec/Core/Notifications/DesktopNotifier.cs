@@ -122,8 +122,8 @@ namespace Wellatec.Core.Notifications
                     // objects. A list or object field (a status list, a party) arrives as its JSON text.
                     Dispatcher.RunOnMainThread(() => 
                     {
-                        var _data = JsonConvert.DeserializeObject<Dictionary<string, JToken>>(received).ToDictionary(_p => _p.Key, _p => _p.Value is JContainer ? _p.Value.ToString(Formatting.None) : (string)_p.Value);
-                        messageReceivedCallback?.Invoke(_data);
+                        var data = JsonConvert.DeserializeObject<Dictionary<string, JToken>>(received).ToDictionary(_p => _p.Key, _p => _p.Value is JContainer ? _p.Value.ToString(Formatting.None) : (string)_p.Value);
+                        messageReceivedCallback?.Invoke(data);
                     });
                 }
             }

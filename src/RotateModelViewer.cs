@@ -66,8 +66,8 @@ public class RotateModelViewer : MonoBehaviour
     public void SetupForAssetViewer()
     {
         //FIELD OF VIEW 
-        zoomSlider.minValue = 5.0f;
-        zoomSlider.maxValue = 50.0f;
+        zoomSlider.minValue = MinimumFOV;
+        zoomSlider.maxValue = MaximumFOV;
 
         zoomSlider.onValueChanged.AddListener((_value) =>
         {

@@ -64,9 +64,9 @@ namespace Wellatec.Ardent.Utils
 			var childTransforms = new List<Transform>();
 			var queue           = new Queue<Transform>();
 			
-			foreach (var t in _parent)
+			foreach (Transform t in _parent)
 			{
-				queue.Enqueue((Transform) t);
+				queue.Enqueue(t);
 			}
 
 			while (queue.Count > 0)
@@ -89,9 +89,9 @@ namespace Wellatec.Ardent.Utils
 		{
 			var queue = new Queue<Transform>();
 			
-			foreach (var t in _parent)
+			foreach (Transform t in _parent)
 			{
-				queue.Enqueue((Transform) t);
+				queue.Enqueue(t);
 			}
 			
 			while(queue.Count > 0)
@@ -111,9 +111,9 @@ namespace Wellatec.Ardent.Utils
 		/// </summary>
 		public static bool DoesParentHaveChildWithName(this Transform _parent)
 		{
-			foreach (var child in _parent)
+			foreach (Transform child in _parent)
 			{
-				if (((Transform) child).name.Equals(_parent.name, StringComparison.CurrentCultureIgnoreCase))
+				if (child.name.Equals(_parent.name, StringComparison.CurrentCultureIgnoreCase))
 				{
 					return true;
 				}
@@ -124,9 +124,9 @@ namespace Wellatec.Ardent.Utils
 		
 		public static bool DoesParentHaveChildWithName(this Transform _parent, string _childName)
 		{
-			foreach (var child in _parent)
+			foreach (Transform child in _parent)
 			{
-				if (((Transform) child).name.Equals(_childName, StringComparison.CurrentCultureIgnoreCase))
+				if (child.name.Equals(_childName, StringComparison.CurrentCultureIgnoreCase))
 				{
 					return true;
 				}

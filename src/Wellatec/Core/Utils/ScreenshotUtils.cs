@@ -50,8 +50,7 @@ namespace Wellatec.Core.Utils
                     }
                 }
             }
-            screenColorPixels = rotatedColorPixels;
-            rotatedScreenShot.SetPixels32(screenColorPixels);
+            rotatedScreenShot.SetPixels32(rotatedColorPixels);
             rotatedScreenShot.Apply();
             return rotatedScreenShot;
         }

@@ -23,7 +23,7 @@ namespace Wellatec.Ardent.Utils
 				return;
 			}
 			// Bounds come only from SkinnedMeshRenderers. Objects without them count as empty.
-			var bounds    = GetChildColliderBounds(_objects);
+			var bounds    = GetChildRendererBounds(_objects);
 			// Distance is measured to the world origin, not to the bounds centre, minus half the
 			// depth.
 			var dist      = Vector3.Distance(_camera.transform.position, Vector3.zero) - bounds.extents.z;
@@ -47,7 +47,7 @@ namespace Wellatec.Ardent.Utils
 		/// <summary>
 		/// Combined bounds of skinned renderers under one object, or zero bounds if there are none.
 		/// </summary>
-		public static Bounds GetColliderBounds(GameObject _objectForBounds)
+		public static Bounds GetRendererBounds(GameObject _objectForBounds)
 		{
 			List<Renderer> renderers = new List<Renderer>();
 			Bounds totalBounds;
@@ -72,7 +72,7 @@ namespace Wellatec.Ardent.Utils
 		/// Union of skinned renderer bounds across all objects, or zero-sized bounds at the origin
 		/// if none are found.
 		/// </summary>
-		public static Bounds GetChildColliderBounds(List<GameObject> _objectsForBounding)
+		public static Bounds GetChildRendererBounds(List<GameObject> _objectsForBounding)
 		{
 			var renderers = new List<Renderer>();
 			Bounds totalBounds;

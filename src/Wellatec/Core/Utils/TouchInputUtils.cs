@@ -10,13 +10,13 @@ namespace Wellatec.Core.Utils
         public static bool IsTouchInCenterBounds(this Touch _touch, float _offset = .1f)
         {
             Vector2 touchPosition = _touch.position;
-            float screenWidth = (Screen.width * _offset);
-            float screenHeight = (Screen.height * _offset);
-            if (touchPosition.x < screenWidth || touchPosition.x > Screen.width - screenWidth)
+            float xOffset = (Screen.width * _offset);
+            float yOffset = (Screen.height * _offset);
+            if (touchPosition.x < xOffset || touchPosition.x > Screen.width - xOffset)
             {
                 return false;
             }
-            else if (touchPosition.y < screenHeight || touchPosition.y > Screen.height - screenHeight)
+            else if (touchPosition.y < yOffset || touchPosition.y > Screen.height - yOffset)
             {
                 return false;
             }

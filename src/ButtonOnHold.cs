@@ -42,7 +42,7 @@ public class ButtonOnHold : MonoBehaviour
             eventID = EventTriggerType.PointerDown,
             callback = new EventTrigger.TriggerEvent()
         });
-        m_buttonDownTrigger.triggers[0].callback.AddListener((callback) => OnPointedHeldButton());
+        m_buttonDownTrigger.triggers[0].callback.AddListener((eventData) => OnPointedHeldButton());
 
         m_buttonExitTrigger = gameObject.AddComponent<EventTrigger>();
         m_buttonExitTrigger.triggers.Add(new EventTrigger.Entry
@@ -50,7 +50,7 @@ public class ButtonOnHold : MonoBehaviour
             eventID = EventTriggerType.PointerExit,
             callback = new EventTrigger.TriggerEvent()
         });
-        m_buttonExitTrigger.triggers[0].callback.AddListener((callback) => OnPointerExitButton());
+        m_buttonExitTrigger.triggers[0].callback.AddListener((eventData) => OnPointerExitButton());
     }
 
     private void LongClickTimer()

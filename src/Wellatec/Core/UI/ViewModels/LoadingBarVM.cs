@@ -113,7 +113,7 @@ namespace Wellatec.Core.UI.ViewModels
 			// 0/0 gives NaN, which is shown as the zero placeholder below.
 			progressAmount = (totalDownloadPercentage / FirebaseFriends.downloadPercentage.Count) * 0.01f;
 			float totalDownloadSize = 0.0f;
-			FirebaseFriends.downloadSize.ForEach(totalSize => { totalDownloadSize += totalSize; });
+			FirebaseFriends.downloadSize.ForEach(size => { totalDownloadSize += size; });
 			// Bytes to mebibytes, dividing by 1024*1024. For example, 52428800 bytes becomes
 			// 50.00.
 			m_downloadSize = totalDownloadSize / 1048576;

@@ -428,7 +428,7 @@ public class CampaignManager : MonoBehaviour
         // id, which is how IDs are built in InitializeNewCampaign and DatabaseSaveCampaignData.
         var url = PostgreSQLAccessor.Instance.GetBaseURI(new DBCampaign())  + "?campaign=like." + AppManager.Instance.currentUserId + "*";
 
-        foreach (DBCampaign campaign in (List<DBCampaign>)await PostgreSQLAccessor.Instance.GetRequestData<List<DBCampaign>>(url))
+        foreach (DBCampaign campaign in await PostgreSQLAccessor.Instance.GetRequestData<List<DBCampaign>>(url))
         {
             campaignList.Add(new CampaignClass(campaign.campaignname, campaign.description, AppManager.Instance.UnityVersion, campaign.campaign, campaign.date, campaign.campaigntype));
         }

@@ -267,8 +267,7 @@ public class CampaignManager : MonoBehaviour
         {
             //Create a prefab instance for the new campaign and assign it to the campaign button
             Button campaignButton = Instantiate(campaignSelectPrefab, _scrollRect.content).GetComponent<Button>();
-            var campLocText = campaignButton.GetComponentInChildren<Text>();
-            campLocText.text = campaign.CampaignName;
+            campaignButton.GetComponentInChildren<Text>().text = campaign.CampaignName;
 
             // Only the button for the current campaign gets the selected sprite and becomes the
             // tracked button that a later click switches back to normal.
@@ -297,8 +296,7 @@ public class CampaignManager : MonoBehaviour
     void LoadCampaignIntoSummary(CampaignClass _campaign)
     {
         currentCampaign = _campaign;
-        var descriptionText = currentCampaign.CampaignDescription;
-        m_selectedCampaignDescription.text = descriptionText;
+        m_selectedCampaignDescription.text = currentCampaign.CampaignDescription;
     }
 
     //When the user wants to edit a selected campaign, switch to edit menu with the name and desc preloaded

@@ -375,9 +375,8 @@ public class SessionManager : MonoBehaviour
 
         string queryString = $"{PostgreSQLAccessor.Instance.GetBaseURI(new DBSession())}?campaign=eq.{m_creationKitController.campaignManager.currentCampaign.CampaignID}";
         var sessionList = await PostgreSQLAccessor.Instance.GetRequestData<List<DBSession>>(queryString);
-        List<DBSession> data = sessionList;
         
-        foreach (var dbSessionData in data)
+        foreach (var dbSessionData in sessionList)
         {
             // Loaded sessions receive a fixed placeholder version string rather than the stored
             // Unity version.
@@ -534,9 +533,8 @@ public class SessionManager : MonoBehaviour
         
         string queryString = $"{PostgreSQLAccessor.Instance.GetBaseURI(new DBEncounterInSession())}?and=(campaign1.eq.{m_creationKitController.campaignManager.currentCampaign.CampaignID}, session.eq.{currentSession.sessionID})";
         var encounterHolder = await PostgreSQLAccessor.Instance.GetRequestData<List<DBEncounterInSession>>(queryString);
-        List<DBEncounterInSession> data = encounterHolder;
         
-        foreach (var dBSessionEncounter in data)
+        foreach (var dBSessionEncounter in encounterHolder)
         {
             // Find returns null when no loaded encounter matches the link's ID; that link is skipped.
             var encounter =

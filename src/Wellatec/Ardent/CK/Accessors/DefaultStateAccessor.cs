@@ -17,8 +17,7 @@ namespace Wellatec.Ardent.CK.Accessors
             string url = PostgreSQLAccessor.Instance.GetBaseURI<DBDefaultState>();
             // The asset name is escaped so reserved URL characters cannot change the query.
             url += "?asset=eq." + Uri.EscapeDataString(_asset ?? string.Empty);
-            var temp = await PostgreSQLAccessor.Instance.GetRequestData<DBDefaultState>(url);
-            return temp;
+            return await PostgreSQLAccessor.Instance.GetRequestData<DBDefaultState>(url);
         }
 
         public static async Task PostDefaultState(DBDefaultState _defaultState)

@@ -532,9 +532,9 @@ public class SessionManager : MonoBehaviour
         });
         
         string queryString = $"{PostgreSQLAccessor.Instance.GetBaseURI(new DBEncounterInSession())}?and=(campaign1.eq.{m_creationKitController.campaignManager.currentCampaign.CampaignID}, session.eq.{currentSession.sessionID})";
-        var encounterHolder = await PostgreSQLAccessor.Instance.GetRequestData<List<DBEncounterInSession>>(queryString);
+        var sessionEncounters = await PostgreSQLAccessor.Instance.GetRequestData<List<DBEncounterInSession>>(queryString);
         
-        foreach (var dBSessionEncounter in encounterHolder)
+        foreach (var dBSessionEncounter in sessionEncounters)
         {
             // Find returns null when no loaded encounter matches the link's ID; that link is skipped.
             var encounter =
@@ -566,7 +566,7 @@ public class SessionManager : MonoBehaviour
     /// </summary>
     public async void DuplicateSelectedSession()
     {
-        var newEncounter = new DBCopySession
+        var copySession = new DBCopySession
         {
             oldcampaignid = CreationKitUIController.Instance.campaignManager.currentCampaign.CampaignID,
             oldsessionid = currentSession.sessionID,
@@ -574,7 +574,7 @@ public class SessionManager : MonoBehaviour
         };
         string queryString = PostgreSQLAccessor.Instance.GetBaseURI(null) + "rpc/copysession";
         
-        await PostgreSQLAccessor.Instance.CallDatabaseFunction(queryString, JsonUtility.ToJson(newEncounter),
+        await PostgreSQLAccessor.Instance.CallDatabaseFunction(queryString, JsonUtility.ToJson(copySession),
             (returnedValue) =>
             {
                 currentSession = null;

@@ -36,13 +36,13 @@ public class UnsavedChangesScreen : MonoBehaviour
 
         saveAndContinue.onClick.AddListener(async () =>
         {
-            EncounterManager currentEncounter = CreationKitUIController.Instance.encounterManager;
+            EncounterManager encounterManager = CreationKitUIController.Instance.encounterManager;
             // The session, campaign and encounter saves are awaited before the actions run.
             await CreationKitUIController.Instance.sessionManager.EditSession(); 
             await CreationKitUIController.Instance.campaignManager.EditCampaign();
-            if (currentEncounter !=null && currentEncounter.currentEncounter != null)
+            if (encounterManager !=null && encounterManager.currentEncounter != null)
             {
-                await currentEncounter.DatabaseSaveExistingEncounter(currentEncounter.currentEncounter);
+                await encounterManager.DatabaseSaveExistingEncounter(encounterManager.currentEncounter);
             }
             gameObject.SetActive(false);
             CreationKitUIController.Instance.sessionManager.sessionUnsaved = false;

@@ -87,9 +87,9 @@ namespace Wellatec.Ardent.CK
 
             // Ticks give a unique, time-ordered file name for each capture taken at a different
             // moment.
-            string Path = System.IO.Path.Combine(m_outputPath, string.Format("RenderCapture-{0}.png", DateTime.Now.Ticks));
+            string filePath = Path.Combine(m_outputPath, string.Format("RenderCapture-{0}.png", DateTime.Now.Ticks));
 
-            Evleren.Core.Utils.CoreFileIO.SaveImage(imageOverview, Path, 100);
+            Evleren.Core.Utils.CoreFileIO.SaveImage(imageOverview, filePath, 100);
 
             // CleanUp
             RenderTexture.active = currentRenderTexture;
@@ -100,7 +100,7 @@ namespace Wellatec.Ardent.CK
 
             // Show notification to user
 
-            InterfaceFactory.Instance.CreateDialogueBox().Setup("Screenshot", "Screenshot Captured. Saved to " + Path, null, "");
+            InterfaceFactory.Instance.CreateDialogueBox().Setup("Screenshot", "Screenshot Captured. Saved to " + filePath, null, "");
 
             if (m_cardObject != null)
             {

@@ -144,9 +144,9 @@ namespace Wellatec.Ardent.CK.ViewModels
             m_campaignScrollRect.ResizeNextFrame();
         }
 
-        public void SetCurrentSelectedCampaign(CampaignClass _selectedClass, CampaignCopyButtonVM _currentSelectedButton)
+        public void SetCurrentSelectedCampaign(CampaignClass _selectedCampaign, CampaignCopyButtonVM _currentSelectedButton)
         {
-            m_campaignToReceiveEncounter = _selectedClass;
+            m_campaignToReceiveEncounter = _selectedCampaign;
 
             // Deselects the previous row; the new one has already set its own selection.
             if (m_currentSelectedButton != null)

@@ -372,7 +372,7 @@ public class CampaignManager : MonoBehaviour
             campaign = currentCampaign.CampaignID,
             campaignname = currentCampaign.CampaignName,
             description = currentCampaign.CampaignDescription,
-            date = new DateTime(currentCampaign.timeCreated).ToString("yyyy'-'MM'-'dd" + " " + "HH':'mm':'ss"),
+            date = new DateTime(currentCampaign.timeCreated).ToString("yyyy'-'MM'-'dd HH':'mm':'ss"),
             party = string.Empty,
             campaigntype = currentCampaign.CampaignType
         };
@@ -395,7 +395,7 @@ public class CampaignManager : MonoBehaviour
             campaign = _campaignToSave.CampaignID,
             campaignname = _campaignToSave.CampaignName,
             description = _campaignToSave.CampaignDescription,
-            date = new DateTime(_campaignToSave.timeCreated).ToString("yyyy'-'MM'-'dd" + " " + "HH':'mm':'ss"),
+            date = new DateTime(_campaignToSave.timeCreated).ToString("yyyy'-'MM'-'dd HH':'mm':'ss"),
             party = string.Empty,
             campaigntype = _campaignToSave.CampaignType
         };

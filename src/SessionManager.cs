@@ -65,7 +65,7 @@ public class SessionManager : MonoBehaviour
             m_currentSession = value;
             if (value != null)
             {
-                m_sessionDescriptionText.text = "<b> " + value?.sessionName + " </b> \n \n " + value?.sessionDescription;
+                m_sessionDescriptionText.text = "<b> " + value.sessionName + " </b> \n \n " + value.sessionDescription;
                 SetSessionButtonState(true);
             }
             else
@@ -331,7 +331,7 @@ public class SessionManager : MonoBehaviour
             containssubscriptionassets = false
         };
     
-        string queryString = $"{PostgreSQLAccessor.Instance.GetBaseURI(session)}";
+        string queryString = PostgreSQLAccessor.Instance.GetBaseURI(session);
         await PostgreSQLAccessor.Instance.PostRequestData(queryString, () =>
         {
             // Turn output interaction back on once finished

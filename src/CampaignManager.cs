@@ -267,8 +267,7 @@ public class CampaignManager : MonoBehaviour
         {
             //Create a prefab instance for the new campaign and assign it to the campaign button
             Button campaignButton = Instantiate(campaignSelectPrefab, _scrollRect.content).GetComponent<Button>();
-            var campLocText = campaignButton.GetComponentInChildren<Text>();
-            campLocText.text = campaign.CampaignName;
+            campaignButton.GetComponentInChildren<Text>().text = campaign.CampaignName;
 
             // Only the button for the current campaign gets the selected sprite and becomes the
             // tracked button that a later click switches back to normal.
@@ -297,8 +296,7 @@ public class CampaignManager : MonoBehaviour
     void LoadCampaignIntoSummary(CampaignClass _campaign)
     {
         currentCampaign = _campaign;
-        var descriptionText = currentCampaign.CampaignDescription;
-        m_selectedCampaignDescription.text = descriptionText;
+        m_selectedCampaignDescription.text = currentCampaign.CampaignDescription;
     }
 
     //When the user wants to edit a selected campaign, switch to edit menu with the name and desc preloaded
@@ -374,7 +372,7 @@ public class CampaignManager : MonoBehaviour
             campaign = currentCampaign.CampaignID,
             campaignname = currentCampaign.CampaignName,
             description = currentCampaign.CampaignDescription,
-            date = new DateTime(currentCampaign.timeCreated).ToString("yyyy'-'MM'-'dd" + " " + "HH':'mm':'ss"),
+            date = new DateTime(currentCampaign.timeCreated).ToString("yyyy'-'MM'-'dd HH':'mm':'ss"),
             party = string.Empty,
             campaigntype = currentCampaign.CampaignType
         };
@@ -397,7 +395,7 @@ public class CampaignManager : MonoBehaviour
             campaign = _campaignToSave.CampaignID,
             campaignname = _campaignToSave.CampaignName,
             description = _campaignToSave.CampaignDescription,
-            date = new DateTime(_campaignToSave.timeCreated).ToString("yyyy'-'MM'-'dd" + " " + "HH':'mm':'ss"),
+            date = new DateTime(_campaignToSave.timeCreated).ToString("yyyy'-'MM'-'dd HH':'mm':'ss"),
             party = string.Empty,
             campaigntype = _campaignToSave.CampaignType
         };
@@ -428,7 +426,7 @@ public class CampaignManager : MonoBehaviour
         // id, which is how IDs are built in InitializeNewCampaign and DatabaseSaveCampaignData.
         var url = PostgreSQLAccessor.Instance.GetBaseURI(new DBCampaign())  + "?campaign=like." + AppManager.Instance.currentUserId + "*";
 
-        foreach (DBCampaign campaign in (List<DBCampaign>)await PostgreSQLAccessor.Instance.GetRequestData<List<DBCampaign>>(url))
+        foreach (DBCampaign campaign in await PostgreSQLAccessor.Instance.GetRequestData<List<DBCampaign>>(url))
         {
             campaignList.Add(new CampaignClass(campaign.campaignname, campaign.description, AppManager.Instance.UnityVersion, campaign.campaign, campaign.date, campaign.campaigntype));
         }

@@ -65,7 +65,7 @@ public class SessionManager : MonoBehaviour
             m_currentSession = value;
             if (value != null)
             {
-                m_sessionDescriptionText.text = "<b> " + value?.sessionName + " </b> \n \n " + value?.sessionDescription;
+                m_sessionDescriptionText.text = "<b> " + value.sessionName + " </b> \n \n " + value.sessionDescription;
                 SetSessionButtonState(true);
             }
             else
@@ -331,7 +331,7 @@ public class SessionManager : MonoBehaviour
             containssubscriptionassets = false
         };
     
-        string queryString = $"{PostgreSQLAccessor.Instance.GetBaseURI(session)}";
+        string queryString = PostgreSQLAccessor.Instance.GetBaseURI(session);
         await PostgreSQLAccessor.Instance.PostRequestData(queryString, () =>
         {
             // Turn output interaction back on once finished
@@ -375,9 +375,8 @@ public class SessionManager : MonoBehaviour
 
         string queryString = $"{PostgreSQLAccessor.Instance.GetBaseURI(new DBSession())}?campaign=eq.{m_creationKitController.campaignManager.currentCampaign.CampaignID}";
         var sessionList = await PostgreSQLAccessor.Instance.GetRequestData<List<DBSession>>(queryString);
-        List<DBSession> data = sessionList;
         
-        foreach (var dbSessionData in data)
+        foreach (var dbSessionData in sessionList)
         {
             // Loaded sessions receive a fixed placeholder version string rather than the stored
             // Unity version.
@@ -533,10 +532,9 @@ public class SessionManager : MonoBehaviour
         });
         
         string queryString = $"{PostgreSQLAccessor.Instance.GetBaseURI(new DBEncounterInSession())}?and=(campaign1.eq.{m_creationKitController.campaignManager.currentCampaign.CampaignID}, session.eq.{currentSession.sessionID})";
-        var encounterHolder = await PostgreSQLAccessor.Instance.GetRequestData<List<DBEncounterInSession>>(queryString);
-        List<DBEncounterInSession> data = encounterHolder;
+        var sessionEncounters = await PostgreSQLAccessor.Instance.GetRequestData<List<DBEncounterInSession>>(queryString);
         
-        foreach (var dBSessionEncounter in data)
+        foreach (var dBSessionEncounter in sessionEncounters)
         {
             // Find returns null when no loaded encounter matches the link's ID; that link is skipped.
             var encounter =
@@ -568,7 +566,7 @@ public class SessionManager : MonoBehaviour
     /// </summary>
     public async void DuplicateSelectedSession()
     {
-        var newEncounter = new DBCopySession
+        var copySession = new DBCopySession
         {
             oldcampaignid = CreationKitUIController.Instance.campaignManager.currentCampaign.CampaignID,
             oldsessionid = currentSession.sessionID,
@@ -576,7 +574,7 @@ public class SessionManager : MonoBehaviour
         };
         string queryString = PostgreSQLAccessor.Instance.GetBaseURI(null) + "rpc/copysession";
         
-        await PostgreSQLAccessor.Instance.CallDatabaseFunction(queryString, JsonUtility.ToJson(newEncounter),
+        await PostgreSQLAccessor.Instance.CallDatabaseFunction(queryString, JsonUtility.ToJson(copySession),
             (returnedValue) =>
             {
                 currentSession = null;

@@ -414,9 +414,7 @@ namespace Evleren.Core.FirebaseFriends
 
         public static async Task SendPasswordReset(string _email, Action _onSuccess, Action _onFail = null)
         {
-            var emailAddress = _email;
-
-            await auth.SendPasswordResetEmailAsync(emailAddress).ContinueWith(task =>
+            await auth.SendPasswordResetEmailAsync(_email).ContinueWith(task =>
             {
                 if (task.IsCanceled)
                 {
@@ -724,7 +722,7 @@ namespace Evleren.Core.FirebaseFriends
             else
             {
                 // WhenAll over a single task just waits for that task to finish.
-                Task result = Task.WhenAll(storageReference.PutFileAsync(_localTargetPath).ContinueWith(task =>
+                await Task.WhenAll(storageReference.PutFileAsync(_localTargetPath).ContinueWith(task =>
                 {
                     TaskOutputHandlerStorageMetadata(task);
                     if (task.IsFaulted)
@@ -736,7 +734,6 @@ namespace Evleren.Core.FirebaseFriends
                         _callbackFunction?.Invoke();
                     }
                 }));
-                await result;
             }
 
         }

@@ -185,13 +185,12 @@ public class PostgreSQLAccessor : MonoBehaviour
     public async Task PostRequestDataWithResult<T>(string _uri, Action<bool> _callBack, T _sendData)
     {
         string jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(_sendData);
-        Action<bool> callBack = _callBack;
 
         // With a null callback nothing is sent at all, since the request only starts inside this
         // branch.
-        if (callBack != null)
+        if (_callBack != null)
         {
-            callBack.Invoke(await PostRequestDataBase(_uri, jsonData));
+            _callBack.Invoke(await PostRequestDataBase(_uri, jsonData));
         }
     }
 

@@ -75,9 +75,7 @@ namespace Wellatec.Ardent.Networking
             // The suffix is added only when the platform string is not already part of the name,
             // so "siren" becomes "siren_ios" and "siren_ios" stays as is. The check is
             // case-sensitive.
-            var bundleID = _assetName.Contains(_platform) ? _assetName : _assetName + _platform;
-
-            return bundleID;
+            return _assetName.Contains(_platform) ? _assetName : _assetName + _platform;
         }
 
         /// <summary>Downloads an asset bundle file from firebase, while showing a loading window.</summary>
@@ -458,8 +456,7 @@ namespace Wellatec.Ardent.Networking
             if (foundLoadedBundle != null)
             {
                 var newAsset = foundLoadedBundle.LoadAsset(_assetName);
-                var result = new System.ValueTuple<Object, AssetBundle>(newAsset, foundLoadedBundle);
-                return result;
+                return (newAsset, foundLoadedBundle);
             }
 
             Debug.LogWarning("No object with the name " + _assetName + " was found in any loaded bundles");

@@ -26,8 +26,8 @@ public class AndroidOBBInitialiser : MonoBehaviour
         Debug.LogWarning($"ANDROID GOOGLE OBB PATH: {_existingObbPath}");
 
 
-        string oldObbPath = googleDownloaderInstance.GetExpansionFilePath();
-        Debug.Log($"OBB FOLDER: {oldObbPath}");
+        string obbFolderPath = googleDownloaderInstance.GetExpansionFilePath();
+        Debug.Log($"OBB FOLDER: {obbFolderPath}");
 
         // OBB version we want to download.
         string obbFileName = string.Format("main.{0}.com.Wellatec.ArdentRoleplay.obb", googleDownloaderInstance.ObbVersion);
@@ -37,7 +37,7 @@ public class AndroidOBBInitialiser : MonoBehaviour
         Debug.Log($"Firebase Download path:{firebasePath}");
 
         // Path to our Android OBB Folder
-        string localOBBPath = System.IO.Path.Combine(oldObbPath, obbFileName);
+        string localOBBPath = System.IO.Path.Combine(obbFolderPath, obbFileName);
         Debug.Log($"Local Download path:{localOBBPath}");
 
         // The file is downloaded beside the existing one, which it replaces only on success. Failure

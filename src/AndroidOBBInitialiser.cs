@@ -22,8 +22,8 @@ public class AndroidOBBInitialiser : MonoBehaviour
 
         IGooglePlayObbDownloader googleDownloaderInstance = GooglePlayObbDownloadManager.GetGooglePlayObbDownloader();
 
-        string _existingObbPath = googleDownloaderInstance.GetMainOBBPath();
-        Debug.LogWarning($"ANDROID GOOGLE OBB PATH: {_existingObbPath}");
+        string existingObbPath = googleDownloaderInstance.GetMainOBBPath();
+        Debug.LogWarning($"ANDROID GOOGLE OBB PATH: {existingObbPath}");
 
 
         string obbFolderPath = googleDownloaderInstance.GetExpansionFilePath();
@@ -47,10 +47,10 @@ public class AndroidOBBInitialiser : MonoBehaviour
 
         await Task.Delay(10);
 
-        if (downloaded && !string.IsNullOrEmpty(_existingObbPath))
+        if (downloaded && !string.IsNullOrEmpty(existingObbPath))
         {
             Debug.Log("Deleting Existing OBB");
-            System.IO.File.Delete(_existingObbPath);
+            System.IO.File.Delete(existingObbPath);
             await Task.Delay(10);
         }
         if (downloaded) System.IO.File.Move(localOBBPath + ".download", localOBBPath);

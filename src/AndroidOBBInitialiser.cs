@@ -33,7 +33,7 @@ public class AndroidOBBInitialiser : MonoBehaviour
         string obbFileName = string.Format("main.{0}.com.Wellatec.ArdentRoleplay.obb", googleDownloaderInstance.ObbVersion);
         // Remote path is built from the downloader's ObbVersion, so the file in storage must be
         // named for the installed version.
-        string firebasePath = $"AndroidOBB/Developer/Test/" + obbFileName;
+        string firebasePath = "AndroidOBB/Developer/Test/" + obbFileName;
         Debug.Log($"Firebase Download path:{firebasePath}");
 
         // Path to our Android OBB Folder

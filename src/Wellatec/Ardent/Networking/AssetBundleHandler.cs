@@ -367,11 +367,11 @@ namespace Wellatec.Ardent.Networking
             }
 
             // return the finished request
-            var finishedRequest = _getFileRequest.assetBundle;
+            var loadedBundle = _getFileRequest.assetBundle;
 
             // A failed load yields null, which is never added to the list.
-            if (finishedRequest != null) loadedAssetBundles.Add(finishedRequest);
-            return finishedRequest;
+            if (loadedBundle != null) loadedAssetBundles.Add(loadedBundle);
+            return loadedBundle;
         }
 
         /// <summary>Checks if the given bundle is already loaded or not.</summary>

@@ -822,17 +822,17 @@ namespace Evleren.Core.FirebaseFriends
         {
             var copyRef = ConvertArrayToReference(_childrenGet, rootReference);
             var targetSetReference = ConvertArrayToReference(_childrenSet, rootReference);
-            DataSnapshot _valueSnapshot = null;
+            DataSnapshot valueSnapshot = null;
             await copyRef.GetValueAsync().ContinueWith(task =>
             {
-                _valueSnapshot = TaskOutputHandlerSnapshot(task);
+                valueSnapshot = TaskOutputHandlerSnapshot(task);
             });
 
-            // If the read failed, _valueSnapshot is null and the next line throws. The copy passes
+            // If the read failed, valueSnapshot is null and the next line throws. The copy passes
             // through this client, and nothing here checks its size.
             await Task.Delay(5);
 
-            await targetSetReference.SetValueAsync(_valueSnapshot.Value).ContinueWith(task =>
+            await targetSetReference.SetValueAsync(valueSnapshot.Value).ContinueWith(task =>
             {
                 if (TaskOutputHandlerGeneric(task, null, null) != null)
                 {

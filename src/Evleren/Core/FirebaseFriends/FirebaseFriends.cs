@@ -35,7 +35,7 @@ namespace Evleren.Core.FirebaseFriends
         private static List<Task> downloadTasks = new List<Task>();
         public static DataSnapshot snapshot;
 
-        #region ##### 102. Firebase Setup #####
+        #region ################# Firebase Setup #################
         public static async Task InitialiseFirebaseAuth()
         {
             // Until this finishes, dependencyStatus keeps its UnavailableUpdating default and auth

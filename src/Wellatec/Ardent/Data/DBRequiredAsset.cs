@@ -7,7 +7,7 @@ using Evleren.Core.FirebaseFriends;
 namespace Wellatec.Ardent.Data
 {
     /// <summary>
-    /// Handles storing Required Asset Data in the Firebase Database.
+    /// Handles storing Required Asset Data in the database (read through PostgreSQLAccessor).
     /// </summary>
     public class DBRequiredAsset : IDBDataType
     {
@@ -29,7 +29,7 @@ namespace Wellatec.Ardent.Data
         // Returns name of the table.
         public string TableName()
         {
-            // Table name in the Firebase Database under which required-asset records are stored.
+            // Table name in the database under which required-asset records are stored.
             return "requiredasset";   
         }
     }

@@ -22,22 +22,22 @@ public class AndroidOBBInitialiser : MonoBehaviour
 
         IGooglePlayObbDownloader googleDownloaderInstance = GooglePlayObbDownloadManager.GetGooglePlayObbDownloader();
 
-        string _existingObbPath = googleDownloaderInstance.GetMainOBBPath();
-        Debug.LogWarning($"ANDROID GOOGLE OBB PATH: {_existingObbPath}");
+        string existingObbPath = googleDownloaderInstance.GetMainOBBPath();
+        Debug.LogWarning($"ANDROID GOOGLE OBB PATH: {existingObbPath}");
 
 
-        string oldObbPath = googleDownloaderInstance.GetExpansionFilePath();
-        Debug.Log($"OBB FOLDER: {oldObbPath}");
+        string obbFolderPath = googleDownloaderInstance.GetExpansionFilePath();
+        Debug.Log($"OBB FOLDER: {obbFolderPath}");
 
         // OBB version we want to download.
         string obbFileName = string.Format("main.{0}.com.Wellatec.ArdentRoleplay.obb", googleDownloaderInstance.ObbVersion);
         // Remote path is built from the downloader's ObbVersion, so the file in storage must be
         // named for the installed version.
-        string firebasePath = $"AndroidOBB/Developer/Test/" + obbFileName;
+        string firebasePath = "AndroidOBB/Developer/Test/" + obbFileName;
         Debug.Log($"Firebase Download path:{firebasePath}");
 
         // Path to our Android OBB Folder
-        string localOBBPath = System.IO.Path.Combine(oldObbPath, obbFileName);
+        string localOBBPath = System.IO.Path.Combine(obbFolderPath, obbFileName);
         Debug.Log($"Local Download path:{localOBBPath}");
 
         // The file is downloaded beside the existing one, which it replaces only on success. Failure
@@ -47,10 +47,10 @@ public class AndroidOBBInitialiser : MonoBehaviour
 
         await Task.Delay(10);
 
-        if (downloaded && !string.IsNullOrEmpty(_existingObbPath))
+        if (downloaded && !string.IsNullOrEmpty(existingObbPath))
         {
             Debug.Log("Deleting Existing OBB");
-            System.IO.File.Delete(_existingObbPath);
+            System.IO.File.Delete(existingObbPath);
             await Task.Delay(10);
         }
         if (downloaded) System.IO.File.Move(localOBBPath + ".download", localOBBPath);

@@ -35,7 +35,7 @@ namespace Evleren.Core.FirebaseFriends
         private static List<Task> downloadTasks = new List<Task>();
         public static DataSnapshot snapshot;
 
-        #region ##### 102. Firebase Setup #####
+        #region ################# Firebase Setup #################
         public static async Task InitialiseFirebaseAuth()
         {
             // Until this finishes, dependencyStatus keeps its UnavailableUpdating default and auth
@@ -414,9 +414,7 @@ namespace Evleren.Core.FirebaseFriends
 
         public static async Task SendPasswordReset(string _email, Action _onSuccess, Action _onFail = null)
         {
-            var emailAddress = _email;
-
-            await auth.SendPasswordResetEmailAsync(emailAddress).ContinueWith(task =>
+            await auth.SendPasswordResetEmailAsync(_email).ContinueWith(task =>
             {
                 if (task.IsCanceled)
                 {
@@ -724,7 +722,7 @@ namespace Evleren.Core.FirebaseFriends
             else
             {
                 // WhenAll over a single task just waits for that task to finish.
-                Task result = Task.WhenAll(storageReference.PutFileAsync(_localTargetPath).ContinueWith(task =>
+                await Task.WhenAll(storageReference.PutFileAsync(_localTargetPath).ContinueWith(task =>
                 {
                     TaskOutputHandlerStorageMetadata(task);
                     if (task.IsFaulted)
@@ -736,7 +734,6 @@ namespace Evleren.Core.FirebaseFriends
                         _callbackFunction?.Invoke();
                     }
                 }));
-                await result;
             }
 
         }
@@ -825,17 +822,17 @@ namespace Evleren.Core.FirebaseFriends
         {
             var copyRef = ConvertArrayToReference(_childrenGet, rootReference);
             var targetSetReference = ConvertArrayToReference(_childrenSet, rootReference);
-            DataSnapshot _valueSnapshot = null;
+            DataSnapshot valueSnapshot = null;
             await copyRef.GetValueAsync().ContinueWith(task =>
             {
-                _valueSnapshot = TaskOutputHandlerSnapshot(task);
+                valueSnapshot = TaskOutputHandlerSnapshot(task);
             });
 
-            // If the read failed, _valueSnapshot is null and the next line throws. The copy passes
+            // If the read failed, valueSnapshot is null and the next line throws. The copy passes
             // through this client, and nothing here checks its size.
             await Task.Delay(5);
 
-            await targetSetReference.SetValueAsync(_valueSnapshot.Value).ContinueWith(task =>
+            await targetSetReference.SetValueAsync(valueSnapshot.Value).ContinueWith(task =>
             {
                 if (TaskOutputHandlerGeneric(task, null, null) != null)
                 {

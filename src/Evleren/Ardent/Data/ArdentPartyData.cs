@@ -45,7 +45,7 @@ namespace Evleren.Ardent.Data
             }
 
             // Trailing format marker. InitilizeFromByteArray consumes it without checking it.
-            wrap.SetSInt(20190430);
+            wrap.SetSInt(CampaignManager.saveVersionDate);
 
             byte[] returnedByteArray = new byte[wrap.CurrentIndex()];
             for (int i = 0; i < wrap.CurrentIndex(); i++)

@@ -60,7 +60,7 @@ namespace Evleren.Ardent.Data
                 wrap.SetCharArray(TagValue.ToCharArray());
 
                 // Trailing format marker. The reader consumes it but does not compare it.
-                wrap.SetSInt(20190430);
+                wrap.SetSInt(CampaignManager.saveVersionDate);
 
                 // Copies only the bytes written, so the message has no trailing zero padding.
                 byte[] returnedByteArray = new byte[wrap.CurrentIndex()];

@@ -2113,26 +2113,26 @@ public class EncounterManager : MonoBehaviour
     }
 
     //Saves All States of The Current Selected Encounter
-    public async Task DatabaseSaveAllExistingStates(Encounter _encounterToDeleteStatesFor)
+    public async Task DatabaseSaveAllExistingStates(Encounter _encounterToSave)
     {
         m_creationKitController.saveBlockerObject.SetActive(true);
 
         // All states are saved by first deleting every active-interactable row for the encounter
         // and then reposting the current ones. This makes the stored set match memory.
-        List<DBEncounterState> statesToSave = _encounterToDeleteStatesFor.ConvertStatesToDBStates();
+        List<DBEncounterState> statesToSave = _encounterToSave.ConvertStatesToDBStates();
 
         List<DBEncounterStateActiveInteractable> activeStateInteractables = new();
 
-        foreach (ChosenStageData state in _encounterToDeleteStatesFor.GetAllStates())
+        foreach (ChosenStageData state in _encounterToSave.GetAllStates())
         {
             for (int i = 0; i < state.interactableIndexes.Count; i++)
             {
                 DBEncounterStateActiveInteractable activeInteractable = new()
                 {
-                    encounter = _encounterToDeleteStatesFor.encounterID,
+                    encounter = _encounterToSave.encounterID,
                     stateid = state.stateID,
                     interactable = state.interactableIndexes[i],
-                    campaign = _encounterToDeleteStatesFor.campaignID
+                    campaign = _encounterToSave.campaignID
                 };
 
                 activeStateInteractables.Add(activeInteractable);
@@ -2140,7 +2140,7 @@ public class EncounterManager : MonoBehaviour
         }
 
         //Delete Active Interactables For Encounter
-        string url = $"{PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterStateActiveInteractable>()}?and=(encounter.eq.{_encounterToDeleteStatesFor.encounterID}, campaign.eq.{_encounterToDeleteStatesFor.campaignID})";
+        string url = $"{PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterStateActiveInteractable>()}?and=(encounter.eq.{_encounterToSave.encounterID}, campaign.eq.{_encounterToSave.campaignID})";
 
         await PostgreSQLAccessor.Instance.DeleteRequestData<DBEncounterStateActiveInteractable>
             (url, () =>

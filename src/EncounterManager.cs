@@ -643,9 +643,9 @@ public class EncounterManager : MonoBehaviour
     //Loads the Selected AssetBundle and displays the prefab names into a ScrollView.
     public async void PopulatePrefabScrollList(string _productName, string _fullProductCode)
     {
-        foreach (GameObject thing in m_prefabScrollButtons)
+        foreach (GameObject item in m_prefabScrollButtons)
         {
-            Destroy(thing);
+            Destroy(item);
         }
 
         m_prefabScrollButtons.Clear();
@@ -1260,7 +1260,7 @@ public class EncounterManager : MonoBehaviour
                 ToggleSelectedViewableState(index, isOn);
             });
 
-            viewStateButton.onValueChanged.AddListener((a) =>
+            viewStateButton.onValueChanged.AddListener((isOn) =>
             {
                 encounterUnsaved = true;
                 UpdateModelViewState();

@@ -244,11 +244,10 @@ namespace Evleren.Ardent.Data
         {
             foreach (EnabledActions action in actionsOnEnabledChange)
             {
-                // Only entries marked OnEnable run here. The inner lambda's parameter shadows the
-                // loop variable name, but it refers to each TriggerableActions item.
+                // Only entries marked OnEnable run here.
                 if (action.enableChangeState == EnabledActions.EnabledChanged.OnEnable)
                 {
-                    action.actionsOnChange.ForEach(action => action.Execute());
+                    action.actionsOnChange.ForEach(triggerableAction => triggerableAction.Execute());
                 }
             }
         }
@@ -259,7 +258,7 @@ namespace Evleren.Ardent.Data
             {
                 if (action.enableChangeState == EnabledActions.EnabledChanged.OnDisable)
                 {
-                    action.actionsOnChange.ForEach(action => action.Execute());
+                    action.actionsOnChange.ForEach(triggerableAction => triggerableAction.Execute());
                 }
             }
         }

@@ -1463,7 +1463,6 @@ public class EncounterManager : MonoBehaviour
             return;
         }
 
-        m_currentEditedState = null;
         m_currentEditedState = _state;
 
         if (_state.stateInfo == null)
@@ -1692,8 +1691,7 @@ public class EncounterManager : MonoBehaviour
     /// </summary>
     private void ToggleSelectedViewableState(bool _isOn)
     {
-        int idx = m_currentEditedState.chosenIndex;
-        ToggleSelectedViewableState(idx, _isOn);
+        ToggleSelectedViewableState(m_currentEditedState.chosenIndex, _isOn);
     }
 
     //Sets the Text for Both the Input Field and the VuMark Text.

@@ -179,9 +179,8 @@ namespace Evleren.Ardent.Data
 
 			// Overwritten on every toggle: 0.167 for Approach, 0.3334 for any View level.
 			originalScale = new Vector3(amountToScaleObject, amountToScaleObject, amountToScaleObject);
-			float scaleFactor = 1f;
 
-			gameObject.transform.localScale = originalScale * scaleFactor;
+			gameObject.transform.localScale = originalScale;
 
 			foreach (GameObject go in stateToChange.selectedObjects)
 			{

@@ -1219,7 +1219,7 @@ public class EncounterManager : MonoBehaviour
             // A variant without a name is labelled with the name of its first object.
             if (string.IsNullOrEmpty(data.stateName))
             {
-                buttonText = data.selectedObjects[0].gameObject.name;
+                buttonText = data.selectedObjects[0].name;
             }
             else
             {
@@ -1277,7 +1277,7 @@ public class EncounterManager : MonoBehaviour
             {
                 // Reapplying the saved variant is no edit, so the unsaved flag stays as it was.
                 bool wasUnsaved = encounterUnsaved;
-                m_viewStateButtons[m_viewStateButtons.IndexOf(viewStateButton)].Set(true, true);
+                viewStateButton.Set(true, true);
                 encounterUnsaved = wasUnsaved;
             }
         }

@@ -321,7 +321,7 @@ namespace Evleren.Ardent.Data
 				GameObject foundObject = Wellatec.Ardent.Utils.GameObjectGUIDUtils.FindGameObjectFromGUID(_parent.transform, guid);
 				if (foundObject != null)
 				{
-					selectedObjects.Add(foundObject.gameObject);
+					selectedObjects.Add(foundObject);
 				}
 			}
 		}

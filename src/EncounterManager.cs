@@ -581,7 +581,7 @@ public class EncounterManager : MonoBehaviour
             }
 
             // Debug builds add the full product code under the name to help identify packs.
-            if (UnityEngine.Debug.isDebugBuild)
+            if (Debug.isDebugBuild)
             {
                 assetButtonText += $"\n {product.product}_{product.productversion:D2}";
             }
@@ -733,7 +733,7 @@ public class EncounterManager : MonoBehaviour
                 m_creationKitController.ChangeMenu("Edit Encounter Details");
             });
 
-            System.Action callback = SelectInitialStateType;
+            Action callback = SelectInitialStateType;
             // These locals are captured per iteration so each button's handler uses its own bundle
             // and asset.
             string assetBundle = _fullProductCode;
@@ -961,7 +961,7 @@ public class EncounterManager : MonoBehaviour
                 StringBuilder stringBuilder = new();
 
                 //We're inside of a debug build.
-                if (UnityEngine.Debug.isDebugBuild)
+                if (Debug.isDebugBuild)
                 {
                     if (premadeEncounters.Find(premade => premade.asset == encounter.prefabUsed) != null)
                     {
@@ -1459,7 +1459,7 @@ public class EncounterManager : MonoBehaviour
     {
         if (_state == null)
         {
-            UnityEngine.Debug.LogError("Supplied ChosenStageData is null. Cannot load viewable state.");
+            Debug.LogError("Supplied ChosenStageData is null. Cannot load viewable state.");
             return;
         }
 
@@ -1954,7 +1954,7 @@ public class EncounterManager : MonoBehaviour
         // button during the request.
         encounterUnsaved = false;
 
-        string[] splitAssetbundleUsed = System.Text.RegularExpressions.Regex.Split(_encounterToSave.assetBundleUsed, @"_(?=\d+$)");
+        string[] splitAssetbundleUsed = Regex.Split(_encounterToSave.assetBundleUsed, @"_(?=\d+$)");
 
         DBCampaignEncounters encounter = new()
         {
@@ -2147,12 +2147,12 @@ public class EncounterManager : MonoBehaviour
                 }, activeStateInteractables);
 
         //Repost updated states
-        url = Evleren.Core.Postgres.PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterStateView>();
+        url = PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterStateView>();
         // Posts are skipped for empty lists, and in that case the save blocker is cleared
         // directly.
         if (statesToSave.Count > 0)
         {
-            await Evleren.Core.Postgres.PostgreSQLAccessor.Instance.PostRequestData<DBEncounterState>
+            await PostgreSQLAccessor.Instance.PostRequestData<DBEncounterState>
                 (url, () =>
                     {
                         print("State Saved On Database");

@@ -846,7 +846,7 @@ public class EncounterManager : MonoBehaviour
             {
                 SelectInitialStateType();
 
-                // Creates a space between note tags.
+                // A missing note becomes empty text, and the extra line breaks are removed.
                 if (currentEncounter.gmNote == null)
                 {
                     currentEncounter.gmNote = string.Empty;
@@ -2346,7 +2346,7 @@ public class EncounterManager : MonoBehaviour
                     print("Encounter States Interactables Deleted From Database");
                 });
 
-        //Delete Encounter in Database.
+        //Delete States in Database.
         url = $"{PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterState>()}?and=(encounter.eq.{_encounterToDeleteAllStatesFor.encounterID}, campaign.eq.{_encounterToDeleteAllStatesFor.campaignID})";
         await PostgreSQLAccessor.Instance.DeleteRequestData<DBEncounterState>
             (url, () =>

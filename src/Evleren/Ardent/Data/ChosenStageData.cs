@@ -66,8 +66,8 @@ namespace Evleren.Ardent.Data
             this.stateID = _data.stateID;
             this.variant = _data.variant;
             this.chosenIndex = _data.chosenIndex;
-            // Lists are new, but the Tag objects are shared with the source. stateInfoRead and
-            // tags are not copied.
+            // Lists are new, but the Tag objects are shared with the source. stateInfoRead is
+            // not copied.
             this.interactableIndexes = new List<string>(_data.interactableIndexes);
             this.tags = new List<Tag>(_data.tags);
             this.markerId = _data.markerId;

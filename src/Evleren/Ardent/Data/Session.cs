@@ -284,7 +284,7 @@ namespace Evleren.Ardent.Data
 
             successfullyCreated.approachData.Sort(delegate (ChosenStageData item1, ChosenStageData item2)
             {
-                // Throws on a null stateID. The lists end up ordered by ordinal-culture string
+                // Throws on a null stateID. The lists end up ordered by culture-sensitive string
                 // comparison of stateID.
                 return item1.stateID.CompareTo(item2.stateID);
             });

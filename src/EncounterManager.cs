@@ -581,7 +581,7 @@ public class EncounterManager : MonoBehaviour
             }
 
             // Debug builds add the full product code under the name to help identify packs.
-            if (UnityEngine.Debug.isDebugBuild)
+            if (Debug.isDebugBuild)
             {
                 assetButtonText += $"\n {product.product}_{product.productversion:D2}";
             }
@@ -643,9 +643,9 @@ public class EncounterManager : MonoBehaviour
     //Loads the Selected AssetBundle and displays the prefab names into a ScrollView.
     public async void PopulatePrefabScrollList(string _productName, string _fullProductCode)
     {
-        foreach (GameObject thing in m_prefabScrollButtons)
+        foreach (GameObject item in m_prefabScrollButtons)
         {
-            Destroy(thing);
+            Destroy(item);
         }
 
         m_prefabScrollButtons.Clear();
@@ -733,7 +733,7 @@ public class EncounterManager : MonoBehaviour
                 m_creationKitController.ChangeMenu("Edit Encounter Details");
             });
 
-            System.Action callback = SelectInitialStateType;
+            Action callback = SelectInitialStateType;
             // These locals are captured per iteration so each button's handler uses its own bundle
             // and asset.
             string assetBundle = _fullProductCode;
@@ -846,7 +846,7 @@ public class EncounterManager : MonoBehaviour
             {
                 SelectInitialStateType();
 
-                // Creates a space between note tags.
+                // A missing note becomes empty text, and the extra line breaks are removed.
                 if (currentEncounter.gmNote == null)
                 {
                     currentEncounter.gmNote = string.Empty;
@@ -961,7 +961,7 @@ public class EncounterManager : MonoBehaviour
                 StringBuilder stringBuilder = new();
 
                 //We're inside of a debug build.
-                if (UnityEngine.Debug.isDebugBuild)
+                if (Debug.isDebugBuild)
                 {
                     if (premadeEncounters.Find(premade => premade.asset == encounter.prefabUsed) != null)
                     {
@@ -1219,7 +1219,7 @@ public class EncounterManager : MonoBehaviour
             // A variant without a name is labelled with the name of its first object.
             if (string.IsNullOrEmpty(data.stateName))
             {
-                buttonText = data.selectedObjects[0].gameObject.name;
+                buttonText = data.selectedObjects[0].name;
             }
             else
             {
@@ -1260,7 +1260,7 @@ public class EncounterManager : MonoBehaviour
                 ToggleSelectedViewableState(index, isOn);
             });
 
-            viewStateButton.onValueChanged.AddListener((a) =>
+            viewStateButton.onValueChanged.AddListener((isOn) =>
             {
                 encounterUnsaved = true;
                 UpdateModelViewState();
@@ -1277,7 +1277,7 @@ public class EncounterManager : MonoBehaviour
             {
                 // Reapplying the saved variant is no edit, so the unsaved flag stays as it was.
                 bool wasUnsaved = encounterUnsaved;
-                m_viewStateButtons[m_viewStateButtons.IndexOf(viewStateButton)].Set(true, true);
+                viewStateButton.Set(true, true);
                 encounterUnsaved = wasUnsaved;
             }
         }
@@ -1459,11 +1459,10 @@ public class EncounterManager : MonoBehaviour
     {
         if (_state == null)
         {
-            UnityEngine.Debug.LogError("Supplied ChosenStageData is null. Cannot load viewable state.");
+            Debug.LogError("Supplied ChosenStageData is null. Cannot load viewable state.");
             return;
         }
 
-        m_currentEditedState = null;
         m_currentEditedState = _state;
 
         if (_state.stateInfo == null)
@@ -1692,8 +1691,7 @@ public class EncounterManager : MonoBehaviour
     /// </summary>
     private void ToggleSelectedViewableState(bool _isOn)
     {
-        int idx = m_currentEditedState.chosenIndex;
-        ToggleSelectedViewableState(idx, _isOn);
+        ToggleSelectedViewableState(m_currentEditedState.chosenIndex, _isOn);
     }
 
     //Sets the Text for Both the Input Field and the VuMark Text.
@@ -1956,7 +1954,7 @@ public class EncounterManager : MonoBehaviour
         // button during the request.
         encounterUnsaved = false;
 
-        string[] splitAssetbundleUsed = System.Text.RegularExpressions.Regex.Split(_encounterToSave.assetBundleUsed, @"_(?=\d+$)");
+        string[] splitAssetbundleUsed = Regex.Split(_encounterToSave.assetBundleUsed, @"_(?=\d+$)");
 
         DBCampaignEncounters encounter = new()
         {
@@ -2113,26 +2111,26 @@ public class EncounterManager : MonoBehaviour
     }
 
     //Saves All States of The Current Selected Encounter
-    public async Task DatabaseSaveAllExistingStates(Encounter _encounterToDeleteStatesFor)
+    public async Task DatabaseSaveAllExistingStates(Encounter _encounterToSave)
     {
         m_creationKitController.saveBlockerObject.SetActive(true);
 
         // All states are saved by first deleting every active-interactable row for the encounter
         // and then reposting the current ones. This makes the stored set match memory.
-        List<DBEncounterState> statesToSave = _encounterToDeleteStatesFor.ConvertStatesToDBStates();
+        List<DBEncounterState> statesToSave = _encounterToSave.ConvertStatesToDBStates();
 
         List<DBEncounterStateActiveInteractable> activeStateInteractables = new();
 
-        foreach (ChosenStageData state in _encounterToDeleteStatesFor.GetAllStates())
+        foreach (ChosenStageData state in _encounterToSave.GetAllStates())
         {
             for (int i = 0; i < state.interactableIndexes.Count; i++)
             {
                 DBEncounterStateActiveInteractable activeInteractable = new()
                 {
-                    encounter = _encounterToDeleteStatesFor.encounterID,
+                    encounter = _encounterToSave.encounterID,
                     stateid = state.stateID,
                     interactable = state.interactableIndexes[i],
-                    campaign = _encounterToDeleteStatesFor.campaignID
+                    campaign = _encounterToSave.campaignID
                 };
 
                 activeStateInteractables.Add(activeInteractable);
@@ -2140,7 +2138,7 @@ public class EncounterManager : MonoBehaviour
         }
 
         //Delete Active Interactables For Encounter
-        string url = $"{PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterStateActiveInteractable>()}?and=(encounter.eq.{_encounterToDeleteStatesFor.encounterID}, campaign.eq.{_encounterToDeleteStatesFor.campaignID})";
+        string url = $"{PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterStateActiveInteractable>()}?and=(encounter.eq.{_encounterToSave.encounterID}, campaign.eq.{_encounterToSave.campaignID})";
 
         await PostgreSQLAccessor.Instance.DeleteRequestData<DBEncounterStateActiveInteractable>
             (url, () =>
@@ -2149,12 +2147,12 @@ public class EncounterManager : MonoBehaviour
                 }, activeStateInteractables);
 
         //Repost updated states
-        url = Evleren.Core.Postgres.PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterStateView>();
+        url = PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterStateView>();
         // Posts are skipped for empty lists, and in that case the save blocker is cleared
         // directly.
         if (statesToSave.Count > 0)
         {
-            await Evleren.Core.Postgres.PostgreSQLAccessor.Instance.PostRequestData<DBEncounterState>
+            await PostgreSQLAccessor.Instance.PostRequestData<DBEncounterState>
                 (url, () =>
                     {
                         print("State Saved On Database");
@@ -2348,7 +2346,7 @@ public class EncounterManager : MonoBehaviour
                     print("Encounter States Interactables Deleted From Database");
                 });
 
-        //Delete Encounter in Database.
+        //Delete States in Database.
         url = $"{PostgreSQLAccessor.Instance.GetBaseURI<DBEncounterState>()}?and=(encounter.eq.{_encounterToDeleteAllStatesFor.encounterID}, campaign.eq.{_encounterToDeleteAllStatesFor.campaignID})";
         await PostgreSQLAccessor.Instance.DeleteRequestData<DBEncounterState>
             (url, () =>

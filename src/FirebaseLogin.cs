@@ -143,7 +143,7 @@ public class FirebaseLogin : MonoBehaviour
 
         if(Application.platform == RuntimePlatform.Android && m_checkingAndroidCameraPermissions)
         {
-            if(!PermissionsUtilities.HasAndroidCameraAccess())
+            if(!PermissionUtilities.HasAndroidCameraAccess())
             {
                 InterfaceFactory.Instance.CreateDialogueBox().Setup("Camera Access Disabled", "Ardent Roleplay requires access to the Camera to be enabled to use its AR functionality");
             }
@@ -159,7 +159,7 @@ public class FirebaseLogin : MonoBehaviour
 
         if(Application.platform == RuntimePlatform.IPhonePlayer && m_checkingiOSCameraPermissions)
         {
-            if(!PermissionsUtilities.HasIOSCameraAccess())
+            if(!PermissionUtilities.HasIOSCameraAccess())
             {
                 InterfaceFactory.Instance.CreateDialogueBox().Setup("Camera Access Disabled", "Ardent Roleplay requires access to the Camera to be enabled to use its AR functionality");
             } 
@@ -803,15 +803,15 @@ public class FirebaseLogin : MonoBehaviour
         // camera access blocks it until focus returns.
         if(Application.platform == RuntimePlatform.IPhonePlayer)
         {
-            if(!PermissionsUtilities.HasIOSNotificationPermission())
+            if(!PermissionUtilities.HasIOSNotificationPermission())
             {
                 InterfaceFactory.Instance.CreateDialogueBox().Setup("Notifications Disabled", "Ardent Roleplay requires Push Notifications to be enabled to receive live updates to and from the GM.");
             }
 
-            if(!PermissionsUtilities.HasIOSCameraAccess())
+            if(!PermissionUtilities.HasIOSCameraAccess())
             {
                 InterfaceFactory.Instance.CreateDialogueBox().Setup("Camera Disabled", "Ardent Roleplay requires Camera Permissions to be enabled to use its AR functionality!");
-                StartCoroutine(PermissionsUtilities.ShowIOSCameraPermissionDialogue(() => { }));
+                StartCoroutine(PermissionUtilities.ShowIOSCameraPermissionDialogue(() => { }));
                 m_checkingiOSCameraPermissions = true;
                 return false;
             }
@@ -819,9 +819,9 @@ public class FirebaseLogin : MonoBehaviour
 
         if(Application.platform == RuntimePlatform.Android)
         {
-            if(!PermissionsUtilities.HasAndroidCameraAccess())
+            if(!PermissionUtilities.HasAndroidCameraAccess())
             {
-                PermissionsUtilities.ShowAndroidCameraPermissionDialogue();
+                PermissionUtilities.ShowAndroidCameraPermissionDialogue();
                 m_checkingAndroidCameraPermissions = true;
                 return false;
             }

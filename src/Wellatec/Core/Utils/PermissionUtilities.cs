@@ -61,7 +61,10 @@ namespace Wellatec.Core.Utils
             return false;
         }
 
-
+        /// <summary>
+        /// Yields one frame and returns; the callback is never invoked, so callers waiting on it
+        /// will not be resumed through it.
+        /// </summary>
         public static IEnumerator ShowIOSCameraPermissionDialogue(Action _onFinish)
         {
             yield return null;

@@ -88,7 +88,7 @@ namespace Wellatec.Core.Audio
         /// </summary>
         private void TriggerUISound(UISounds _uiSound, StudioEventEmitter _eventEmitter)
         {
-            string soundString = SetCurrentEventString(_uiSound);
+            string soundString = GetEventString(_uiSound);
             if (!string.IsNullOrEmpty(soundString))
             {
                 _eventEmitter.ChangeEvent(soundString);
@@ -114,7 +114,7 @@ namespace Wellatec.Core.Audio
         /// Several sounds share the same event path. Unlisted values return an empty string, which
         /// TriggerUISound logs as an error.
         /// </summary>
-        private string SetCurrentEventString(UISounds _uiSound)
+        private string GetEventString(UISounds _uiSound)
         {
             switch (_uiSound)
             {

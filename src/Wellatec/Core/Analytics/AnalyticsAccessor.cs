@@ -123,7 +123,7 @@ namespace Wellatec.Core.Analytics {
 			PostgreSQLAccessor.Instance.PostAnalyticsData <DBUserLoggedInEvent> (asyncEvent);
 		}
 
-		// Firstlogin is being logged from ARDPostgreSQL.GetUserExistsFromDB instead of from here
+		// Called by UserDataAccessor.UpdateUserData when it creates the row of a user on first login.
 		public static void LogFirstLogin (DBUser _user) {
 			if (CanSendAnaltyic() == false)
 				return;

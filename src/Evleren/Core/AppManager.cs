@@ -144,9 +144,7 @@ namespace Evleren.Core
         {
             get
             {
-                string _rawUnityVer = Application.unityVersion;
-                string _formattedUnityVer = _rawUnityVer.Replace(".", string.Empty);
-                return _formattedUnityVer;
+                return Application.unityVersion.Replace(".", string.Empty);
             }
         }
 

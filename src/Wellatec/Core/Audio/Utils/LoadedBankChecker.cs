@@ -16,9 +16,8 @@ namespace Wellatec.Core.Audio.Utils
                 Debug.Log($"{nameof(LoadedBankChecker)}: There are currently {banks.Length} banks loaded:");
                 foreach (var bank in banks)
                 {
-                    string bankName = string.Empty;
-                    // A failing getPath leaves the name empty, so an empty line may be logged.
-                    bank.getPath(out bankName);
+                    // A failing getPath gives a null name, and that is what is logged.
+                    bank.getPath(out string bankName);
                     Debug.Log(bankName);
                 }
             }

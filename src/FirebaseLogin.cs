@@ -559,7 +559,7 @@ public class FirebaseLogin : MonoBehaviour
             if (_changeScenes)
             {
                 // The scene change happens before Bugsnag, subscription and EULA setup start.
-                CheckDisplayNameBeforeMenu();
+                LoadCreationKitScene();
 
                 AppManager.Instance.InitBugsnag();
 
@@ -621,7 +621,7 @@ public class FirebaseLogin : MonoBehaviour
     }
 
     [Obsolete]
-    private void CheckDisplayNameBeforeMenu()
+    private void LoadCreationKitScene()
     {
         signIn.interactable = true;
         signUp.interactable = true;

@@ -211,15 +211,15 @@ namespace Wellatec.Ardent.CK.IAP
 
         public async Task<string> CheckSubscriptionStore()
         {
-            string resultUri = await StoreAccessor.GetSubscriptionStore();
+            string store = await StoreAccessor.GetSubscriptionStore();
 
             // App Store and Xsolla return their store names. Google Play returns its subscription
             // management page. Anything else returns empty.
-            switch(resultUri)
+            switch(store)
             {
                 case "appstore":
                 case "xsolla":
-                    return resultUri;
+                    return store;
                 case "googleplay":
                     return "https://myaccount.google.com/subscriptions";
                 default:

@@ -30,16 +30,16 @@ namespace Evleren.Ardent.Data
         public InteractableEntityType interactableEntityType;
 
         [Tooltip("The Approach State(s) that this Interactable is dependant on")]
-        public System.Collections.Generic.List<string> approachDependancies = new System.Collections.Generic.List<string>();
+        public List<string> approachDependancies = new List<string>();
         [Tooltip("The View State(s) that this Interactable is dependant on")]
-        public List<string> viewDependancies = new System.Collections.Generic.List<string>();
+        public List<string> viewDependancies = new List<string>();
         [Tooltip("The Interactable(s) that this Interactable is dependant on")]
-        public List<string> interactableDependancies = new System.Collections.Generic.List<string>();
+        public List<string> interactableDependancies = new List<string>();
 
-        public List<EnabledActions> actionsOnEnabledChange = new System.Collections.Generic.List<EnabledActions>();
-        public List<EventAnimData> animEvents = new System.Collections.Generic.List<EventAnimData>();
-        public List<MaterialsAdded> materialsToAdd = new System.Collections.Generic.List<MaterialsAdded>();
-        public List<string> clipsOnInteractable = new System.Collections.Generic.List<string>();
+        public List<EnabledActions> actionsOnEnabledChange = new List<EnabledActions>();
+        public List<EventAnimData> animEvents = new List<EventAnimData>();
+        public List<MaterialsAdded> materialsToAdd = new List<MaterialsAdded>();
+        public List<string> clipsOnInteractable = new List<string>();
 
         public string interactableID = string.Empty;
 
@@ -128,8 +128,8 @@ namespace Evleren.Ardent.Data
             // components.
             selectedInteractable = GameObjectGUIDUtils.FindGameObjectFromGUID(_parent.transform, selectedInteractableGUID);
 
-            LocalAnimEventReciever _reviever;
-            if (selectedInteractable != null && !selectedInteractable.TryGetComponent(out _reviever))
+            LocalAnimEventReciever receiver;
+            if (selectedInteractable != null && !selectedInteractable.TryGetComponent(out receiver))
             {
                 selectedInteractable.AddComponent<LocalAnimEventReciever>();
             }
